@@ -1,0 +1,940 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using PFExtensions;
+/// <summary>
+/// Single persistent controller: Awake stores this in instance, and Start marks the object
+/// DontDestroyOnLoad so screen changes keep it alive.
+/// </summary>
+public class main : MonoBehaviour
+{
+
+	#region Vars
+	/// <summary>
+	/// Comma-separated permission list passed unchanged to every FB.Login call in FacebookPlatform.
+	/// </summary>
+	public const string FBPermissions = "email, public_profile, publish_actions, user_birthday, user_friends, user_games_activity";
+
+	public static main instance;
+	public string support_email;
+	public string facebook_public_link;
+	public string app_store_id;
+	public bank_manager bank_controller;
+	public string buy_all_in_app_id;
+	public string leaderboard_gamecenter_id;
+	public LoadingGate loader;
+	public Vector2 tutorial_tile_position;
+	public base_virality_struct[] virality;
+	public string flurry_api_key = "YOUR_FLURRY_API_KEY";
+	public string facebook_page_id = "YOUR_FACEBOOK_PAGE_ID";
+	public string odnoklassnikiAppID = "YOUR_ODNOKLASSNIKI_APP_ID";
+	public string odnoklassnikiAppKey = "YOUR_ODNOKLASSNIKI_APP_KEY";
+	public string odnoklassnikiAppSecret = "YOUR_ODNOKLASSNIKI_APP_SECRET";
+	public float skills_cooldown = 5f;
+	public float tutorial_timeout_before_start = 2f;
+	public float tutorial_timeout_before_voice_start;
+	public float tutorial_time_before_dialog_hide;
+	public float[] tutorial_time_between_dialogs;
+	/// <summary>
+	/// Read only by code outside this class; five entries, each a multiplier a little above 1.
+	/// </summary>
+	public float[] additional_submissions_koeffs = new float[]
+	{
+		1.0885f,
+		1.057f,
+		1.0676f,
+		1.1422f,
+		1.08265f
+	};
+	public int reward_calculation_koeff = 5;
+	public int crystal_reward_for_sharing = 5;
+	public int facebook_login_crystals_reward = 10;
+	public battle_result_data last_battle_result_data;
+	public bank_product_struct[] bank_products;
+	public string wallpost_image_link;
+	public string wallpost_text;
+	public string wallpost_link;
+	public string wallpost_link_name;
+	public string wallpost_caption;
+	public bool Platform2X;
+	public access_struct[] accesses;
+	public achievement_struct[] achievments;
+	public tower_struct[] towers;
+	public mission_struct[] missions;
+	public base_buff_struct[] buffs;
+	public int[] main_build_grades_hp;
+	public string levels_folder_path;
+	public Timer timer;
+	public AudioClip main_menu_theme;
+	public AudioClip map_screen_theme;
+	protected player_stats _player_stats;
+	protected main.Screens _screen;
+	protected main.Screens _prev_screen;
+	protected AudioSource _main_theme_player;
+	protected bool _is_test_mode_activated;
+	protected UnityEngine.SocialPlatforms.ISocialPlatform _cur_splat;
+	private string _bundleVersion = "1.1.0";
+	[SerializeField]
+	private int __start_real_money;
+	[SerializeField]
+	private string __game_save_data_path;
+	[SerializeField]
+	private string __player_save_data_path;
+	private PFSAPI _pfsapi;
+
+	#endregion
+
+
+
+	#region Facebook
+
+	public static FacebookPlatform facebook = new FacebookPlatform();
+	public static bool isFBInit = false;
+
+	#endregion
+
+	#region Initialization
+
+	/// <summary>
+	/// Runs before Start, so instance, the music source and the sorted missions are ready before
+	/// the first screen change in Start.
+	/// </summary>
+	private void Awake()
+	{
+		Screen.sleepTimeout = -1;
+		DeviceInfo.Init();
+		Application.runInBackground = true;
+
+		// Only Russian, Ukrainian and Belarusian systems get Russian; every other language falls
+		// back to English.
+		string SystemLanguage = GetApplicationSystemLanguage().ToString();
+		Debug.Log("Language: " + GetApplicationSystemLanguage().ToString());
+
+		Localization.instance.currentLanguage = "English";		
+
+		if (SystemLanguage == "Russian" || SystemLanguage == "Ukrainian" || SystemLanguage == "Belarusian")
+		{
+			Localization.instance.currentLanguage = "Russian";
+		}
+
+
+		instance = this;
+		this._main_theme_player = base.GetComponent<AudioSource>();
+		// Missions are sorted by query_position so get_mission can treat First and Last as the two
+		// ends of the order.
+		this.missions = (from a in this.missions
+			orderby a.query_position
+			select a).ToArray<mission_struct>();
+		// Clears every PlayerPrefs key on each launch, so nothing kept there outlives a restart.
+		PlayerPrefs.DeleteAll();
+		this._cur_splat = UnityEngine.Social.Active;
+		this.bank_controller = new bank_manager();
+		this.bank_controller.init();
+		// Routes every Unity log message through _log_callback_handler below.
+		Application.RegisterLogCallback(new Application.LogCallback(this._log_callback_handler));
+
+		this._pfsapi = base.GetComponent<PFSAPI>();
+	}
+
+	public static SystemLanguage GetApplicationSystemLanguage()
+	{
+		SystemLanguage SystemLanguage = Application.systemLanguage;
+		return SystemLanguage;
+	}
+
+	public string isJailBreaked()
+	{
+		string returnString = string.Empty;
+
+		loader.logLabel.text = string.Empty;
+		return returnString;
+	}
+
+	/// <summary>
+	/// Forwards only errors, exceptions and warnings to PFSAPI, tagged 1000, 1001 and 1002; other
+	/// log types leave text empty and are dropped.
+	/// </summary>
+	protected void _log_callback_handler(string message, string stack, LogType log_type)
+	{
+		Dictionary<string, string> dictionary = new Dictionary<string, string>();
+		dictionary.Add ("Stack", stack);
+		string text = string.Empty;
+		int num = 0;
+		if (log_type == LogType.Error) {
+			text = "***ERROR***";
+			num = 1000;
+		}
+		if (log_type == LogType.Exception) {
+			text = "***EXCEPTION***";
+			num = 1001;
+		}
+		if (log_type == LogType.Warning) {
+			text = "*warning*";
+			num = 1002;
+		}
+		if (text != string.Empty) {
+			string text2 = text + " " + message;
+			// _pfsapi is set at the end of Awake; a log raised earlier in Awake reaches this
+			// handler while it is still null.
+			this._pfsapi.LogError (num, text2);
+			Debug.Log("!!! " + num + " " + text2);
+		}
+	}
+
+	#endregion
+
+	#region Properties
+
+	public string bundleVersion
+	{
+		get
+		{
+			return this._bundleVersion;
+		}
+	}
+
+	public static PFSAPI pfsapi
+	{
+		get
+		{
+			return instance._pfsapi;
+		}
+	}
+
+	/// <summary>
+	/// Searches the loaded scene on every access, so callers in a loop should keep the result.
+	/// </summary>
+	public static base_ui ui
+	{
+		get
+		{
+			base_ui result = (base_ui)UnityEngine.Object.FindObjectOfType(typeof(base_ui));
+			return result;
+		}
+	}
+
+	public static string PLAYER_SAVE_DATA_PATH
+	{
+		get
+		{
+			return instance.__player_save_data_path;
+		}
+	}
+
+	public static string GAME_SAVE_DATA_PATH
+	{
+		get
+		{
+			return instance.__game_save_data_path;
+		}
+	}
+
+	/// <summary>
+	/// Replaces the stats object before reading, so nothing from the previous player survives a
+	/// load.
+	/// </summary>
+	public void process_load(PFBinaryReader reader)
+	{
+		this._player_stats = new player_stats();
+		stats.ReadSaveData(reader);
+	}
+
+
+	public void process_save(PFBinaryWriter writer)
+	{
+		stats.WriteSaveData(writer);
+	}
+
+	public UnityEngine.SocialPlatforms.ISocialPlatform current_splat
+	{
+		get
+		{
+			return this._cur_splat;
+		}
+	}
+
+	public List<int> start_accesses
+	{
+		get
+		{
+			List<int> result = (from a in this.accesses
+				where a.is_avaible_on_start == true
+				select a.id).ToList<int>();
+			return result;
+		}
+	}
+
+	public bool is_test_mode_activated
+	{
+		get
+		{
+			return this._is_test_mode_activated;
+		}
+	}
+
+	public int start_real_money
+	{
+		get
+		{
+			return this.__start_real_money;
+		}
+	}
+
+	/// <summary>
+	/// Strips everything from the first '(' onward, so an instance name like "Name(Clone)" matches
+	/// tower_full_name "Name". Returns null when nothing matches.
+	/// </summary>
+	public tower_struct get_tower_info(string name)
+	{
+		int num = name.IndexOf('(');
+		if (num >= 0)
+		{
+			name = name.Remove(num);
+		}
+		tower_struct[] array = this.towers;
+		for (int i = 0; i < array.Length; i++)
+		{
+			tower_struct tower_struct = array[i];
+			if (tower_struct.tower_full_name == name)
+			{
+				return tower_struct;
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// Unlike the string overload, throws when the id is unknown instead of returning null.
+	/// </summary>
+	public access_struct get_access(int access_id)
+	{
+		access_struct access_info = null;
+		access_struct[] array = this.accesses;
+		for (int i = 0; i < array.Length; i++)
+		{
+			access_struct access_struct = array[i];
+			if (access_struct.id == access_id)
+			{
+				access_info = access_struct;
+				break;
+			}
+		}
+		if (access_info == null)
+		{
+			throw new ArgumentOutOfRangeException("No access with " + access_id + " id were founded");
+		}
+		return access_info;
+	}
+
+	/// <summary>
+	/// Matches on tower name followed by grade, e.g. "Cannon" with grade 2 matches "Cannon2".
+	/// Without a break the last match wins; null if none.
+	/// </summary>
+	public access_struct get_access(string tower_name)
+	{
+		int num = tower_name.IndexOf('(');
+		if (num >= 0)
+		{
+			tower_name = tower_name.Remove(num);
+		}
+		access_struct result = null;
+		access_struct[] array = this.accesses;
+		for (int i = 0; i < array.Length; i++)
+		{
+			access_struct access_struct = array[i];
+			if (access_struct.tower_name_as_string.ToString() + access_struct.grade.ToString() == tower_name)
+			{
+				result = access_struct;
+			}
+		}
+		return result;
+	}
+
+	public string get_localized_tower_name(game.towers_name name)
+	{
+		return Localization.instance.Get("global.towers." + name);
+	}
+
+	public base_buff_struct get_buff(base_buff_struct.buff_types type)
+	{
+		return this.buffs.FirstOrDefault((base_buff_struct a) => a.type == type);
+	}
+
+	/// <summary>
+	/// Keeps only the letters of the name, so "Cannon2" and "Cannon2(Clone)" both look up the
+	/// "Cannon" key.
+	/// </summary>
+	public string get_localized_tower_name(string name)
+	{
+		name = string_ex.extract_letters(name);
+		return Localization.instance.Get("global.towers." + name);
+	}
+
+	/// <summary>
+	/// Throws outside debug builds; each call adds another 10000 of both currencies.
+	/// </summary>
+	public void activate_test_mode()
+	{
+		if (!Debug.isDebugBuild)
+		{
+			throw new ExecutionEngineException("Can't activate test mode not it debug build");
+		}
+		this._is_test_mode_activated = true;
+		this.stats.ResearchMoney += 10000;
+		this.stats.RealMoney += 10000;
+	}
+
+	public main.Screens screen
+	{
+		get
+		{
+			return this._screen;
+		}
+		// Progress is saved when leaving battle or upgrade for any screen other than battle.
+		set
+		{
+			if (value != main.Screens.battle && (this.screen == main.Screens.battle || this.screen == main.Screens.upgrade))
+			{
+				player_saved_data.save();
+			}
+			string text;
+			switch (value)
+			{
+			case main.Screens.menu:
+				text = "main_menu";
+				// Menu music restarts only when arriving from battle or map; from other screens
+				// the current track keeps playing.
+				if (this._screen == main.Screens.battle || this._screen == main.Screens.map)
+				{
+					this._main_theme_player.PlayMusic(this.main_menu_theme);
+				}
+				break;
+			case main.Screens.battle:
+				this._main_theme_player.clip = null;
+				this._main_theme_player.Pause();
+				text = "game";
+				break;
+			case main.Screens.bank:
+				text = "bank_screen";
+				break;
+			case main.Screens.upgrade:
+				text = "upgrade_screen";
+				break;
+			case main.Screens.map:
+				text = "map_screen";
+				this._main_theme_player.PlayMusic(this.map_screen_theme);
+				break;
+			case main.Screens.achieve:
+				text = "achieve_screen";
+				break;
+			case main.Screens.battle_result:
+				text = "battle_result_screen";
+				break;
+			default:
+				text = "null";
+				break;
+			}
+			// From the bootstrap scene "main" the level loads synchronously; from anywhere else it
+			// goes through the loading screen and an async load.
+			if (Application.loadedLevelName == "main")
+			{
+				Application.LoadLevel(text);
+				this.loader.Hide();
+			}
+			else
+			{
+				this.loader.Show("scene_loader.loading_title", new Action<string>(this._level_loader_wrapper), text);
+			}
+			// Resets any slowdown or pause left over from the previous screen.
+			Time.timeScale = 1f;
+			// Uses _screen, not the screen property, so no save check or scene load runs again.
+			this._prev_screen = this._screen;
+			this._screen = value;
+		}
+	}
+
+	protected void _level_loader_wrapper(string level_name)
+	{
+		base.StartCoroutine("_process_level_load", level_name);
+	}
+
+	protected IEnumerator _process_level_load(string level_name)
+	{
+		AsyncOperation loading_process = Application.LoadLevelAsync(level_name);
+		yield return loading_process;
+		// The loader stays visible after loading the bank screen; something else must hide it
+		// there.
+		if (level_name != "bank_screen")
+		{
+			this.loader.Hide();
+		}
+		yield break;
+	}
+
+	/// <summary>
+	/// Never reports battle_result as the previous screen; it is rewritten to map so going back
+	/// lands on the map.
+	/// </summary>
+	public main.Screens prev_screen
+	{
+		get
+		{
+			if (this._prev_screen == main.Screens.battle_result)
+			{
+				this._prev_screen = main.Screens.map;
+			}
+			return this._prev_screen;
+		}
+	}
+
+	/// <summary>
+	/// One slot longer than bank_products; the last slot holds buy_all_in_app_id.
+	/// </summary>
+	public string[] all_bank_items_ids
+	{
+		get
+		{
+			string[] array = new string[this.bank_products.Length + 1];
+			this.bank_products.Select((bank_product_struct a) => a.product_id).ToArray<string>().CopyTo(array, 0);
+			array[array.Length - 1] = this.buy_all_in_app_id;
+			return array;
+		}
+	}
+
+	public void play_level_theme(AudioClip clip)
+	{
+		this._main_theme_player.PlayMusic(clip);
+	}
+
+	#endregion
+
+	#region Steps
+
+	/// <summary>
+	/// Steps by delta through query positions and wraps at the ends: past the last gives the first,
+	/// before the first gives the last. Only 1 and -1 may wrap; any other delta that misses throws.
+	/// </summary>
+	public mission_struct get_mission(int current_query_position, int delta)
+	{
+		int next_query_position = current_query_position + delta;
+		mission_struct mission_struct = this.missions.FirstOrDefault((mission_struct a) => a.query_position == next_query_position);
+		if (mission_struct == null)
+		{
+			if (delta == 1)
+			{
+				mission_struct = this.missions.First<mission_struct>();
+			}
+			else
+			{
+				if (delta != -1)
+				{
+					throw new ArgumentException("Unknown delta");
+				}
+				mission_struct = this.missions.Last<mission_struct>();
+			}
+		}
+		return mission_struct;
+	}
+
+	public void erase_player_stats()
+	{
+		this._player_stats = new player_stats(this.start_real_money, this.start_accesses);
+	}
+
+	/// <summary>
+	/// Scans every mission; if ids repeat, the last match wins. Returns null when none match.
+	/// </summary>
+	public sub_mission_struct get_submission(int submission_id)
+	{
+		sub_mission_struct result = null;
+		mission_struct[] array = this.missions;
+		for (int i = 0; i < array.Length; i++)
+		{
+			mission_struct mission_struct = array[i];
+			sub_mission_struct sub_mission_struct = mission_struct.submissions.FirstOrDefault((sub_mission_struct a) => a.id == submission_id);
+			if (sub_mission_struct != null)
+			{
+				result = sub_mission_struct;
+			}
+		}
+		return result;
+	}
+
+	public int total_submission_count
+	{
+		get
+		{
+			int num = 0;
+			mission_struct[] array = this.missions;
+			for (int i = 0; i < array.Length; i++)
+			{
+				mission_struct mission_struct = array[i];
+				num += mission_struct.submissions.Length;
+			}
+			return num;
+		}
+	}
+
+	/// <summary>
+	/// Returns the mission owning the submission; the last match wins if ids repeat, null if none.
+	/// </summary>
+	public mission_struct get_mission(int submission_id)
+	{
+		mission_struct result = null;
+		for (int i = 0; i < this.missions.Length; i++)
+		{
+			mission_struct mission_struct = this.missions[i];
+			for (int j = 0; j < mission_struct.submissions.Length; j++)
+			{
+				sub_mission_struct sub_mission_struct = mission_struct.submissions[j];
+				if (sub_mission_struct.id == submission_id)
+				{
+					result = mission_struct;
+				}
+			}
+		}
+		return result;
+	}
+
+	public static void load_level(int level_id)
+	{
+		instance.stats.CurrentSubmissionId = level_id;
+		instance.screen = main.Screens.battle;
+	}
+
+	public static void load_level(sub_mission_struct misson)
+	{
+		load_level(misson.id);
+	}
+
+	#endregion
+
+	#region MonoBehaviour
+
+	private void OnApplicationQuit()
+	{
+		game_saved_data.save();
+		player_saved_data.save();
+	}
+
+	/// <summary>
+	/// Saves only when the app goes to the background; resuming does nothing here.
+	/// </summary>
+	private void OnApplicationPause(bool pauseState)
+	{
+		if (pauseState)
+		{
+			game_saved_data.save();
+			player_saved_data.save();
+		}
+	}
+
+	private void Start()
+	{
+		this.timer = new Timer();
+		tk2dSystem.CurrentPlatform = ((!this.Platform2X) ? "1x" : "2x");
+		UnityEngine.Object.DontDestroyOnLoad(base.gameObject);
+		Screen.sleepTimeout = -1;
+		// The menu screen is set before saved progress loads, so stats is still null at this
+		// point.
+		this.screen = main.Screens.menu;
+		// In debug builds, stops at startup if two accesses share an id.
+		if (Debug.isDebugBuild)
+		{
+			List<int> list = new List<int>();
+			access_struct[] array = this.accesses;
+			for (int i = 0; i < array.Length; i++)
+			{
+				access_struct access_struct = array[i];
+				if (list.IndexOf(access_struct.id) >= 0)
+				{
+					throw new ArgumentException("Access with id " + access_struct.id + " have duplicates");
+				}
+				list.Add(access_struct.id);
+			}
+		}
+		// Existing save data replaces the defaults; otherwise a fresh player starts with the
+		// starting money and start accesses.
+		if (player_saved_data.is_save_data_exists)
+		{
+			player_saved_data.load();
+			return;
+		}
+		this._player_stats = new player_stats(this.__start_real_money, this.start_accesses);
+	}
+
+	private void Update()
+	{
+		if (Input.GetKeyDown(KeyCode.Escape))
+		{
+			ui.show_confirm(new confirm_window.on_confirm_window_close_delegate(this.OnEscapeConfirm), "confirm_escape.message", "confirm_escape.title", "confirm_escape.accept", "confirm_escape.decline", false);
+		}
+		if (this.timer != null)
+		{
+			this.timer.Update();
+		}
+	}
+
+	private void OnEscapeConfirm(confirm_window.confim_results result)
+	{
+		if (result == confirm_window.confim_results.accept)
+		{
+			ui.show_loading(false);
+			Debug.Log("OnEscapeConfirm accept");
+			base.StartCoroutine(Quit());
+		}
+	}
+
+	/// <summary>
+	/// Slows time and waits 0.02 scaled seconds, so at 0.01 time scale about 2 real seconds pass
+	/// before quitting, giving the loading overlay time to show.
+	/// </summary>
+	private IEnumerator Quit()
+	{
+		Debug.Log("Quit before");
+		Time.timeScale = 0.01f;
+		yield return new WaitForSeconds(0.02f);
+		Debug.Log("Quit after");
+		Application.Quit();
+		yield break;
+	}
+
+	/// <summary>
+	/// The tutorial lasts until submission 1 is completed.
+	/// </summary>
+	public static bool is_in_tutorial
+	{
+		get
+		{
+			return !instance.stats.IsCompletedSubmission(1);
+		}
+	}
+
+	public static Timer get_timer()
+	{
+		return instance.timer;
+	}
+
+	#endregion
+
+	#region Sub classes
+
+	public enum Screens
+	{
+		menu,
+		battle,
+		bank,
+		upgrade,
+		map,
+		achieve,
+		battle_result
+	}
+
+	public player_stats stats
+	{
+		get
+		{
+			return this._player_stats;
+		}
+	}
+	#endregion
+}
+
+/// <summary>
+/// Wraps Facebook login and Graph calls. Only one pair of login callbacks is kept, so a new LogIn
+/// replaces a pending one.
+/// </summary>
+public class FacebookPlatform 
+{
+
+	System.Action<Newtonsoft.Json.Linq.JToken> onSuccess;
+	System.Action onFail;
+
+	public FacebookPlatform() 
+	{
+
+	}
+
+	void Start()
+	{
+		
+	}
+
+	public void LogIn(System.Action<Newtonsoft.Json.Linq.JToken> success, System.Action fail = null)
+	{
+		onSuccess = success;
+		onFail = fail;
+
+		// with callbacks
+		this.SocialFBLogin(this.OnSignInSuccess, this.OnSignInFail);
+	}
+
+	/// <summary>
+	/// If the SDK is not initialised yet, initialises it first and then calls itself again from the
+	/// init callback to do the login.
+	/// </summary>
+	private void SocialFBLogin(System.Action successCallback = null, System.Action failCallback = null)
+	{
+		Facebook.FacebookDelegate callbackFB = delegate(FBResult res) 
+		{
+			if (FB.IsLoggedIn) 
+			{
+				Debug.Log("Facebook login succeeded");
+
+				if (successCallback != null) 
+				{
+					successCallback();
+				}
+			} 
+			else 
+			{
+				if (failCallback != null) 
+				{
+					failCallback();
+				}
+			}
+		};
+
+		Facebook.InitDelegate initSDKCallback = delegate 
+		{
+			main.isFBInit = true;
+
+			// re-call login method with all parameters
+			this.SocialFBLogin(successCallback, failCallback);
+		};
+
+		if (main.isFBInit) 
+		{
+			// An existing session is logged out first so the new login asks for the full
+			// FBPermissions list.
+			if (FB.IsLoggedIn)
+			{
+				// logout before log in with required params
+				FB.Logout();
+			}
+			FB.Login(main.FBPermissions, callbackFB);
+		} 
+		else 
+		{
+			FB.Init(initSDKCallback);
+		}
+	}
+
+	private void OnSignInSuccess()
+	{
+		this.TryGetMe();	
+	}
+
+	private void TryGetMe() 
+	{
+		if (!FB.IsLoggedIn) 
+		{
+			// The Graph request is sent whatever the login result; it is not checked first.
+			FB.Login(main.FBPermissions, delegate(FBResult res)
+			{
+				FB.API("/me?fields=id,first_name,last_name,picture.height(50).width(50),gender", Facebook.HttpMethod.GET, FacebookGetMeCallback);
+			});
+		}
+		else
+		{
+			FB.API("/me?fields=id,first_name,last_name,picture.height(50).width(50),gender", Facebook.HttpMethod.GET, FacebookGetMeCallback);
+		}    
+	}
+
+	private void TryGetFriends() 
+	{
+		if (!FB.IsLoggedIn) 
+		{
+			FB.Login(main.FBPermissions, delegate(FBResult res)
+			{
+				FB.API("/me/invitable_friends?fields=id,name", Facebook.HttpMethod.GET, FacebookGetAppFriendsCallback);
+			});    
+		}
+		else 
+		{
+			FB.API("/me/invitable_friends?fields=id,name", Facebook.HttpMethod.GET, FacebookGetAppFriendsCallback);
+		}
+	}
+
+	private void OnSignInFail() 
+	{
+		
+	}
+
+	/// <summary>
+	/// A failed request still calls onSuccess, with null, so callers must treat null as failure.
+	/// </summary>
+	private void FacebookGetMeCallback(FBResult result)
+	{
+		if (result.Error != null)
+		{
+			if (onSuccess != null) 
+				onSuccess(null);
+		}
+		else 
+		{
+			if (onSuccess != null) 
+				onSuccess(Newtonsoft.Json.Linq.JToken.Parse(result.Text));
+		}
+	}
+
+	/// <summary>
+	/// Sends an app request to one friend picked at random from the invitable list; does nothing
+	/// when the call fails or the list is empty.
+	/// </summary>
+	private void FacebookGetAppFriendsCallback(FBResult result) 
+	{
+		if (result == null || result.Error != null || result.Text == string.Empty)
+		{
+			return;
+		}
+		else 
+		{
+			Newtonsoft.Json.Linq.JToken json = Newtonsoft.Json.Linq.JToken.Parse(result.Text);
+
+			List<string> V1 = new List<string>();
+			List<string> V2 = new List<string>();
+			foreach(Newtonsoft.Json.Linq.JToken tkn in json["data"]) 
+			{
+				V1.Add(tkn["id"].ToString());
+				V2.Add(tkn["name"].ToString());
+			}
+
+			if (V1.Count != 0) 
+			{
+				int i = UnityEngine.Random.Range(0, V1.Count);
+				string[] AS = {V1[i]};
+				Debug.Log(V2[i] + "   " + V1[i]);
+				FB.AppRequest(Localization.Localize("bank_screen.invite_friends"), AS, null, null, null, string.Empty, string.Empty, null);
+				
+			}
+			else 
+			{
+				Debug.Log("<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<<< _on_facebook_get_friends_success friends.Count == 0");
+				return;
+			} 
+		}
+	}
+
+	/// <summary>
+	/// Posts data under the nameObj key to the given Graph path, marked as explicitly shared and
+	/// visible to everyone.
+	/// </summary>
+	public void WallPost(string nameObj, string query, string data) 
+	{
+		Debug.Log("DATA: " + data);
+		Dictionary<string, string> dictionary = new Dictionary<string, string>();
+		dictionary["fb:explicitly_shared"] = "true";
+		dictionary[nameObj] = data;
+
+		Newtonsoft.Json.Linq.JObject json = new Newtonsoft.Json.Linq.JObject();
+		json.Add("value", "EVERYONE");
+		dictionary["privacy"] = json.ToString();
+
+		Debug.Log(nameObj + " " + query);
+
+		FB.API(query, Facebook.HttpMethod.POST, null, dictionary);
+	}
+}
