@@ -41,7 +41,7 @@ public class bank_window : MonoBehaviour
     main.ui.hide_loading();
 
     switch (result) {
-    case bank_manager.product_retrieve_results.SUCCESS:
+    case bank_manager.product_retrieve_results.success:
       this._is_loaded = true;
       main.ui.show_overlay();
       this._load_bank(products);
@@ -122,7 +122,7 @@ public class bank_window : MonoBehaviour
     main.ui.hide_loading();
 
     switch (purchase_result) {
-    case bank_manager.product_purchase_results.SUCCESS:
+    case bank_manager.product_purchase_results.success:
       this._on_purchase_succseful(product_identifier);
       break;
 

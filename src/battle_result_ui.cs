@@ -398,13 +398,13 @@ public class battle_result_ui: base_ui
 	protected void _on_energy_saved_tweener_finished(UITweener tweener)
 	{
 		money_saved_value_tf.GetComponent<label_value_tweener>().to = _last_battle_result.money_saved;
-		money_saved_value_tf.GetComponent<label_value_tweener>().play(forward: true);
+		money_saved_value_tf.GetComponent<label_value_tweener>().play();
 	}
 	
 	protected void _on_hp_saved_tweener_finished(UITweener tweener)
 	{
 		hp_save_value_tf.GetComponent<label_value_tweener>().to = _last_battle_result.hp_left;
-		hp_save_value_tf.GetComponent<label_value_tweener>().play(forward: true);
+		hp_save_value_tf.GetComponent<label_value_tweener>().play();
 		
 		_civilians_saved_back_tweener.Play(true); 
 	}

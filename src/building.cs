@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using UnityEngine;
+using PFExtensions;
 
 /// <summary>
 /// Class that implement any building in game.

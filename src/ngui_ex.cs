@@ -14,7 +14,7 @@ public static class ngui_ex
         });
     }
 
-    public static void change_alpha_recursive(GameObject go, float value)
+    public static void change_alpha_recursive(this GameObject go, float value)
     {
 		// Alpha is clamped to 0..1 first.
 		value = PFExtensions.PFExtension.ToLimited(value, 0.0f, 1.0f);

@@ -1,0 +1,108 @@
+// Stand-in for Unity 4's UnityEngine.Vector2 (engine value type).
+using System;
+
+namespace UnityEngine
+{
+	public struct Vector2
+	{
+		public float x;
+		public float y;
+
+		public Vector2(float x, float y)
+		{
+			this.x = x;
+			this.y = y;
+		}
+
+		public static Vector2 zero { get { return new Vector2(0f, 0f); } }
+
+		public float sqrMagnitude { get { return x * x + y * y; } }
+
+		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
+
+		public static float Distance(Vector2 a, Vector2 b)
+		{
+			return (a - b).magnitude;
+		}
+
+		/// t is clamped to 0..1, as in Unity 4.
+		public static Vector2 Lerp(Vector2 from, Vector2 to, float t)
+		{
+			t = Mathf.Clamp01(t);
+			return new Vector2(from.x + (to.x - from.x) * t, from.y + (to.y - from.y) * t);
+		}
+
+		public static Vector2 MoveTowards(Vector2 current, Vector2 target, float maxDistanceDelta)
+		{
+			Vector2 delta = target - current;
+			float distance = delta.magnitude;
+			if (distance <= maxDistanceDelta || distance == 0f)
+				return target;
+			return current + delta / distance * maxDistanceDelta;
+		}
+
+		public static Vector2 Scale(Vector2 a, Vector2 b)
+		{
+			return new Vector2(a.x * b.x, a.y * b.y);
+		}
+
+		public static Vector2 operator +(Vector2 a, Vector2 b)
+		{
+			return new Vector2(a.x + b.x, a.y + b.y);
+		}
+
+		public static Vector2 operator -(Vector2 a, Vector2 b)
+		{
+			return new Vector2(a.x - b.x, a.y - b.y);
+		}
+
+		public static Vector2 operator *(Vector2 a, float d)
+		{
+			return new Vector2(a.x * d, a.y * d);
+		}
+
+		public static Vector2 operator /(Vector2 a, float d)
+		{
+			return new Vector2(a.x / d, a.y / d);
+		}
+
+		/// Approximate, as in Unity: the squared distance is below 1e-5 squared.
+		public static bool operator ==(Vector2 a, Vector2 b)
+		{
+			return (a - b).sqrMagnitude < 9.99999944E-11f;
+		}
+
+		public static bool operator !=(Vector2 a, Vector2 b)
+		{
+			return !(a == b);
+		}
+
+		public static implicit operator Vector2(Vector3 v)
+		{
+			return new Vector2(v.x, v.y);
+		}
+
+		public static implicit operator Vector3(Vector2 v)
+		{
+			return new Vector3(v.x, v.y, 0f);
+		}
+
+		public override bool Equals(object other)
+		{
+			if (!(other is Vector2))
+				return false;
+			Vector2 v = (Vector2)other;
+			return x.Equals(v.x) && y.Equals(v.y);
+		}
+
+		public override int GetHashCode()
+		{
+			return x.GetHashCode() ^ (y.GetHashCode() << 2);
+		}
+
+		public override string ToString()
+		{
+			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y);
+		}
+	}
+}
