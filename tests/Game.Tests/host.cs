@@ -2,6 +2,7 @@
 // and the scenes and prefabs the game loads, built in code (scenes/*.cs) with placeholder art.
 using System;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -69,7 +70,45 @@ public static partial class host
 		UIEventListener.Get(button).onClick(button);
 	}
 
+	/// <summary>
+	/// Each static `scene_NAME()` of this class (scenes/*.cs) builds scene NAME when the game loads it; each
+	/// `register_NAME()` registers prefabs and assets at reset.
+	/// </summary>
 	static void register_scenes()
 	{
+		foreach (MethodInfo method in typeof(host).GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+		{
+			MethodInfo builder = method;
+			if (builder.Name.StartsWith("scene_"))
+			{
+				EngineHost.RegisterScene(builder.Name.Substring("scene_".Length), () => builder.Invoke(null, null));
+			}
+			else if (builder.Name.StartsWith("register_") && builder != typeof(host).GetMethod("register_scenes", BindingFlags.Static | BindingFlags.NonPublic))
+			{
+				builder.Invoke(null, null);
+			}
+		}
+	}
+
+	/// <summary>
+	/// A named child object, with the given components added.
+	/// </summary>
+	public static GameObject child(GameObject parent, string name, params Type[] components)
+	{
+		GameObject obj = new GameObject(name);
+		if (parent != null)
+		{
+			obj.transform.parent = parent.transform;
+		}
+		foreach (Type type in components)
+		{
+			obj.AddComponent(type);
+		}
+		return obj;
+	}
+
+	public static T child<T>(GameObject parent, string name) where T : Component
+	{
+		return child(parent, name, typeof(T)).GetComponent<T>();
 	}
 }
