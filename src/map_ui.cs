@@ -367,9 +367,7 @@ public class map_ui : base_ui {
 
 		var collider = submission_container.GetComponent<BoxCollider>();
 		collider.size = new Vector3(submission_container.cellWidth, submission_container.cellHeight * count, 1);
-		// The size uses the submission count, but the centre uses the container's child count,
-		// which counts all 8 pooled buttons.
-		collider.center = new Vector3(0, -(submission_container.transform.childCount * submission_container.cellHeight) / 2f + submission_container.cellHeight / 2f, 0);
+		collider.center = new Vector3(0, -(count * submission_container.cellHeight) / 2f + submission_container.cellHeight / 2f, 0);
 
 		missions_header.text = _current_selected_mission.title.Length == 0 ? "Mission id: " + _current_selected_mission.id : _current_selected_mission.title;
 		mission_pb.value = main.instance.stats.GetMissionScore(_current_selected_mission.id);
@@ -397,10 +395,11 @@ public class map_ui : base_ui {
 			NGUITools.SetActive(submission_btn, true);
 			_btns_to_missions_id[submission_btn] = item.id;
 
+			UIWidget background = submission_btn.transform.Find("Background").GetComponent<UIWidget>();
 			if (item.is_additional) {
-				// The colour is only set here, never reset, so a reused pool button keeps the
-				// additional colour after it switches to a normal submission.
-				submission_btn.transform.Find("Background").GetComponent<UIWidget>().color = additional_mission_back_color;
+				background.color = additional_mission_back_color;
+			} else {
+				background.color = new Color(1, 1, 1, background.alpha);
 			}
 		}
 
