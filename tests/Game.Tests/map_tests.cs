@@ -142,7 +142,7 @@ public class map_tests
 		tap(ui, shown_buttons(ui)[2]);
 		Assert.Equal(new[] { 3, 2, 1 }, game_main.stats.SubmissionsProgress.Select(p => p.submission_id));
 		Assert.Equal(new[] { 5, 5, 5, 0 }, of_buttons(ui, b => b.GetComponentsInChildren<stars_pb_item>().Count(s => s.is_filled)));
-		Assert.Equal(1f, last_back.alpha);
+		Assert.Equal(1f, shown_buttons(ui)[3].transform.Find("Label").GetComponent<UILabel>().alpha);
 
 		host.click(ui.research_btn.transform.parent.gameObject);
 		host.until_loaded("upgrade_screen");
