@@ -267,8 +267,7 @@ public class player_stats
         if (is_unlock_result == AccessUnlockResults.success)
         {
             access_opened.Add(access_id);
-            // The price is subtracted directly, so on_research_money_changed is not raised.
-            research_money -= main.instance.get_access(access_id).price;
+            ResearchMoney -= main.instance.get_access(access_id).price;
             if (on_access_unlocked != null) {
                 on_access_unlocked(access_id);
             }

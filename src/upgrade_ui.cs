@@ -525,6 +525,7 @@ public class upgrade_ui : base_ui {
 				break;
 
 			case player_stats.AccessUnlockResults.main_build_is_low_level:
+			case player_stats.AccessUnlockResults.tower_is_not_above_grade:
 			case player_stats.AccessUnlockResults.prev_grade_not_earned:
 				show_notification (btn.transform, "conditions_not_met_popup");
 				break;
