@@ -537,10 +537,9 @@ public class level : MonoBehaviour
                 player_achievment_progress.report_progress(100f,
                     main.instance.achievments.First<achievement_struct>(
                         (a => a.type == achievement_struct.achievement_types.pass_bonus_submission && float.Parse(a.value) == this._current_sub_mis.id)));
-            // Starts at 0 and only goes lower, so it is the lowest tower grade capped at 0; an
-            // upgrade_all_towers_to_grade achievement is met only if its value is at or below
-            // that.
-            float minimum = 0f;
+            // The lowest grade of the towers standing; an upgrade_all_towers_to_grade achievement
+            // is met only if its value is at or below that, and with no tower standing never.
+            float minimum = buildings.Count > 0 ? float.MaxValue : float.MinValue;
             foreach (var tower in buildings.Values)
             {
                 building building = tower.GetComponent<building>();

@@ -184,9 +184,8 @@ public class player_achievment_progress
             }
             else
             {
-                // Compares stored percent progress with the raw target from value, not with 100.
-                var required = float.Parse(achieve.value);
-                if (saved_achieve.progress < required) {
+                // Only an unfinished streak is reset; a completed one stays earned.
+                if (saved_achieve.progress < 100) {
                     report_progress(0, achieve);
                 }                
             }
