@@ -66,16 +66,13 @@ public class achievement_tests
 		host.until_loaded("main_menu");
 		Assert.Empty(EngineHost.exceptions);
 	}
-}
 
-public class achievement_rules_tests
-{
 	[Fact]
 	public void a_damaged_wave_resets_an_unfinished_clean_streak_and_leaves_a_finished_one()
 	{
 		main game_main = host.start();
 		player_achievment_progress progress = game_main.stats.AchievmentProgress;
-		achievement_struct clean = game_main.achievments.First(a => a.type == types.pass_waves_without_damage);
+		achievement_struct clean = of(types.pass_waves_without_damage);
 		for (int i = 0; i < 19; i++)
 		{
 			if (i == 9)
