@@ -130,6 +130,7 @@ public class upgrade_tests
 		upgrade_ui ui = open(0);
 		player_stats stats = main.instance.stats;
 		int crystals = stats.RealMoney;
+		Assert.True(ui.buy_all_btn.activeSelf);
 		host.click(ui.buy_all_btn);
 		host.frames(10);
 		Assert.Equal(new[] { 1, 11, 12 }, stats.AccessOpened);

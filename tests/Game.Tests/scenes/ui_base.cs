@@ -8,6 +8,7 @@ public static partial class host
 	public const int WINDOWS_LAYER = 9;
 
 	static UIAtlas _atlas;
+	static UIFont _font;
 	static GameObject _overlay, _confirm_window, _settings_window, _loading, _popup_panel, _notification;
 
 	static void register_ui()
@@ -19,6 +20,7 @@ public static partial class host
 			_atlas = child<UIAtlas>(null, "atlas");
 			_atlas.spriteList.Add(new UIAtlas.Sprite { name = "white", inner = new Rect(0, 0, 32, 32) });
 			_atlas.spriteList.Add(new UIAtlas.Sprite { name = "loading_01", inner = new Rect(0, 0, 64, 64) });
+			_font = child<UIFont>(_atlas.gameObject, "font");
 
 			_overlay = child(null, "overlay", typeof(UITexture), typeof(BoxCollider));
 
@@ -98,7 +100,9 @@ public static partial class host
 
 	public static UILabel label(GameObject parent, string name)
 	{
-		return child<UILabel>(parent, name);
+		UILabel label = child<UILabel>(parent, name);
+		label.font = _font;
+		return label;
 	}
 
 	/// <summary>

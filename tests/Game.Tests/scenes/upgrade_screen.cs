@@ -51,12 +51,11 @@ public static partial class host
 	}
 
 	/// <summary>
-	/// A localized caption: a label with a font, keyed upgrade_screen.NAME.
+	/// A localized caption, keyed upgrade_screen.NAME.
 	/// </summary>
 	static UILabel caption(GameObject parent, string name)
 	{
 		UILabel caption = label(parent, name);
-		caption.font = caption.gameObject.AddComponent<UIFont>();
 		caption.gameObject.AddComponent<UILocalize>().key = "upgrade_screen." + name;
 		return caption;
 	}
