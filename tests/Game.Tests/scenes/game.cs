@@ -57,6 +57,9 @@ public static partial class host
 	/// <summary>
 	/// A placeholder animated sprite of the given size playing the given clips.
 	/// </summary>
+	/// <summary>
+	/// A placeholder animated sprite of the given size playing the given clips.
+	/// </summary>
 	public static tk2dAnimatedSprite anim(GameObject go, float size, params tk2dSpriteAnimationClip[] clips)
 	{
 		tk2dAnimatedSprite sprite = go.AddComponent<tk2dAnimatedSprite>();
@@ -72,42 +75,23 @@ public static partial class host
 		return sprite;
 	}
 
-	static UIAtlas _atlas;
-
 	/// <summary>
-	/// A UI sprite of the placeholder atlas, on a new child (or on parent itself when name is null).
+	/// A label at parent/tf/Label, where battle_ui's buttons keep theirs.
 	/// </summary>
-	public static T ui_sprite<T>(GameObject parent, string name) where T : UISprite
+	static UILabel _tf(GameObject parent)
 	{
-		if (_atlas == null)
-		{
-			_atlas = prefab("atlas", go => go.AddComponent<UIAtlas>().spriteList.Add(new UIAtlas.Sprite { name = "blank", inner = new Rect(0f, 0f, 32f, 32f) })).GetComponent<UIAtlas>();
-		}
-		T sprite = name == null ? parent.AddComponent<T>() : child<T>(parent, name);
-		sprite.atlas = _atlas;
-		sprite.spriteName = "blank";
-		return sprite;
+		return label(child(parent, "tf"), "Label");
 	}
 
-	static UIFont _font;
-
 	/// <summary>
-	/// A label (with the placeholder font) named name, or a label at parent/tf/Label when name is "tf".
+	/// A money or research drop popup: its label has a font, which the popup measures.
 	/// </summary>
-	public static UILabel label(GameObject parent, string name)
+	static GameObject _drop_popup(string name)
 	{
-		if (name == "tf")
-		{
-			parent = child(parent, "tf");
-			name = "Label";
-		}
-		if (_font == null)
-		{
-			_font = prefab("font", go => go.AddComponent<UIFont>()).GetComponent<UIFont>();
-		}
-		UILabel label = child<UILabel>(parent, name);
-		label.font = _font;
-		return label;
+		return prefab(name, go => {
+			go.AddComponent<TweenTransform>();
+			label(go, "Label").font = prefab("font", f => f.AddComponent<UIFont>()).GetComponent<UIFont>();
+		});
 	}
 
 	static void scene_game()
@@ -132,32 +116,27 @@ public static partial class host
 
 		g.main_camera = child(null, "main_camera", typeof(Camera), typeof(tk2dCamera), typeof(camera)).GetComponent<camera>();
 
-		GameObject root = child(null, "ui_root", typeof(UIRoot));
-		GameObject ui_obj = child(root, "battle_ui");
-		battle_ui ui = g.ui = ui_obj.AddComponent<battle_ui>();
-		g.gui_camera = child(ui_obj, "Camera", typeof(Camera), typeof(UICamera)).GetComponent<UICamera>();
-		GameObject panel = child(ui_obj, "Panel", typeof(UIPanel));
-		ui.overlay_tex = prefab("overlay", go => { go.AddComponent<UITexture>(); go.AddComponent<BoxCollider>(); });
-		ui.notification_prefab = prefab("notification", go => { go.AddComponent<TweenPosition>().enabled = false; label(go, "Label"); });
-		ui.loading_prefab = prefab("loading", go => { go.AddComponent<UISpriteAnimation>(); ui_sprite<UISprite>(go, null); });
+		battle_ui ui = g.ui = ui<battle_ui>();
+		g.gui_camera = ui.GetComponentInChildren<UICamera>();
+		GameObject panel = host.panel(ui);
 
 		ui.towers_panel = child(panel, "towers_panel", typeof(UIGrid));
 		ui.tower_panel_tweener = ui.towers_panel.AddComponent<TweenPosition>();
 		foreach (game.towers_name tower in new[] { game.towers_name.machinegun, game.towers_name.fire, game.towers_name.freeze, game.towers_name.lazer, game.towers_name.rocketlauncher, game.towers_name.bfg })
 		{
-			GameObject btn = ui_sprite<UISprite>(ui.towers_panel, tower.ToString()).gameObject;
-			ui_sprite<UISprite>(btn, "ico");
-			ui_sprite<UISprite>(btn, "tower_ico");
-			label(btn, "tf");
+			GameObject btn = button(ui.towers_panel, tower.ToString());
+			sprite(btn, "ico");
+			sprite(btn, "tower_ico");
+			_tf(btn);
 		}
 		ui.buffs_panel = child(panel, "buffs_panel", typeof(UIGrid));
 		ui.buffs_panel_tweener = ui.buffs_panel.AddComponent<TweenPosition>();
 		foreach (string buff in new[] { "airstrike", "repair", "slowdown", "speedup" })
 		{
-			GameObject btn = child(ui.buffs_panel, buff);
-			ui_sprite<UISprite>(btn, "Background");
-			ui_sprite<UIFilledSprite>(btn, "hider");
-			label(btn, "tf");
+			GameObject btn = child(ui.buffs_panel, buff, typeof(BoxCollider));
+			sprite(btn, "Background");
+			child<UIFilledSprite>(btn, "hider");
+			_tf(btn);
 		}
 		ui.tower_btn_disabled_color = new Color(0.5f, 0.5f, 0.5f, 1f);
 		ui.tower_ico_not_enough_money_color = new Color(1f, 0.5f, 0.5f, 1f);
@@ -166,13 +145,13 @@ public static partial class host
 		ui.tower_actions_btns = prefab("tower_actions_btns", go => {
 			foreach (string name in new[] { "sell_btn", "upgrade_btn", "low_level_btn", "max_btn", "not_enough_btn", "confirm_btn", "decline_btn" })
 			{
-				label(ui_sprite<UISprite>(go, name).gameObject, "tf");
+				_tf(button(go, name));
 			}
 		});
 		ui.tower_radius = prefab("tower_radius", go => sprite(go, new Vector2(100, 100)));
-		ui.drop_popup = prefab("drop_popup", go => { go.AddComponent<TweenTransform>(); label(go, "Label"); });
-		ui.drop_res_popup = prefab("drop_res_popup", go => { go.AddComponent<TweenTransform>(); label(go, "Label"); });
-		ui.flying_pointer_prefab = prefab("flying_pointer", go => { go.AddComponent<flying_pointer_controller>(); ui_sprite<UISprite>(go, "arrow"); });
+		ui.drop_popup = _drop_popup("drop_popup");
+		ui.drop_res_popup = _drop_popup("drop_res_popup");
+		ui.flying_pointer_prefab = prefab("flying_pointer", go => { go.AddComponent<flying_pointer_controller>(); sprite(go, "arrow"); });
 
 		ui.waves_tf = label(panel, "waves_tf").gameObject;
 		// battle_ui reads the key and fills the label itself; left enabled, UILocalize's Start would put the bare text back.
@@ -185,7 +164,7 @@ public static partial class host
 		ui.research_tf = label(panel, "research_tf").gameObject;
 		foreach (string name in new[] { "menu_btn", "pause_btn", "unpause_btn", "speedup_btn", "speedown_btn" })
 		{
-			typeof(battle_ui).GetField(name).SetValue(ui, ui_sprite<UISprite>(panel, name).gameObject);
+			typeof(battle_ui).GetField(name).SetValue(ui, button(panel, name));
 		}
 
 		ui.counter = child<counter_controller>(panel, "counter");
@@ -199,11 +178,11 @@ public static partial class host
 		wave_info_window window = ui.wave_info_window = child<wave_info_window>(panel, "wave_info_window");
 		window.window_title = label(window.gameObject, "title");
 		window.air_units_warning_title = label(window.gameObject, "air_units_warning");
-		window.close_btn = ui_sprite<UISprite>(window.gameObject, "close_btn").gameObject;
+		window.close_btn = button(window.gameObject, "close_btn");
 		window.previews_container = child<UIGrid>(window.gameObject, "previews");
-		window.filler1 = ui_sprite<UISlicedSprite>(window.gameObject, "filler1");
-		window.filler2 = ui_sprite<UISlicedSprite>(window.gameObject, "filler2");
-		window.border = ui_sprite<UISlicedSprite>(window.gameObject, "border");
+		window.filler1 = child<UISlicedSprite>(window.gameObject, "filler1");
+		window.filler2 = child<UISlicedSprite>(window.gameObject, "filler2");
+		window.border = child<UISlicedSprite>(window.gameObject, "border");
 		window.unit_preview_prefab = prefab("unit_preview", go => {
 			go.AddComponent<wave_info_window_item>().hidden_unit_prefab = prefab("hidden_unit", h => sprite(h, new Vector2(64, 64)));
 			label(go, "label");
@@ -292,8 +271,8 @@ public static partial class host
 	{
 		return prefab(name, go => {
 			UISlider slider = go.AddComponent<UISlider>();
-			ui_sprite<UISprite>(go, "Background").transform.localScale = new Vector3(40, 6, 1);
-			slider.foreground = ui_sprite<UISprite>(go, "Foreground").transform;
+			sprite(go, "Background").transform.localScale = new Vector3(40, 6, 1);
+			slider.foreground = sprite(go, "Foreground").transform;
 			slider.foreground.localScale = new Vector3(40, 6, 1);
 			go.AddComponent<TweenAlpha>();
 		});
