@@ -8,7 +8,8 @@ public class map_tests
 {
 	static map_ui open_map()
 	{
-		main.instance.screen = main.Screens.map;
+		host.frames(2);
+		host.click(((menu_ui)main.ui).map_btn);
 		host.until_loaded("map_screen");
 		return (map_ui)main.ui;
 	}

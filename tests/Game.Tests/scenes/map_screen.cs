@@ -23,19 +23,16 @@ public static partial class host
 			}
 		}
 
-		GameObject root = child(null, "UI Root", typeof(UIRoot));
-		child(root, "Camera", typeof(Camera), typeof(UICamera));
-		GameObject panel = child(root, "Panel", typeof(UIPanel));
-		map_ui ui = root.AddComponent<map_ui>();
-		base_ui_prefabs(ui);
+		map_ui ui = ui<map_ui>();
+		GameObject panel = host.panel(ui);
 		ui.main_camera = globe_camera.GetComponent<Camera>();
 		ui.earth_obj = earth;
 		ui.map_points_holder = points;
-		ui.back_btn = sprite(panel, "back_btn").gameObject;
-		ui.continue_btn = sprite(panel, "continue_btn").gameObject;
-		ui.research_btn = child<TweenAlpha>(sprite(panel, "research_btn").gameObject, "glow");
-		ui.mission_switcher_left = sprite(panel, "left_arrow").gameObject;
-		ui.mission_switcher_right = sprite(panel, "right_arrow").gameObject;
+		ui.back_btn = button(panel, "back_btn");
+		ui.continue_btn = button(panel, "continue_btn");
+		ui.research_btn = child<TweenAlpha>(button(panel, "research_btn"), "glow");
+		ui.mission_switcher_left = button(panel, "left_arrow");
+		ui.mission_switcher_right = button(panel, "right_arrow");
 		ui.additional_mission_back_color = new Color(1f, 0.85f, 0.09f, 1f);
 
 		GameObject header = child(panel, "header");
@@ -77,7 +74,7 @@ public static partial class host
 		localize.key = "map_screen.max_reward";
 		localize.enabled = false;
 		info.points_ico = sprite(content, "points_ico");
-		info.go_btn = sprite(content, "go_btn").gameObject;
+		info.go_btn = button(content, "go_btn");
 		info.achievments_container = child<UIGrid>(content, "achievements");
 		info.achievment_label_prefab = EngineHost.Prefab(() => child(null, "achievement", typeof(UILabel)));
 	}
