@@ -56,9 +56,14 @@ public static class GoogleIAB
 		GoogleIABManager._later(() => GoogleIABManager._queryInventorySucceeded(new List<GooglePurchase>(), infos));
 	}
 
-	/// <summary>Answers on the next frame: purchaseFailedEvent when unpaid, else purchaseSucceededEvent.</summary>
+	/// <summary>Answers on the next frame: purchaseFailedEvent when owned (not consumed) or unpaid, else purchaseSucceededEvent.</summary>
 	public static void purchaseProduct(string sku)
 	{
+		if (_owned.Contains(sku))
+		{
+			GoogleIABManager._later(() => GoogleIABManager._purchaseFailed("Unable to buy item (response: 7:Item Already Owned)", 7));
+			return;
+		}
 		if (!paid)
 		{
 			GoogleIABManager._later(() => GoogleIABManager._purchaseFailed("Purchase not paid (response: 6:Error)", 6));

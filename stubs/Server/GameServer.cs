@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using Prime31;
@@ -20,36 +21,26 @@ public static class GameServer
 
 	// InternetHelper pings with HttpWebRequest, not WWW: it reaches this listener as its proxy.
 	static TcpListener _ping;
-	static IWebProxy _oldProxy;
 
-	static GameServer()
+	// Set up when the stand-ins load, so a ping never reaches the network: it gets WWW's answer (offline without a handler).
+	[ModuleInitializer]
+	internal static void _startPings()
 	{
 		EngineHost.OnReset += _uninstall;
+		_ping = new TcpListener(IPAddress.Loopback, 0);
+		_ping.Start();
+		new Thread(() => _servePings(_ping)) { IsBackground = true }.Start();
+		WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)_ping.LocalEndpoint).Port + "/");
 	}
 
 	/// <summary>Answers the game's WWW requests and InternetHelper's ping.</summary>
 	public static void Install()
 	{
 		WWW.handler = _answer;
-		if (_ping == null)
-		{
-			_ping = new TcpListener(IPAddress.Loopback, 0);
-			_ping.Start();
-			TcpListener listener = _ping;
-			new Thread(() => _servePings(listener)) { IsBackground = true }.Start();
-			_oldProxy = WebRequest.DefaultWebProxy;
-			WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/");
-		}
 	}
 
 	static void _uninstall()
 	{
-		if (_ping != null)
-		{
-			WebRequest.DefaultWebProxy = _oldProxy;
-			_ping.Stop();
-			_ping = null;
-		}
 		billingAnswer = "ERROR";
 		received.Clear();
 		events.Clear();
@@ -103,9 +94,10 @@ public static class GameServer
 					{
 					}
 					string[] parts = request.Split(' ');
-					bool ping = parts.Length > 1 && Uri.TryCreate(parts[1], UriKind.Absolute, out Uri uri) && uri.AbsolutePath.EndsWith("/ping.php");
-					string body = ping ? "OK" : "Not Found";
-					string answer = (ping ? "HTTP/1.1 200 OK" : "HTTP/1.1 404 Not Found") + "\r\nContent-Type: text/plain\r\nContent-Length: "
+					var www = new WWW(parts.Length > 1 ? parts[1] : "");
+					bool ok = www.error == null;
+					string body = ok ? www.text : www.error;
+					string answer = (ok ? "HTTP/1.1 200 OK" : "HTTP/1.1 502 Bad Gateway") + "\r\nContent-Type: text/plain\r\nContent-Length: "
 						+ body.Length + "\r\nConnection: close\r\n\r\n" + body;
 					byte[] bytes = Encoding.ASCII.GetBytes(answer);
 					stream.Write(bytes, 0, bytes.Length);

@@ -63,11 +63,11 @@ public static partial class host
 	}
 
 	/// <summary>
-	/// A button press as NGUI delivers it.
+	/// A button press as NGUI delivers it (nothing happens on a button nobody listens to).
 	/// </summary>
 	public static void click(GameObject button)
 	{
-		UIEventListener.Get(button).onClick(button);
+		UIEventListener.Get(button).onClick?.Invoke(button);
 	}
 
 	/// <summary>
