@@ -1,4 +1,4 @@
-// Stand-in for the game's server (event.php, billing.php and the ping page), answering in-process by path.
+// Stand-in for the game's server (event.php, device.php, billing.php and the ping page), answering in-process by path.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,6 +17,8 @@ public static class GameServer
 	public static List<Dictionary<string, string>> received = new List<Dictionary<string, string>>();
 	/// <summary>Stand-in only: the events event.php received, decoded (Dictionary&lt;string, object&gt; each).</summary>
 	public static List<object> events = new List<object>();
+	/// <summary>Stand-in only: the path of every request the game's WWW made, in order.</summary>
+	public static List<string> paths = new List<string>();
 
 	// InternetHelper pings with HttpWebRequest, not WWW: it reaches this listener as its proxy.
 	static TcpListener _ping;
@@ -53,11 +55,13 @@ public static class GameServer
 		billingAnswer = "ERROR";
 		received.Clear();
 		events.Clear();
+		paths.Clear();
 	}
 
 	static string _answer(string url, WWWForm form)
 	{
 		string path = new Uri(url).AbsolutePath;
+		paths.Add(path);
 		if (path.EndsWith("/event.php"))
 		{
 			var fields = form != null ? new Dictionary<string, string>(form.fields) : new Dictionary<string, string>();
@@ -72,7 +76,7 @@ public static class GameServer
 		{
 			return billingAnswer;
 		}
-		if (path.EndsWith("/ping.php"))
+		if (path.EndsWith("/ping.php") || path.EndsWith("/device.php"))
 		{
 			return "OK";
 		}
