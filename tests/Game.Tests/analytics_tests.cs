@@ -35,8 +35,9 @@ public class analytics_tests
 		GameServer.Install();
 		bootstrap.start(host.save_folder);
 		long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
-		int level_id = main.instance.stats.CurrentSubmissionId;
-		main.pfsapi.EventStart(3, level_id, 0, 0, 0, 0); // the battle's load_level
+		host.complete_tutorial();
+		level battle = host.start_battle(2).get_level();
+		battle.on_unit_passed(battle.hp);
 		main.pfsapi.EventStart(2, 2, 5, 0, 0, 0); // the bank window's purchase
 		Debug.LogError("boom");
 		Debug.LogWarning("hmm");
@@ -46,19 +47,19 @@ public class analytics_tests
 		Dictionary<string, string> form = GameServer.received.Single();
 		Assert.Equal("English", form["language"]);
 		Assert.Contains("\"currency2\":\"20\"", form["info"]);
-		Assert.Equal(new long[] { 1, 3, 2, 1000, 1002 }, GameServer.events.Select(e => (long)field(e, "eventID")));
+		Assert.Equal(new long[] { 1, 3, 30, 2, 1000, 1002 }, GameServer.events.Select(e => (long)field(e, "eventID")));
 		Assert.All(GameServer.events, e => Assert.Equal(2L, field(e, "sessionID")));
 		Assert.All(GameServer.events, e => Assert.InRange((double)field(e, "startTime"), now - 5, now + 5));
 		Assert.InRange((double)field(GameServer.events[0], "finishTime"), now - 5, now + 5);
-		Assert.Equal(new object[] { (long)level_id, 2L, 5L }, new[] { field(GameServer.events[1], "p1"), field(GameServer.events[2], "p1"), field(GameServer.events[2], "p2") });
-		Assert.Equal("***ERROR*** boom", field(GameServer.events[3], "error"));
-		Assert.Equal("*warning* hmm", field(GameServer.events[4], "error"));
+		Assert.Equal(new[] { "0 0", "2 0", "2 0", "2 5", "0 0", "0 0" }, GameServer.events.Select(e => field(e, "p1") + " " + field(e, "p2")));
+		Assert.Equal("***ERROR*** boom", field(GameServer.events[4], "error"));
+		Assert.Equal("*warning* hmm", field(GameServer.events[5], "error"));
 		Assert.Empty(filed_events());
 
 		pause(false);
 		pause(true);
 		Assert.Equal(3L, field(GameServer.events.Last(), "sessionID"));
-		Assert.Equal(6, GameServer.events.Count);
+		Assert.Equal(7, GameServer.events.Count);
 		Assert.Empty(EngineHost.exceptions);
 	}
 
