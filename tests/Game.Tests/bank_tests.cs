@@ -11,7 +11,8 @@ public class bank_tests
 
 	static bank_ui open_bank()
 	{
-		main.instance.screen = main.Screens.bank;
+		host.frames(1);
+		host.click(((menu_ui)main.ui).bank_btn);
 		host.until_loaded("bank_screen");
 		return (bank_ui)main.ui;
 	}
