@@ -921,9 +921,12 @@ public class game : UnityEngine.MonoBehaviour {
 		// If the stream ends before the cloud count, it is read as zero clouds.
 		int count = reader.PeekChar()==-1 ? 0 : reader.ReadInt32();		
 		for(int i =0; i < count; i++){
-			GameObject airstrike_prefab = get_buff_anim(base_buff_struct.buff_types.cloud.ToString());
-			airstrike_prefab.SetActive(true);
-			airstrike_prefab.GetComponent<damage_cloud_item>().read_save_data(reader);
+			GameObject cloud = (GameObject)Instantiate(get_buff_anim(base_buff_struct.buff_types.cloud.ToString()));
+			cloud.SetActive(true);
+			cloud.GetComponent<damage_cloud_item>().read_save_data(reader);
+			// The buff animation was hidden by _init_skills; a cloud shows while its animation plays.
+			cloud.renderer.enabled = cloud.GetComponent<tk2dAnimatedSprite>().Playing;
+			_clouds.Add(cloud);
 		}		
 	}
 	

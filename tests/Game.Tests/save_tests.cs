@@ -1,0 +1,127 @@
+// Job 13: the battle save (left to the menu from the settings, resumed from Continue) and the player save
+// (written on pause, read at the next start); the version rule.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class save_tests
+{
+	/// <summary>
+	/// What a save part writes, as text: equal records mean equal state.
+	/// </summary>
+	static string record(Action<PFBinaryWriter> write)
+	{
+		MemoryStream stream = new MemoryStream();
+		PFBinaryWriter writer = new PFBinaryWriter(stream);
+		write(writer);
+		writer.Flush();
+		return Convert.ToBase64String(stream.ToArray());
+	}
+
+	/// <summary>
+	/// The battle as the player sees it: level (hp, energy, wave cursors), skill cooldowns, units (kind, place,
+	/// hp, speed, effects and their abilities' state) and clouds.
+	/// </summary>
+	static List<string> battle()
+	{
+		game g = game.instance;
+		units all = g.get_units();
+		List<string> state = new List<string> { record(g.get_level().write_save_data), record(g.ui.write_save_data),
+			$"wave {all.current_wave} units {all.current_unit_count} killed {all.killed_unit_count} slowdown {all.time_since_slowdown_start}" };
+		foreach (unit u in all.GetComponentsInChildren<unit>())
+		{
+			state.Add($"{u.prefab} {u.cur_path.name} {u.current_path_point} {(Vector2)u.transform.position} {u.life} {u.speed} frozen {u.is_freezed_by_skill} cloud {u.cloud_id}"
+				+ $" effects {u.GetComponentsInChildren<tk2dSprite>().Count(s => s.renderer.enabled)} {u.sprite.CurrentClip.name}"
+				+ string.Concat(u.GetComponents(typeof(i_unit_component)).Select(c => " " + record(((i_unit_component)c).write_save_data))));
+		}
+		state.AddRange(g.get_clouds().Select(c => c.renderer.enabled + record(c.GetComponent<damage_cloud_item>().write_save_data)));
+		return state;
+	}
+
+	/// <summary>
+	/// Takes the battle's state when its scene has loaded, before its first frame runs.
+	/// </summary>
+	class resumed_probe : MonoBehaviour
+	{
+		public List<string> state;
+
+		void OnLevelWasLoaded(int level)
+		{
+			state = state ?? battle();
+		}
+	}
+
+	static void spawn(unit.unit_prefab kind, int path)
+	{
+		units all = game.instance.get_units();
+		all.current_unit_count++;
+		unit.create(all.gameObject, game.instance.get_level().paths[path], kind);
+	}
+
+	/// <summary>
+	/// Battle 2 under way: wave 1's first units on both paths slowed with the skill's button (frozen, the skill
+	/// cooling down), then a unit of each ability added on both paths and the two corpses killed (two clouds).
+	/// </summary>
+	static game battle_under_way()
+	{
+		host.start();
+		host.complete_tutorial();
+		game g = host.start_battle(2);
+		host.close_wave_info();
+		host.frames(35);
+		host.click(g.ui.buffs_panel.transform.Find("slowdown").gameObject);
+		foreach (unit.unit_prefab kind in new[] { unit.unit_prefab.Brute, unit.unit_prefab.Ramper, unit.unit_prefab.Crosslinked, unit.unit_prefab.Corpse })
+		{
+			spawn(kind, 0);
+			spawn(kind, 1);
+		}
+		host.frames(20);
+		foreach (unit corpse in g.get_units().GetComponentsInChildren<unit>().Where(u => u.prefab == unit.unit_prefab.Corpse))
+		{
+			corpse.hit(1000);
+		}
+		host.frames(20);
+		return g;
+	}
+
+	static battle_result_data run_to_end()
+	{
+		for (int i = 0; i < 3000 && Application.loadedLevelName == "game"; i++)
+		{
+			host.close_wave_info();
+			EngineHost.Frame(host.FRAME);
+		}
+		Assert.Equal("battle_result_screen", Application.loadedLevelName);
+		return main.instance.last_battle_result_data;
+	}
+
+	[Fact]
+	public void a_battle_left_from_the_settings_resumes_on_continue_and_ends_the_same()
+	{
+		battle_under_way();
+		battle_result_data uninterrupted = run_to_end();
+		Assert.Empty(EngineHost.exceptions);
+
+		game g = battle_under_way();
+		host.click(g.ui.menu_btn);
+		GameObject settings = GameObject.Find("settings_window(Clone)");
+		host.click(settings.transform.Find("menu_btn").gameObject);
+		List<string> left = battle();
+		Assert.Equal(2, g.get_clouds().Count);
+		Assert.Contains(left, s => s.Contains("path1") && s.Contains("frozen True"));
+		Assert.Contains(left, s => s.Contains("path2") && s.Contains("frozen True"));
+		host.until_loaded("main_menu");
+		host.click(((menu_ui)main.ui).continue_btn);
+		resumed_probe probe = new GameObject("probe").AddComponent<resumed_probe>();
+		UnityEngine.Object.DontDestroyOnLoad(probe.gameObject);
+		host.until_loaded("game");
+		Assert.Equal(left, probe.state);
+
+		battle_result_data resumed = run_to_end();
+		Assert.Equal((uninterrupted.hp_left, uninterrupted.result_in_procents, uninterrupted.is_win), (resumed.hp_left, resumed.result_in_procents, resumed.is_win));
+		Assert.Empty(EngineHost.exceptions);
+	}
+}
