@@ -608,9 +608,13 @@ public class battle_result_ui: base_ui
 		{
 			this.WallPost(new JObject());	
 		}
-		// Three real money is added and saved as soon as the post is started, whatever the post's
-		// outcome.
-		main.instance.stats.RealMoney += 3;
+		// The shown reward is added once per submission and saved as soon as the post is started,
+		// whatever the post's outcome.
+		if (!main.instance.stats.FacebookSharedSubmissionIds.Contains(_last_battle_result.submis_struct.id))
+		{
+			main.instance.stats.RealMoney += main.instance.crystal_reward_for_sharing;
+			main.instance.stats.FacebookSharedSubmissionIds.Add(_last_battle_result.submis_struct.id);
+		}
 		player_saved_data.save();
 	}
 

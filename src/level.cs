@@ -645,6 +645,7 @@ public class level : MonoBehaviour
         if (!newrecord && is_win && this._current_sub_mis == mis.last_submission)
         {
             real_reward = mis.real_money_reward;
+            main.instance.stats.RealMoney += real_reward;
             player_achievment_progress.report_progress(100f,
                 main.instance.achievments.First<achievement_struct>(
                     (a => a.type == achievement_struct.achievement_types.pass_mission && float.Parse(a.value) == mis.id)));

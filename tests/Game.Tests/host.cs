@@ -28,6 +28,8 @@ public static partial class host
 			Directory.Delete(save_folder, true);
 		}
 		Directory.CreateDirectory(save_folder);
+		// A fresh start: the Facebook SDK is not initialised yet.
+		main.isFBInit = false;
 		register_scenes();
 	}
 
