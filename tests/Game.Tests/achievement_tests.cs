@@ -21,29 +21,32 @@ public class achievement_tests
 	public void a_battles_progress_pays_once_shows_the_popup_and_counts_in_the_window_and_list()
 	{
 		main game_main = host.start();
+		host.complete_tutorial();
 		player_stats stats = game_main.stats;
 		achievement_struct waves = of(types.pass_waves);
+		stats.AchievmentProgress.report_progress(48, types.pass_waves);
 		int crystals = stats.RealMoney;
-		for (int i = 0; i < 50; i++)
+		host.start_battle(2);
+		popup_panel popup = null;
+		float lowest = 0;
+		// The battle's two waves take pass_waves to 50 of 50; the popup slides down (one border height) as it ends.
+		for (int i = 0; i < 3000 && Application.loadedLevelName != "battle_result_screen"; i++)
 		{
-			stats.AchievmentProgress.report_progress(1, types.pass_waves);
+			host.close_wave_info();
+			EngineHost.Frame(host.FRAME);
+			popup = popup ?? (popup_panel)Object.FindObjectOfType(typeof(popup_panel));
+			lowest = System.Math.Min(lowest, popup == null ? 0 : popup.transform.localPosition.y);
 		}
+		Assert.Equal(-80f, lowest);
+		Assert.Equal("Achievement unlocked:Veteran", popup.popup_label.text);
+		Assert.Equal(waves.ico_name, popup.popup_ico_place.spriteName);
 		Assert.True(stats.AchievmentProgress.is_completed_achievement(waves.gamecenter_id));
 		Assert.Equal(crystals + waves.crystal_reward, stats.RealMoney);
 		stats.AchievmentProgress.report_progress(1, types.pass_waves);
 		Assert.Equal(crystals + waves.crystal_reward, stats.RealMoney);
 
-		popup_panel popup = (popup_panel)Object.FindObjectOfType(typeof(popup_panel));
-		Assert.Equal("Achievement unlocked:Veteran", popup.popup_label.text);
-		Assert.Equal(waves.ico_name, popup.popup_ico_place.spriteName);
-		float lowest = 0;
-		for (int i = 0; i < 60; i++)
-		{
-			host.frames(1);
-			lowest = System.Math.Min(lowest, popup.transform.localPosition.y);
-		}
-		Assert.Equal(-80f, lowest);
-
+		game_main.screen = main.Screens.menu;
+		host.until_loaded("main_menu");
 		menu_ui menu = (menu_ui)main.ui;
 		host.click(menu.achieve_btn);
 		host.frames(1);
@@ -110,5 +113,27 @@ public class achievement_tests
 		Assert.False(progress.is_completed_achievement("pass_waves_50"));
 		progress.report_progress(1, types.pass_waves);
 		Assert.True(progress.is_completed_achievement("pass_waves_50"));
+	}
+
+	[Fact]
+	public void a_win_earns_the_grade_achievement_only_when_every_standing_tower_has_the_grade()
+	{
+		main game_main = host.start();
+		host.complete_tutorial();
+		level l = host.start_battle(2).get_level();
+		bool earned(params string[] towers)
+		{
+			l.buildings.Clear();
+			foreach (string name in towers)
+			{
+				l.buildings[new Vector2(l.buildings.Count, 0)] = host.prefab(name, go => go.AddComponent<machinegun>().stats = game_main.get_tower_info(name));
+			}
+			l.process_level_end(true);
+			return game_main.stats.AchievmentProgress.is_completed_achievement(of(types.upgrade_all_towers_to_grade).gamecenter_id);
+		}
+		Assert.False(earned());
+		Assert.False(earned("machinegun3", "fire1"));
+		Assert.True(earned("machinegun3", "fire3"));
+		Assert.Empty(EngineHost.exceptions);
 	}
 }
