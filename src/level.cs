@@ -342,9 +342,9 @@ public class level : MonoBehaviour
                     {
                         wave_item.time_since_last_unit_release += Time.deltaTime;
                         // The loop releases several units in one frame after a long frame; each
-                        // release subtracts one interval from the accumulated time, which ends the
-                        // loop.
-                        while (wave_item.time_since_last_unit_release > wave_item.timeout_between_units)
+                        // release subtracts one interval from the accumulated time, and the loop
+                        // stops at the pack's count.
+                        while (wave_item.units_released < wave_item.count && wave_item.time_since_last_unit_release > wave_item.timeout_between_units)
                             this._release_pack_unit(wave_item, this.paths[b]);
                     }
                 }

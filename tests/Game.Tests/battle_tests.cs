@@ -65,4 +65,63 @@ public class battle_tests
 		Assert.Equal(24, game_main.stats.ResearchMoney);
 		Assert.Empty(EngineHost.exceptions);
 	}
+
+	[Fact]
+	public void an_additional_submission_starts_at_1_hp_and_is_lost_and_scored_by_the_waves_reached()
+	{
+		main game_main = host.start();
+		host.complete_tutorial();
+		game g = host.start_battle(4);
+		level l = g.get_level();
+		Assert.Equal(1, l.hp);
+		// Wave 1's units are killed as they come (as towers would); wave 2's flyers pass.
+		for (int i = 0; i < 300 && g.get_units().current_wave == 0; i++)
+		{
+			foreach (unit u in g.units_holder.GetComponentsInChildren<unit>().Where(u => !u.is_not_targetable))
+			{
+				u.hit(1000);
+			}
+			host.close_wave_info();
+			host.frames(1);
+		}
+		Assert.Equal(300 + 6 * 10 + 50, l.energy);
+		run_until(() => false);
+		Assert.Equal("battle_result_screen", Application.loadedLevelName);
+		// Reached wave 2 of 2 (index 1): 1 * k^0 of 2 * k^1 research (k = 1.0885) is 1 of 2: 50%, 2 stars.
+		battle_result_data result = game_main.last_battle_result_data;
+		Assert.False(result.is_win);
+		Assert.Equal(0, result.hp_left);
+		Assert.Equal(50, result.result_in_procents);
+		Assert.Equal(2, result.stars_earned);
+		Assert.Equal(20, game_main.stats.ResearchMoney);
+		Assert.Empty(EngineHost.exceptions);
+	}
+
+	static int released(game g, int path, unit.unit_prefab type = unit.unit_prefab.Zombie)
+	{
+		path p = g.get_level().paths[path];
+		return g.units_holder.GetComponentsInChildren<unit>().Count(u => u.cur_path == p && u.prefab == type);
+	}
+
+	[Fact]
+	public void packs_start_by_their_own_timeouts_on_each_path_and_release_no_more_than_their_count()
+	{
+		host.start();
+		host.complete_tutorial();
+		game g = host.start_battle(2);
+		host.close_wave_info();
+		// path1: 3 zombies from 0.5 s, every 0.5 s, then a hound 0.5 s after them; path2: 2 zombies from 1 s.
+		host.frames(1, 0.6f);
+		Assert.Equal(1, released(g, 0));
+		Assert.Equal(0, released(g, 1));
+		host.frames(1, 2f);
+		Assert.Equal(3, released(g, 0));
+		Assert.Equal(1, released(g, 1));
+		host.frames(1, 0.1f);
+		host.frames(1, 0.3f);
+		Assert.Equal(0, released(g, 0, unit.unit_prefab.Hound));
+		host.frames(1, 0.3f);
+		Assert.Equal(1, released(g, 0, unit.unit_prefab.Hound));
+		Assert.Equal(3, released(g, 0));
+	}
 }
