@@ -124,4 +124,125 @@ public class battle_tests
 		Assert.Equal(1, released(g, 0, unit.unit_prefab.Hound));
 		Assert.Equal(3, released(g, 0));
 	}
+
+	[Fact]
+	public void pause_2x_and_F5_set_the_speed_and_drag_and_pinch_move_the_camera_inside_the_level()
+	{
+		host.start();
+		host.complete_tutorial();
+		game g = host.start_battle(2);
+		level l = g.get_level();
+		battle_ui ui = g.ui;
+		host.close_wave_info();
+		Assert.Equal(1f, Time.timeScale);
+		host.click(ui.speedup_btn);
+		Assert.Equal(level.speed_states.SPEEDUP, l.speed_state);
+		Assert.Equal(2f, Time.timeScale);
+		Assert.True(ui.speedown_btn.activeSelf);
+		host.click(ui.unpause_btn);
+		Assert.Equal(0f, Time.timeScale);
+		host.click(ui.pause_btn);
+		Assert.Equal(level.speed_states.NORMAL, l.speed_state);
+		Assert.Equal(1f, Time.timeScale);
+		EngineHost.PressKey(KeyCode.F5);
+		host.frames(1);
+		Assert.Equal(2f, Time.timeScale);
+
+		// The level (1280x960) fills the 960x640 screen at zoom 0.75; a pinch from 120 to 160 px zooms by 4/3.
+		camera cam = g.main_camera;
+		Assert.Equal(0.75f, cam.zoom, 3);
+		Input.touches = new[] { new Touch(new Vector2(400, 320), new Vector2(-20, 0), TouchPhase.Moved), new Touch(new Vector2(560, 320), new Vector2(20, 0), TouchPhase.Moved) };
+		host.frames(1);
+		Assert.Equal(1f, cam.zoom, 3);
+		host.frames(3);
+		Assert.Equal(0.75f * 1.75f, cam.zoom, 3);
+		Input.touches = null;
+		host.frames(1);
+
+		// A one-finger drag of 100 px moves the view by 100 * 0.75 / zoom, and never past the level's edges.
+		GameObject fall_through = UICamera.fallThrough;
+		Vector3 start = cam.transform.position;
+		Input.mousePosition = new Vector3(480, 320);
+		fall_through.SendMessage("OnPress", true);
+		Input.mousePosition = new Vector3(380, 220);
+		fall_through.SendMessage("OnDrag", new Vector2(-100, -100));
+		Assert.Equal(start.x + 100 / 1.75f, cam.transform.position.x, 2);
+		Assert.Equal(start.y + 100 / 1.75f, cam.transform.position.y, 2);
+		Input.mousePosition = new Vector3(-5000, -5000);
+		fall_through.SendMessage("OnDrag", new Vector2(-5380, -5220));
+		Rect view = cam.get_camera().ScreenExtents;
+		Assert.Equal(1280f, cam.transform.position.x + view.xMax, 2);
+		Assert.Equal(960f, cam.transform.position.y + view.y, 2);
+		Assert.Empty(EngineHost.exceptions);
+	}
+
+	/// <summary>
+	/// A unit released on a path as a pack releases one (the unit count first, then unit.create).
+	/// </summary>
+	static unit spawn(game g, unit.unit_prefab type, int path = 0)
+	{
+		g.get_units().current_unit_count++;
+		return unit.create(g.units_holder, g.get_level().paths[path], type).GetComponent<unit>();
+	}
+
+	static int larvae(game g)
+	{
+		return g.units_holder.GetComponentsInChildren<unit>().Count(u => u.prefab == unit.unit_prefab.larva);
+	}
+
+	[Fact]
+	public void unit_abilities_do_their_work_in_a_battle()
+	{
+		host.start();
+		host.complete_tutorial();
+		game g = host.start_battle(2);
+		host.close_wave_info();
+
+		unit shielded = spawn(g, unit.unit_prefab.Brute);
+		shielded.hit(30);
+		Assert.Equal(100f, shielded.life);
+		shielded.hit(30);
+		Assert.Equal(90f, shielded.life);
+
+		unit regenerating = spawn(g, unit.unit_prefab.Hound);
+		regenerating.hit(50);
+		unit rushing = spawn(g, unit.unit_prefab.Ramper);
+		rushing.hit(10);
+		Assert.Equal(300f, rushing.speed);
+
+		unit second_chance = spawn(g, unit.unit_prefab.Crosslinked);
+		second_chance.hit(150);
+		Assert.Equal(100f, second_chance.life);
+		second_chance.hit(150);
+		Assert.True(second_chance.is_not_targetable);
+
+		unit door = spawn(g, unit.unit_prefab.DORR);
+		door.hit(40);
+		Assert.False(door.is_flying);
+		door.hit(20);
+		Assert.True(door.is_flying);
+
+		int count = g.get_units().current_unit_count;
+		spawn(g, unit.unit_prefab.MOTHER).hit(1000);
+		Assert.Equal(2, larvae(g));
+		Assert.Equal(count - 1 + 2 + 1, g.get_units().current_unit_count);
+		Assert.Equal(0f, g.units_holder.GetComponentsInChildren<unit>().First(u => u.prefab == unit.unit_prefab.larva).hit(10));
+
+		unit corpse = spawn(g, unit.unit_prefab.Corpse, 1);
+		unit passer_by = spawn(g, unit.unit_prefab.Zombie, 1);
+		corpse.hit(1000);
+		Assert.Single(g.get_clouds());
+		unit spawner = spawn(g, unit.unit_prefab.spawner);
+
+		host.frames(20);
+		Assert.Equal(60f, regenerating.life);
+		Assert.True(passer_by.life < 100f);
+		host.frames(20);
+		Assert.Equal(200f, rushing.speed);
+		Assert.StartsWith("fly", door.sprite.CurrentClip.name);
+		Assert.Equal(2, larvae(g));
+		host.frames(10);
+		Assert.Equal(3, larvae(g));
+		Assert.Empty(EngineHost.exceptions);
+	}
 }
