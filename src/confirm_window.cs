@@ -104,8 +104,8 @@ public class confirm_window : MonoBehaviour
         no_label.text = localized_decline;
         yes_label.text = localized_accept;
 
-        // Callbacks are added on every show() and never removed, so one click also fires the
-        // callbacks of earlier shows.
+        // Each show() drops the callbacks of earlier shows; _on_close stays first.
+        on_confirm_window_close = _on_close;
         on_confirm_window_close += callback;
 
         NGUITools.SetActive(this.gameObject, true);

@@ -1,5 +1,6 @@
 // Jobs 2-5: the main menu, the settings window, quit with Escape, the debug tools.
 using System.IO;
+using PFExtensions;
 using UnityEngine;
 using Xunit;
 
@@ -22,10 +23,7 @@ public class menu_tests
 		host.click(menu().facebook_btn);
 		Assert.Equal(main.instance.facebook_public_link, Assert.Single(Application.openedUrls));
 
-		using (PFBinaryWriter writer = new PFBinaryWriter(File.Create(game_saved_data.PATH)))
-		{
-			writer.Write("1.11v");
-		}
+		write_battle_save();
 		foreach ((string btn, string scene) in new[] { ("map_btn", "map_screen"), ("research_btn", "upgrade_screen"), ("bank_btn", "bank_screen") })
 		{
 			host.click((GameObject)typeof(menu_ui).GetField(btn).GetValue(menu()));
@@ -40,5 +38,133 @@ public class menu_tests
 		Assert.Equal(main.Screens.battle, main.instance.screen);
 		Assert.Equal(3, main.instance.stats.CurrentSubmissionId);
 		host.until_loaded("game");
+	}
+
+	static void write_battle_save()
+	{
+		using (PFBinaryWriter writer = new PFBinaryWriter(File.Create(game_saved_data.PATH)))
+		{
+			writer.Write("1.11v");
+		}
+	}
+
+	static Transform open_settings()
+	{
+		host.click(menu().settings_btn);
+		return host.panel(menu()).transform.Find("settings_window(Clone)");
+	}
+
+	[Fact]
+	public void settings_switch_sound_and_music_and_lead_away()
+	{
+		main game_main = host.start();
+		game_main.stats.SubmissionsProgress.Add(new player_submission_progress { submission_id = 1, score_in_percents = 100 });
+		host.frames(2);
+		Transform window = open_settings();
+		window.Find("sound_checkbox").gameObject.SendMessage("OnClick");
+		Assert.False(game_main.stats.IsSoundEnabled);
+		game_main.audio.PlaySFX(new AudioClip());
+		Assert.Empty(game_main.audio.played);
+		window.Find("music_checkbox").gameObject.SendMessage("OnClick");
+		Assert.True(game_main.audio.mute);
+		host.click(window.Find("support_btn").gameObject);
+		Assert.Equal("mailto:" + game_main.support_email, Assert.Single(Application.openedUrls));
+		host.click(window.Find("close_btn").gameObject);
+		host.frames(1);
+		Assert.True(window == null);
+		Assert.False(menu().overlay_tex.activeSelf);
+
+		host.click(open_settings().Find("menu_btn").gameObject);
+		Assert.Equal(main.Screens.menu, game_main.screen);
+		host.frames(60);
+		Assert.Empty(EngineHost.exceptions);
+
+		write_battle_save();
+		host.click(open_settings().Find("restart_btn").gameObject);
+		Assert.False(File.Exists(game_saved_data.PATH));
+		host.until_loaded("game");
+	}
+
+	[Fact]
+	public void escape_asks_and_quits_after_the_slowed_wait()
+	{
+		host.start();
+		host.frames(2);
+		int earlier = 0;
+		menu().show_confirm(result => earlier++, "some.question", "", "", "confirm_window.decline_btn");
+		confirm_window confirm = (confirm_window)Object.FindObjectOfType(typeof(confirm_window));
+		host.click(confirm.no_label.transform.parent.gameObject);
+
+		EngineHost.PressKey(KeyCode.Escape);
+		host.frames(1);
+		Assert.True(confirm.gameObject.activeSelf);
+		Assert.Equal("Do you really want to quit the game?", confirm.message.text);
+		host.click(confirm.no_label.transform.parent.gameObject);
+		Assert.False(confirm.gameObject.activeSelf);
+		Assert.False(menu().overlay_tex.activeSelf);
+		host.frames(90);
+		Assert.False(Application.isQuitRequested);
+
+		EngineHost.PressKey(KeyCode.Escape);
+		host.frames(1);
+		host.click(confirm.yes_label.transform.parent.gameObject);
+		Assert.Equal(1, earlier);
+		Assert.True(host.panel(menu()).transform.Find("loading(Clone)").gameObject.activeSelf);
+		Assert.Equal(0.01f, Time.timeScale);
+		host.frames(55);
+		Assert.False(Application.isQuitRequested);
+		host.frames(10);
+		Assert.True(Application.isQuitRequested);
+		Assert.Empty(EngineHost.exceptions);
+	}
+
+	[Fact]
+	public void debug_tools_in_a_debug_build()
+	{
+		host.reset();
+		Debug.isDebugBuild = true;
+		bootstrap.start(host.save_folder);
+		HUDMenu hud = host.hud_menu("FPS", "Heap");
+		host.frames(2);
+		player_stats stats = main.instance.stats;
+		int crystals = stats.RealMoney;
+		host.click(menu().test_mode_btn);
+		Assert.Equal(crystals + 10000, stats.RealMoney);
+		Assert.Equal(10000, stats.ResearchMoney);
+
+		write_battle_save();
+		NGUITools.SetActive(menu().continue_btn, true);
+		host.click(menu().clear_saves_btn);
+		Assert.False(menu().continue_btn.activeSelf);
+		Assert.False(File.Exists(game_saved_data.PATH));
+
+		player_saved_data.save();
+		host.click(menu().clear_progress_btn);
+		Assert.False(File.Exists(player_saved_data.PATH));
+		Assert.Equal(main.instance.start_real_money, main.instance.stats.RealMoney);
+		Assert.Equal(0, main.instance.stats.ResearchMoney);
+
+		GUI.clicked.UnionWith(new[] { "DEBUG", "FPS" });
+		host.frames(2);
+		Assert.Null(GameObject.Find("FPS"));
+		Input.touches = new[] { new Touch(Vector2.zero, Vector2.zero, TouchPhase.Began) };
+		host.frames(1);
+		Assert.Equal(hud.transform, GameObject.Find("FPS").transform.parent);
+		Assert.Null(GameObject.Find("Heap"));
+		GUI.clicked.Add("FPS");
+		host.frames(2);
+		Assert.Null(GameObject.Find("FPS"));
+		Assert.Empty(EngineHost.exceptions);
+	}
+
+	[Fact]
+	public void without_a_debug_build_the_debug_tools_are_gone()
+	{
+		main game_main = host.start();
+		HUDMenu hud = host.hud_menu("FPS");
+		host.frames(1);
+		Assert.True(menu().test_mode_btn == null && menu().clear_saves_btn == null && menu().clear_progress_btn == null);
+		Assert.Throws<System.ExecutionEngineException>(() => game_main.activate_test_mode());
+		Assert.False(hud.gameObject.activeSelf);
 	}
 }
