@@ -22,8 +22,6 @@ public class menu_tests
 		Assert.NotNull(Object.FindObjectOfType(typeof(achievement_window)));
 		host.click(menu().facebook_btn);
 		Assert.Equal(main.instance.facebook_public_link, Assert.Single(Application.openedUrls));
-
-		write_battle_save();
 		foreach ((string btn, string scene) in new[] { ("map_btn", "map_screen"), ("research_btn", "upgrade_screen"), ("bank_btn", "bank_screen") })
 		{
 			host.click((GameObject)typeof(menu_ui).GetField(btn).GetValue(menu()));
@@ -32,35 +30,21 @@ public class menu_tests
 			host.until_loaded("main_menu");
 		}
 		Assert.Empty(EngineHost.exceptions);
-		main.instance.stats.CurrentSubmissionId = 3;
-		Assert.True(menu().continue_btn.activeSelf);
-		host.click(menu().continue_btn);
-		Assert.Equal(main.Screens.battle, main.instance.screen);
-		Assert.Equal(3, main.instance.stats.CurrentSubmissionId);
-		host.until_loaded("game");
 	}
 
-	static void write_battle_save()
+	static Transform open_settings(base_ui ui, GameObject button)
 	{
-		using (PFBinaryWriter writer = new PFBinaryWriter(File.Create(game_saved_data.PATH)))
-		{
-			writer.Write("1.11v");
-		}
-	}
-
-	static Transform open_settings()
-	{
-		host.click(menu().settings_btn);
-		return host.panel(menu()).transform.Find("settings_window(Clone)");
+		host.click(button);
+		return host.panel(ui).transform.Find("settings_window(Clone)");
 	}
 
 	[Fact]
-	public void settings_switch_sound_and_music_and_lead_away()
+	public void settings_switch_sound_and_music_and_lead_away_from_the_battle()
 	{
 		main game_main = host.start();
-		game_main.stats.SubmissionsProgress.Add(new player_submission_progress { submission_id = 1, score_in_percents = 100 });
 		host.frames(2);
-		Transform window = open_settings();
+		Transform window = open_settings(menu(), menu().settings_btn);
+		Assert.False(window.Find("menu_btn").gameObject.activeSelf);
 		window.Find("sound_checkbox").gameObject.SendMessage("OnClick");
 		Assert.False(game_main.stats.IsSoundEnabled);
 		game_main.audio.PlaySFX(new AudioClip());
@@ -74,15 +58,29 @@ public class menu_tests
 		Assert.True(window == null);
 		Assert.False(menu().overlay_tex.activeSelf);
 
-		host.click(open_settings().Find("menu_btn").gameObject);
-		Assert.Equal(main.Screens.menu, game_main.screen);
-		host.frames(60);
+		host.complete_tutorial();
+		game battle = host.start_battle(2);
+		window = open_settings(battle.ui, battle.ui.menu_btn);
+		Assert.False(window.Find("support_btn").gameObject.activeSelf);
+		window.Find("music_checkbox").gameObject.SendMessage("OnClick");
+		Assert.False(battle.get_level().audio.mute);
+		host.click(window.Find("menu_btn").gameObject);
+		Assert.True(game_saved_data.is_save_data_exists);
+		host.until_loaded("main_menu");
 		Assert.Empty(EngineHost.exceptions);
 
-		write_battle_save();
-		host.click(open_settings().Find("restart_btn").gameObject);
-		Assert.False(File.Exists(game_saved_data.PATH));
+		Assert.True(menu().continue_btn.activeSelf);
+		host.click(menu().continue_btn);
 		host.until_loaded("game");
+		battle = game.instance;
+		Assert.Equal(2, game_main.stats.CurrentSubmissionId);
+		window = open_settings(battle.ui, battle.ui.menu_btn);
+		host.click(window.Find("restart_btn").gameObject);
+		Assert.False(game_saved_data.is_save_data_exists);
+		host.frames(90);
+		Assert.False(ReferenceEquals(battle, game.instance));
+		Assert.Equal("game", Application.loadedLevelName);
+		Assert.Empty(EngineHost.exceptions);
 	}
 
 	[Fact]
@@ -132,7 +130,7 @@ public class menu_tests
 		Assert.Equal(crystals + 10000, stats.RealMoney);
 		Assert.Equal(10000, stats.ResearchMoney);
 
-		write_battle_save();
+		File.WriteAllBytes(game_saved_data.PATH, new byte[1]);
 		NGUITools.SetActive(menu().continue_btn, true);
 		host.click(menu().clear_saves_btn);
 		Assert.False(menu().continue_btn.activeSelf);
