@@ -41,8 +41,8 @@ public class confirm_window : MonoBehaviour
         UIEventListener.Get(close_btn).onClick += _on_close_btn_click;
         UIEventListener.Get(no_label.transform.parent.gameObject).onClick += _on_decline_btn_click;
         UIEventListener.Get(yes_label.transform.parent.gameObject).onClick += _on_accept_btn_click;
-        // _on_close is attached once and stays first in the chain, so the window hides before any
-        // caller callback runs.
+        // _on_close stays first in the chain (show() puts it back first), so the window hides
+        // before any caller callback runs.
         on_confirm_window_close += _on_close;
 
         // The window starts hidden, and Awake must run before show() is called or the click
