@@ -146,9 +146,7 @@ public abstract class building : MonoBehaviour
 			}
 
 			float original_attack_timeout = stats.attack_timeout;			
-			// If effect_in_percents is an integer, this division is integer, so 150 / 100 gives 1
-			// and the fraction is dropped.
-			float modifier = (100 + speedup_buf.effect_in_percents) / 100;
+			float modifier = (100 + speedup_buf.effect_in_percents) / 100.0f;
 			
 			return original_attack_timeout / modifier;
 		}

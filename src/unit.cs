@@ -796,9 +796,8 @@ public class unit : MonoBehaviour
             game.instance.get_level().energy += money_drop;
 
             System.Random rnd = new System.Random();
-            // Next(0, 100) returns 0 to 99 and the test uses <=, so a chance of 10 succeeds on 11
-            // of the 100 values.
-            var research_points_drop = rnd.Next(0, 100) <= research_chance ? research_drop : 0;
+            // Next(0, 100) returns 0 to 99, so a chance of 10 succeeds on 10 of the 100 values.
+            var research_points_drop = rnd.Next(0, 100) < research_chance ? research_drop : 0;
             main.instance.stats.ResearchMoney += research_points_drop;
 
             _show_money_popup();

@@ -314,8 +314,8 @@ namespace UnityEngine
 			else if (comp != null && !(comp is Transform))
 			{
 				Ending(comp);
-				comp.destroyed = true;
 				comp.gameObject.components.Remove(comp);
+				comp.destroyed = true;
 			}
 			else if (comp == null)
 				target.destroyed = true;

@@ -111,7 +111,7 @@ public static partial class host
 		g.buffs_animations = _buff_animations();
 		g.units_holder = child(game_obj, "units", typeof(units));
 		g.buildings_holder = child(game_obj, "buildings", typeof(buildings));
-		g.buildings = new List<GameObject>();
+		g.buildings = new List<GameObject>(first_grade_towers);
 		g.max_allowed_drag_before_hide_buttons = new Vector2(10, 10);
 
 		g.main_camera = child(null, "main_camera", typeof(Camera), typeof(tk2dCamera), typeof(camera)).GetComponent<camera>();
