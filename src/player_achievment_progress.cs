@@ -130,7 +130,7 @@ public class player_achievment_progress
     public void report_progress(float value, achievement_struct achievement) {
         // Only an unfinished entry is updated, so a completed achievement is never lowered or
         // fired a second time.
-        achieve_progress reported_achievement = _progress.FirstOrDefault(a => a.id == achievement.gamecenter_id && a.progress < 100);
+        achieve_progress reported_achievement = _progress.FirstOrDefault(a => a.id == achievement.gamecenter_id);
         // A new entry is created only when value is at most 100; larger first reports are dropped.
         if (reported_achievement == null && value <= 100) {
             _progress.Add(new achieve_progress()
@@ -139,7 +139,7 @@ public class player_achievment_progress
                 on_achievement_earned = process_achievement_earned_event,
                 progress = value
             });
-        } else if (reported_achievement != null)
+        } else if (reported_achievement != null && reported_achievement.progress < 100)
         {
             reported_achievement.progress = value;
         }

@@ -109,6 +109,9 @@ public class achievement_tests
 		player_achievment_progress progress = main.instance.stats.AchievmentProgress;
 		Assert.Equal(crystals, main.instance.stats.RealMoney);
 		Assert.True(progress.is_completed_achievement("build_towers_10"));
+		progress.report_progress(100, main.instance.achievments.First(a => a.gamecenter_id == "build_towers_10"));
+		host.frames(2);
+		Assert.Equal(crystals, main.instance.stats.RealMoney);
 		progress.report_progress(39, types.pass_waves);
 		Assert.False(progress.is_completed_achievement("pass_waves_50"));
 		progress.report_progress(1, types.pass_waves);
