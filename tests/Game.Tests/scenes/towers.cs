@@ -77,7 +77,8 @@ public static partial class host
 			tk2dAnimatedSprite sprite = anim(go, 64, _directions("stay", true));
 			build(go, sprite);
 			building b = go.GetComponent<building>();
-			b.enabled = false;
+			// A first grade is built through a preview, enabled when placed; a higher grade fights once made.
+			b.enabled = grade > 1;
 			b.next_grade = grade < 3 ? type + (grade + 1) : string.Empty;
 			b.animation_angle = 360f / 32f;
 			b.effect_hue = new Color(1f, 0.5f, 0.5f, 1f);
