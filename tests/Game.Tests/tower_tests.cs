@@ -68,6 +68,11 @@ public class tower_tests
 			return near.life <= 0;
 		});
 		Assert.True(hit_by_own_means);
+		if (tower is rotable_building)
+		{
+			// Turned to the unit on its left.
+			Assert.InRange(((rotable_building)tower).angle, 180 - tower.animation_angle, 180 + tower.animation_angle);
+		}
 		Assert.Equal(energy + near.money_drop, g.get_level().energy);
 		Assert.Equal(100, far.life);
 		host.frames(10);
