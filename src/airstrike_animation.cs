@@ -133,12 +133,10 @@ public class airstrike_animation : MonoBehaviour
 
         _reset_rockets();
 
-        // Mathf.Sin and Mathf.Tan take radians, so the 90 here and the spawn angle are read as
-        // radians.
-        float shift_height_dist = Mathf.Sin(90 - Mathf.Abs(spawn_angle)) * _spawn_at_distance / Mathf.Sin(90);
+        float shift_height_dist = Mathf.Sin((90 - Mathf.Abs(spawn_angle)) * Mathf.Deg2Rad) * _spawn_at_distance / Mathf.Sin(90 * Mathf.Deg2Rad);
         float y = attack_center.y + shift_height_dist;
 
-        float shift_x_dist = Mathf.Tan(spawn_angle) * shift_height_dist;
+        float shift_x_dist = Mathf.Tan(spawn_angle * Mathf.Deg2Rad) * shift_height_dist;
         float x = attack_center.x + shift_x_dist;
 
         transform.position = new Vector3(x, y);

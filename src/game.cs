@@ -970,10 +970,6 @@ public class game : UnityEngine.MonoBehaviour {
 			switch (type) {
 				case base_buff_struct.buff_types.hp_restore:
 					tk2dAnimatedSprite anim = _show_hp_restore_anim();
-					if (anim == null) {
-						return false;
-					}
-					
 					anim.Play("sfx");
 					
 					_level.hp += (main.instance.buffs.First(a => a.type == base_buff_struct.buff_types.hp_restore) as hp_restoration_buff).restore_amount;
@@ -1006,7 +1002,7 @@ public class game : UnityEngine.MonoBehaviour {
 	
 	/// <summary>
 	/// Airstrike needs live units and no airstrike already playing. Slow-down needs live units and
-	/// can be used once. Repair needs HP below max. Speed-up needs at least one building.
+	/// can be used once. Repair needs HP below max and its animation not showing. Speed-up needs at least one building.
 	/// </summary>
 	protected bool _is_can_use_skill(base_buff_struct.buff_types skill) {
 		switch (skill) {
@@ -1022,7 +1018,7 @@ public class game : UnityEngine.MonoBehaviour {
 				}		
 				break;
 			case base_buff_struct.buff_types.hp_restore:
-				if (_level.is_hp_max) {
+				if (_level.is_hp_max || get_buff_anim(base_buff_struct.buff_types.hp_restore.ToString()).renderer.enabled) {
 					return false;
 				}
 				break;

@@ -195,15 +195,19 @@ public static partial class host
 	/// </summary>
 	static GameObject[] _buff_animations()
 	{
-		GameObject trail = prefab("trail", go => { anim(go, 16, clip("trail")); go.AddComponent<sprite_line>(); });
+		GameObject trail = prefab("trail", go => { anim(go, 16, clip("loop", true), clip("end")); go.AddComponent<sprite_line>(); });
+		// The airstrike's rockets hurt the units around them on the explosion's event frame.
+		tk2dSpriteAnimationClip explosion = clip("explosion");
+		explosion.frames[1].triggerEvent = true;
 		GameObject rocket_obj = prefab("rocket", go => {
-			anim(go, 16, clip("rocket", true), clip("explosion"));
+			anim(go, 16, clip("rocket", true), explosion);
 			go.AddComponent<sprite_line>();
 			go.AddComponent<rocket>().trail = trail;
+			go.GetComponent<rocket>().speed = 2000;
 		});
 		return new[] {
 			prefab("hp_restore", go => anim(go, 128, clip("sfx"))),
-			prefab("airstrike", go => { go.AddComponent<AudioSource>(); sprite(go, new Vector2(32, 32)); go.AddComponent<airstrike_animation>().rocket_obj = rocket_obj; }),
+			prefab("airstrike", go => { go.AddComponent<AudioSource>(); sprite(go, new Vector2(32, 32)); airstrike_animation strike = go.AddComponent<airstrike_animation>(); strike.rocket_obj = rocket_obj; strike.spawn_angle = 30; }),
 			_cloud(),
 			prefab("towers_speedup", go => anim(go, 64, clip("sfx", true))),
 			prefab("enemies_slowdown", go => { sprite(go, new Vector2(64, 64)); go.AddComponent<tk2dPFScaleTweener>(); go.AddComponent<tk2dPFColorTweener>(); }),
