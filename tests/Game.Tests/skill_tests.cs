@@ -1,9 +1,10 @@
 // Job 12: the paid skills from battle_ui's buttons (airstrike, repair, towers speed-up, enemies slow-down) with
-// their cooldown, and the in-battle bank window when crystals are short; the refusal rules they rest on.
+// their cooldown, and the in-battle bank window when crystals are short; the refusals the skills rest on.
 using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using buff = base_buff_struct.buff_types;
 
 public class skill_tests
 {
@@ -26,6 +27,9 @@ public class skill_tests
 		}
 	}
 
+	/// <summary>
+	/// A battle of submission 2 (past the tutorial) with 20 crystals, its wave info window closed.
+	/// </summary>
 	static game battle()
 	{
 		host.start();
@@ -35,38 +39,140 @@ public class skill_tests
 		return g;
 	}
 
+	static bank_window bank()
+	{
+		return UnityEngine.Object.FindObjectOfType(typeof(bank_window)) as bank_window;
+	}
+
 	[Fact]
-	public void explore()
+	public void each_skill_runs_from_its_button_for_its_price_then_cools_down()
 	{
 		game g = battle();
 		level l = g.get_level();
 		units u = g.get_units();
-		run_until(() => u.current_unit_count > 0);
-		Assert.Empty(EngineHost.exceptions);
+		player_stats stats = main.instance.stats;
+		run_until(() => u.current_unit_count > 1);
+
 		host.click(btn(g, "slowdown"));
-		Assert.Equal(16, main.instance.stats.RealMoney);
-		Assert.True(u.is_slowdown_used);
-		Assert.Empty(EngineHost.exceptions);
-		run_until(() => l.hp < l.max_hp);
-		int hp = l.hp;
-		host.click(btn(g, "repair"));
-		Assert.Equal(13, main.instance.stats.RealMoney);
-		Assert.Equal(Math.Min(l.max_hp, hp + 5), l.hp);
-		Assert.Empty(EngineHost.exceptions);
+		Assert.Equal(16, stats.RealMoney);
+		Assert.Equal("16", g.ui.real_tf.GetComponent<UILabel>().text);
+		Assert.All(u.GetComponentsInChildren<unit>(), x => Assert.True(x.is_freezed_by_skill && x.speed == 100));
+
+		// Aim: press and release on the field where a unit walks; the rockets start a screen height away, 30 degrees off the vertical.
 		unit target = u.GetComponentsInChildren<unit>()[0];
-		float life = target.life;
-		Console.WriteLine("target " + target.transform.position + " life " + life);
+		Vector2 aim = target.transform.position;
 		host.click(btn(g, "airstrike"));
-		Assert.True(g.ui.is_airstrike_buff_selected);
-		Input.mousePosition = g.main_camera.camera.WorldToScreenPoint(target.transform.position);
-		g.gameObject.SendMessage("OnPress", true);
-		host.frames(1);
-		g.gameObject.SendMessage("OnPress", false);
-		Assert.Equal(8, main.instance.stats.RealMoney);
+		Input.mousePosition = g.main_camera.camera.WorldToScreenPoint(aim);
+		foreach (bool down in new[] { true, false })
+		{
+			UICamera.fallThrough.SendMessage("OnPress", down);
+		}
+		UICamera.fallThrough.SendMessage("OnClick");
+		Assert.Equal(11, stats.RealMoney);
 		airstrike_animation strike = g.get_buff_anim("airstrike").GetComponent<airstrike_animation>();
 		Assert.True(strike.is_playing);
-		Console.WriteLine("strike at " + strike.transform.position);
-		for (int i = 0; i < 60 && strike.is_playing; i++) { host.frames(1); Console.WriteLine(i + " " + string.Join(";", u.GetComponentsInChildren<unit>().Select(x => x.transform.position + ":" + x.life)) + " rockets " + string.Join(";", strike.GetComponentsInChildren<rocket>().Select(r => r.transform.position.ToString()))); }
+		Assert.Equal(aim.x + Screen.height * 0.5f, strike.transform.position.x, 1);
+		Assert.Equal(aim.y + Screen.height * Mathf.Sqrt(3) / 2, strike.transform.position.y, 1);
+		run_until(() => !strike.is_playing);
+		Assert.True(target.life < 100);
+
+		run_until(() => l.hp <= l.max_hp - 2);
+		host.click(btn(g, "repair"));
+		Assert.Equal(8, stats.RealMoney);
+		Assert.Equal(l.max_hp, l.hp);
+
+		// Each button waits skills_cooldown (10 s) after its use: a press meanwhile is ignored.
+		Assert.True(blocked(g, "repair"));
+		l.on_unit_passed(2);
+		run_until(() => false, 285);
+		host.click(btn(g, "repair"));
+		Assert.Equal(8, stats.RealMoney);
+		run_until(() => false, 16);
+		Assert.False(blocked(g, "repair"));
+		host.click(btn(g, "repair"));
+		Assert.Equal(5, stats.RealMoney);
 		Assert.Empty(EngineHost.exceptions);
+	}
+
+	[Fact]
+	public void skills_are_refused_unpaid_when_they_cannot_be_used()
+	{
+		game g = battle();
+		level l = g.get_level();
+		units u = g.get_units();
+		player_stats stats = main.instance.stats;
+
+		// No units, hp full, no towers.
+		foreach (buff type in new[] { buff.airstrike, buff.enemies_slowdown, buff.hp_restore, buff.towers_speedup })
+		{
+			Assert.False(g.use_skill(type));
+		}
+		Assert.All(new[] { "airstrike", "slowdown", "repair", "speedup" }, name => Assert.True(blocked(g, name)));
+		Assert.Equal(20, stats.RealMoney);
+		Assert.Null(bank());
+
+		// Slow-down already on, an airstrike playing, the repair animation showing.
+		run_until(() => u.current_unit_count > 0);
+		l.on_unit_passed(10);
+		foreach (buff type in new[] { buff.enemies_slowdown, buff.airstrike, buff.hp_restore })
+		{
+			Assert.True(g.use_skill(type));
+			Assert.False(g.use_skill(type));
+		}
+		Assert.Equal(20 - 4 - 5 - 3, stats.RealMoney);
+		Assert.Null(bank());
+		Assert.Empty(EngineHost.exceptions);
+	}
+
+	[Fact]
+	public void too_few_crystals_open_the_bank_window_where_only_a_paid_purchase_adds_and_saves()
+	{
+		game g = battle();
+		level l = g.get_level();
+		player_stats stats = main.instance.stats;
+		stats.RealMoney = 4;
+		run_until(() => g.get_units().current_unit_count > 0);
+		l.on_unit_passed(5);
+
+		// A price equal to the crystals leaves none; then repair (3) opens the bank window and pauses.
+		host.click(btn(g, "slowdown"));
+		Assert.Equal(0, stats.RealMoney);
+		host.click(btn(g, "repair"));
+		Assert.Equal(l.max_hp - 5, l.hp);
+		bank_window window = bank();
+		Assert.True(window.gameObject.activeSelf);
+		Assert.Equal(level.speed_states.PAUSED, l.speed_state);
+		host.frames(2);
+		Assert.Equal(4, window.items_container.transform.childCount);
+
+		// Unpaid: the alert, then the window closes and the battle goes on at normal speed.
+		Transform item_80 = window.items_container.transform.Cast<Transform>().First(t => t.GetComponent<bank_bonus_item>()?.product.bank_id == 3);
+		host.click(item_80.Find("btn_rsz").gameObject);
+		host.frames(3);
+		confirm_window alert = UnityEngine.Object.FindObjectOfType(typeof(confirm_window)) as confirm_window;
+		Assert.Equal(Localization.Localize("bank_screen.cant_make_payment_error"), alert.message.text);
+		host.click(alert.yes_label.transform.parent.gameObject);
+		Assert.False(window.gameObject.activeSelf);
+		Assert.Equal(level.speed_states.NORMAL, l.speed_state);
+		Assert.Equal(0, stats.RealMoney);
+
+		// Paid and verified by the server: 80 + 20 crystals and 50 research, saved.
+		GoogleIAB.paid = true;
+		GameServer.Install();
+		GameServer.billingAnswer = "OK";
+		run_until(() => false, 300);
+		host.click(btn(g, "repair"));
+		Assert.Equal(level.speed_states.PAUSED, l.speed_state);
+		host.click(item_80.Find("btn_rsz").gameObject);
+		host.frames(3);
+		Assert.Equal(100, stats.RealMoney);
+		Assert.Equal(50, stats.ResearchMoney);
+		Assert.False(window.gameObject.activeSelf);
+		Assert.Equal(level.speed_states.NORMAL, l.speed_state);
+		Assert.Empty(EngineHost.exceptions);
+
+		main game_main = host.start(keep_saves: true);
+		Assert.Equal(100, game_main.stats.RealMoney);
+		Assert.Equal(50, game_main.stats.ResearchMoney);
 	}
 }

@@ -151,6 +151,13 @@ public static partial class host
 		ui.tower_radius = prefab("tower_radius", go => sprite(go, new Vector2(100, 100)));
 		ui.drop_popup = _drop_popup("drop_popup");
 		ui.drop_res_popup = _drop_popup("drop_res_popup");
+		ui.bank_window_prefab = prefab("bank_window", go => {
+			bank_window bank = go.AddComponent<bank_window>();
+			bank.close_btn = button(go, "close_btn");
+			bank.bank_usual_item_prefab = bank_usual_item;
+			bank.bank_bonus_item_prefab = bank_bonus_item;
+			bank.items_container = child<UIGrid>(child(go, "items"), "grid");
+		});
 		ui.flying_pointer_prefab = prefab("flying_pointer", go => { go.AddComponent<flying_pointer_controller>(); sprite(go, "arrow"); });
 
 		ui.waves_tf = label(panel, "waves_tf").gameObject;
