@@ -51,12 +51,19 @@ public class skill_tests
 		level l = g.get_level();
 		units u = g.get_units();
 		player_stats stats = main.instance.stats;
-		run_until(() => u.current_unit_count > 1);
+		building tower = host.place_tower("machinegun1", new Vector2(9, 7));
+		float timeout = tower.attack_timeout;
+		run_until(() => u.current_unit_count > 1 && !tower.is_upgrading);
 
 		host.click(btn(g, "slowdown"));
 		Assert.Equal(16, stats.RealMoney);
 		Assert.Equal("16", g.ui.real_tf.GetComponent<UILabel>().text);
 		Assert.All(u.GetComponentsInChildren<unit>(), x => Assert.True(x.is_freezed_by_skill && x.speed == 100));
+
+		// Speed-up (100%) halves every tower's attack timeout for 8 s.
+		host.click(btn(g, "speedup"));
+		Assert.Equal(12, stats.RealMoney);
+		Assert.Equal(timeout / 2, tower.attack_timeout);
 
 		// Aim: press and release on the field where a unit walks; the rockets start a screen height away, 30 degrees off the vertical.
 		unit target = u.GetComponentsInChildren<unit>()[0];
@@ -68,7 +75,7 @@ public class skill_tests
 			UICamera.fallThrough.SendMessage("OnPress", down);
 		}
 		UICamera.fallThrough.SendMessage("OnClick");
-		Assert.Equal(11, stats.RealMoney);
+		Assert.Equal(7, stats.RealMoney);
 		airstrike_animation strike = g.get_buff_anim("airstrike").GetComponent<airstrike_animation>();
 		Assert.True(strike.is_playing);
 		Assert.Equal(aim.x + Screen.height * 0.5f, strike.transform.position.x, 1);
@@ -78,19 +85,20 @@ public class skill_tests
 
 		run_until(() => l.hp <= l.max_hp - 2);
 		host.click(btn(g, "repair"));
-		Assert.Equal(8, stats.RealMoney);
+		Assert.Equal(4, stats.RealMoney);
 		Assert.Equal(l.max_hp, l.hp);
 
 		// Each button waits skills_cooldown (10 s) after its use: a press meanwhile is ignored.
 		Assert.True(blocked(g, "repair"));
 		l.on_unit_passed(2);
 		run_until(() => false, 285);
+		Assert.Equal(timeout, tower.attack_timeout);
 		host.click(btn(g, "repair"));
-		Assert.Equal(8, stats.RealMoney);
+		Assert.Equal(4, stats.RealMoney);
 		run_until(() => false, 16);
 		Assert.False(blocked(g, "repair"));
 		host.click(btn(g, "repair"));
-		Assert.Equal(5, stats.RealMoney);
+		Assert.Equal(1, stats.RealMoney);
 		Assert.Empty(EngineHost.exceptions);
 	}
 
