@@ -1002,7 +1002,8 @@ public class game : UnityEngine.MonoBehaviour {
 	
 	/// <summary>
 	/// Airstrike needs live units and no airstrike already playing. Slow-down needs live units and
-	/// can be used once. Repair needs HP below max and its animation not showing. Speed-up needs at least one building.
+	/// can be used once. Repair needs HP below max and its animation not showing. Speed-up needs at
+	/// least one building.
 	/// </summary>
 	protected bool _is_can_use_skill(base_buff_struct.buff_types skill) {
 		switch (skill) {

@@ -168,7 +168,6 @@ public class skill_tests
 		GoogleIAB.paid = true;
 		GameServer.Install();
 		GameServer.billingAnswer = "OK";
-		run_until(() => false, 300);
 		host.click(btn(g, "repair"));
 		Assert.Equal(level.speed_states.PAUSED, l.speed_state);
 		host.click(item_80.Find("btn_rsz").gameObject);

@@ -209,8 +209,9 @@ public static partial class host
 		GameObject rocket_obj = prefab("rocket", go => {
 			anim(go, 16, clip("rocket", true), explosion);
 			go.AddComponent<sprite_line>();
-			go.AddComponent<rocket>().trail = trail;
-			go.GetComponent<rocket>().speed = 2000;
+			rocket r = go.AddComponent<rocket>();
+			r.trail = trail;
+			r.speed = 2000;
 		});
 		return new[] {
 			prefab("hp_restore", go => anim(go, 128, clip("sfx"))),
