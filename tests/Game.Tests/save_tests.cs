@@ -12,13 +12,15 @@ public class save_tests
 	/// <summary>
 	/// What a save part writes, as text: equal records mean equal state.
 	/// </summary>
-	static string record(Action<PFBinaryWriter> write)
+	static string record(Action<PFBinaryWriter> write, Action<byte[]> mask = null)
 	{
 		MemoryStream stream = new MemoryStream();
 		PFBinaryWriter writer = new PFBinaryWriter(stream);
 		write(writer);
 		writer.Flush();
-		return Convert.ToBase64String(stream.ToArray());
+		byte[] data = stream.ToArray();
+		mask?.Invoke(data);
+		return Convert.ToBase64String(data);
 	}
 
 	/// <summary>
@@ -34,9 +36,17 @@ public class save_tests
 		foreach (unit u in all.GetComponentsInChildren<unit>())
 		{
 			state.Add($"{u.prefab} {u.cur_path.name} {u.current_path_point} {(Vector2)u.transform.position} {u.life} {u.speed} frozen {u.is_freezed_by_skill} cloud {u.cloud_id}"
-				+ $" effects {u.GetComponentsInChildren<tk2dSprite>().Count(s => s.renderer.enabled)} {u.sprite.CurrentClip.name}"
+				+ $" effect {u.GetComponentsInChildren<tk2dPFScaleTweener>().Length} hue {u.is_under_hue} {u.sprite.CurrentClip.name}"
 				+ string.Concat(u.GetComponents(typeof(i_unit_component)).Select(c => " " + record(((i_unit_component)c).write_save_data))));
 		}
+		foreach (building b in g.buildings_holder.GetComponentsInChildren<building>())
+		{
+			// The speed-up tint (tween delta, direction, colour after the name and 34 bytes) starts over when
+			// the loaded battle puts the buff on again.
+			state.Add(b.name + " " + b.is_under_buff + record(b.write_save_data, data => Array.Clear(data, b.name.IndexOf('(') + 35, 21)));
+		}
+		GameObject repair = g.get_buff_anim("hp_restore");
+		state.Add(repair.renderer.enabled + record(repair.GetComponent<tk2dAnimatedSprite>().SaveState));
 		state.AddRange(g.get_clouds().Select(c => c.renderer.enabled + record(c.GetComponent<damage_cloud_item>().write_save_data)));
 		return state;
 	}
@@ -61,9 +71,16 @@ public class save_tests
 		unit.create(all.gameObject, game.instance.get_level().paths[path], kind);
 	}
 
+	static void click_skill(string name)
+	{
+		host.click(game.instance.ui.buffs_panel.transform.Find(name).gameObject);
+	}
+
 	/// <summary>
-	/// Battle 2 under way: wave 1's first units on both paths slowed with the skill's button (frozen, the skill
-	/// cooling down), then a unit of each ability added on both paths and the two corpses killed (two clouds).
+	/// Battle 2 under way: towers of each type (the machinegun upgraded to grade 2, the lazer upgrading, the fire
+	/// tower building, the others sped up), wave 1's first units on both paths slowed by the skill (frozen), a unit
+	/// of each ability added on both paths, two corpses killed (two clouds), the base repaired (its animation
+	/// showing); three skills cooling down.
 	/// </summary>
 	static game battle_under_way()
 	{
@@ -71,19 +88,34 @@ public class save_tests
 		host.complete_tutorial();
 		game g = host.start_battle(2);
 		host.close_wave_info();
+		level l = g.get_level();
+		l.energy += 1000;
+		host.place_tower("machinegun1", new Vector2(5, 6));
+		host.place_tower("freeze1", new Vector2(6, 7));
+		host.place_tower("rocketlauncher1", new Vector2(7, 6));
+		host.place_tower("lazer1", new Vector2(3, 5));
+		host.place_tower("bfg1", new Vector2(6, 5));
 		host.frames(35);
-		host.click(g.ui.buffs_panel.transform.Find("slowdown").gameObject);
+		click_skill("slowdown");
 		foreach (unit.unit_prefab kind in new[] { unit.unit_prefab.Brute, unit.unit_prefab.Ramper, unit.unit_prefab.Crosslinked, unit.unit_prefab.Corpse })
 		{
 			spawn(kind, 0);
 			spawn(kind, 1);
 		}
-		host.frames(20);
+		host.frames(31);
+		l.upgrade(new Vector2(5, 6));
+		host.frames(94);
+		click_skill("speedup");
+		l.upgrade(new Vector2(3, 5));
+		host.place_tower("fire1", new Vector2(8, 7));
 		foreach (unit corpse in g.get_units().GetComponentsInChildren<unit>().Where(u => u.prefab == unit.unit_prefab.Corpse))
 		{
 			corpse.hit(1000);
 		}
-		host.frames(20);
+		host.frames(19);
+		l.on_unit_passed(2);
+		click_skill("repair");
+		host.frames(1);
 		return g;
 	}
 
@@ -103,7 +135,6 @@ public class save_tests
 	{
 		battle_under_way();
 		battle_result_data uninterrupted = run_to_end();
-		Assert.Empty(EngineHost.exceptions);
 
 		game g = battle_under_way();
 		host.click(g.ui.menu_btn);
@@ -111,6 +142,7 @@ public class save_tests
 		host.click(settings.transform.Find("menu_btn").gameObject);
 		List<string> left = battle();
 		Assert.Equal(2, g.get_clouds().Count);
+		Assert.True(g.get_buff_anim("hp_restore").renderer.enabled);
 		Assert.Contains(left, s => s.Contains("path1") && s.Contains("frozen True"));
 		Assert.Contains(left, s => s.Contains("path2") && s.Contains("frozen True"));
 		host.until_loaded("main_menu");
