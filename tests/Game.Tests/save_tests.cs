@@ -156,4 +156,58 @@ public class save_tests
 		Assert.Equal((uninterrupted.hp_left, uninterrupted.result_in_procents, uninterrupted.is_win), (resumed.hp_left, resumed.result_in_procents, resumed.is_win));
 		Assert.Empty(EngineHost.exceptions);
 	}
+
+	[Fact]
+	public void the_player_saved_on_pause_starts_again_as_saved()
+	{
+		main game_main = host.start();
+		player_stats stats = game_main.stats;
+		stats.RealMoney = 7;
+		stats.ResearchMoney = 12;
+		stats.AccessOpened.Add(2);
+		stats.SubmissionsProgress.Add(new player_submission_progress { submission_id = 1, score_in_percents = 76, is_restart_used = true, played_times = 3 });
+		stats.AchievmentProgress.report_progress(1, achievement_struct.achievement_types.build_tower);
+		host.frames(2);
+		host.click(((menu_ui)main.ui).settings_btn);
+		Transform settings = GameObject.Find("settings_window(Clone)").transform;
+		settings.Find("sound_checkbox").gameObject.SendMessage("OnClick");
+		settings.Find("music_checkbox").gameObject.SendMessage("OnClick");
+		EngineHost.SendToAll("OnApplicationPause", true);
+		byte[] saved = File.ReadAllBytes(player_saved_data.PATH);
+
+		game_main = host.start(keep_saves: true);
+		stats = game_main.stats;
+		Assert.Equal((7, 12, false, false), (stats.RealMoney, stats.ResearchMoney, stats.IsSoundEnabled, stats.IsMusicEnabled));
+		Assert.Equal(new[] { 1, 11, 12, 2 }, stats.AccessOpened);
+		player_submission_progress progress = Assert.Single(stats.SubmissionsProgress);
+		Assert.Equal((1, 76, true, 3), (progress.submission_id, progress.score_in_percents, progress.is_restart_used, progress.played_times));
+		// Saved again, the player writes what was read: every part (achievements' progress too) came back whole.
+		EngineHost.SendToAll("OnApplicationPause", true);
+		Assert.Equal(saved, File.ReadAllBytes(player_saved_data.PATH));
+		Assert.Empty(EngineHost.exceptions);
+	}
+
+	[Fact]
+	public void a_battle_save_of_another_version_counts_as_none_and_the_tutorial_writes_none()
+	{
+		host.start();
+		host.start_battle(1);
+		EngineHost.SendToAll("OnApplicationPause", true);
+		Assert.False(File.Exists(game_saved_data.PATH));
+		main.instance.screen = main.Screens.menu;
+		host.until_loaded("main_menu");
+
+		host.complete_tutorial();
+		host.start_battle(2);
+		EngineHost.SendToAll("OnApplicationPause", true);
+		byte[] save = File.ReadAllBytes(game_saved_data.PATH);
+		Assert.Equal("1.11v", new BinaryReader(new MemoryStream(save)).ReadString());
+		save[4] = (byte)'0';
+		File.WriteAllBytes(game_saved_data.PATH, save);
+		main.instance.screen = main.Screens.menu;
+		host.until_loaded("main_menu");
+		Assert.False(((menu_ui)main.ui).continue_btn.activeSelf);
+		Assert.False(File.Exists(game_saved_data.PATH));
+		Assert.Empty(EngineHost.exceptions);
+	}
 }
