@@ -2,6 +2,7 @@
 // and the scenes and prefabs the game loads, built in code (scenes/*.cs) with placeholder art.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -72,11 +73,11 @@ public static partial class host
 
 	/// <summary>
 	/// Each static `scene_NAME()` of this class (scenes/*.cs) builds scene NAME when the game loads it; each
-	/// `register_NAME()` registers prefabs and assets at reset.
+	/// `register_NAME()` registers prefabs and assets at reset, register_ui first (the others use its atlas and font).
 	/// </summary>
 	static void register_scenes()
 	{
-		foreach (MethodInfo method in typeof(host).GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+		foreach (MethodInfo method in typeof(host).GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(m => m.Name != "register_ui"))
 		{
 			MethodInfo builder = method;
 			if (builder.Name.StartsWith("scene_"))
