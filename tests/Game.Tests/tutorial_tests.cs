@@ -1,40 +1,137 @@
-// Job 18: a new player's first battle, guided by the tutorial to the win.
-using System;
+// Job 18: a new player's first battle, guided by the tutorial (panel, voice, arrow and hand) through the player's
+// actions to the win.
 using System.Linq;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 public class tutorial_tests
 {
-	readonly ITestOutputHelper output;
-	public tutorial_tests(ITestOutputHelper o) { output = o; }
+	tutorial_panel panel;
+	Transform hand;
+
+	/// <summary>
+	/// Runs frames until the tutorial panel has typed step n's text, and checks that step's voice is playing.
+	/// </summary>
+	void step(int n)
+	{
+		string text = Localization.instance.Get("tutorial.step" + n);
+		for (int i = 0; i < 30 * 30 && (panel == null || panel.panel_text.text != text); i++)
+		{
+			host.frames(1);
+			panel = panel ?? game.instance.ui.GetComponentInChildren<tutorial_panel>();
+			hand = hand ?? host.panel(game.instance.ui).transform.Find("hand(Clone)");
+		}
+		Assert.Equal(text, panel.panel_text.text);
+		Assert.Equal("voice_eng" + n, panel.audio.clip.name);
+		Assert.True(panel.audio.isPlaying);
+	}
+
+	/// <summary>
+	/// Checks the hand is shown over a battlefield point (the flying pointer places it at that point's screen position).
+	/// </summary>
+	void points_at(Vector3 world)
+	{
+		host.frames(1);
+		Assert.True(hand.gameObject.activeSelf);
+		Vector2 screen = game.instance.main_camera.camera.WorldToScreenPoint(world);
+		Vector2 at = (Vector2)hand.localPosition * game.instance.ui.scale + new Vector2(Screen.width / 2, Screen.height / 2);
+		Assert.Equal(screen, at);
+	}
+
+	/// <summary>
+	/// Checks the hand is shown over a part of the battle's UI.
+	/// </summary>
+	void points_at(Transform widget)
+	{
+		Assert.True(hand.gameObject.activeSelf);
+		Assert.Equal((Vector2)widget.position, (Vector2)hand.position);
+	}
+
+	static void tap(Vector3 world)
+	{
+		Input.mousePosition = game.instance.main_camera.camera.WorldToScreenPoint(world);
+		UICamera.fallThrough.SendMessage("OnPress", true);
+		UICamera.fallThrough.SendMessage("OnPress", false);
+		UICamera.fallThrough.SendMessage("OnClick");
+	}
 
 	[Fact]
-	public void probe()
+	public void a_new_players_first_battle_is_guided_step_by_step_to_the_win()
 	{
 		main game_main = host.start();
+		int crystals = game_main.stats.RealMoney;
 		game g = host.start_battle(1);
 		level l = g.get_level();
 		battle_ui ui = g.ui;
-		string last = "";
-		bool hand = false;
-		for (int i = 0; i < 30 * 200 && Application.loadedLevelName == "game"; i++)
+		units u = g.get_units();
+		// 20 hp, padded by the waves' whole hp cost (9 units) and one more: the base can't fall. No energy yet.
+		Assert.Equal(30, l.hp);
+		Assert.Equal(0, l.energy);
+		Assert.False(ui.wave_info_window.is_opened);
+
+		for (int n = 1; n <= 4; n++)
+		{
+			step(n);
+		}
+		Assert.Equal(0, u.current_unit_count);
+		step(5);
+		Assert.True(u.current_unit_count > 0);
+		step(6);
+		Assert.Equal(300, l.energy);
+		points_at(ui.towers_panel.transform.Find("machinegun/tower_ico"));
+
+		Vector2 tile = l.tiles.get_tile_pos(game_main.tutorial_tile_position);
+		host.click(ui.towers_panel.transform.Find("machinegun").gameObject);
+		points_at(tile);
+		tap(tile);
+		GameObject confirm = ui.tower_actions_btns.transform.Find("confirm_btn").gameObject;
+		points_at(confirm.transform.position);
+		host.click(confirm);
+		Assert.False(hand.gameObject.activeSelf);
+		building tower = l.buildings[game_main.tutorial_tile_position].GetComponent<building>();
+		Assert.Equal(300 - 40, l.energy);
+
+		step(7);
+		// Sent to the background mid-battle: no battle save in the tutorial.
+		EngineHost.SendToAll("OnApplicationPause", true);
+		Assert.False(game_saved_data.is_save_data_exists);
+		step(8);
+		Assert.Equal(1, u.current_wave);
+		Assert.False(ui.wave_info_window.is_opened);
+		step(9);
+		points_at(tower.transform.position);
+		tap(tower.transform.position);
+		GameObject upgrade = ui.tower_actions_btns.transform.Find("upgrade_btn").gameObject;
+		points_at(upgrade.transform.position);
+		host.click(upgrade);
+		Assert.False(hand.gameObject.activeSelf);
+		Assert.Equal(300 + 20 - 40 - 60, l.energy);
+
+		for (int n = 10; n <= 13; n++)
+		{
+			step(n);
+		}
+		points_at(ui.buffs_panel.transform.Find("airstrike/Background"));
+		host.frames(30);
+		host.click(ui.buffs_panel.transform.Find("airstrike").gameObject);
+		Transform target = g.units_holder.GetComponentsInChildren<unit>().First().transform;
+		points_at(target.position);
+		Input.mousePosition = g.main_camera.camera.WorldToScreenPoint(target.position);
+		UICamera.fallThrough.SendMessage("OnPress", true);
+		UICamera.fallThrough.SendMessage("OnPress", false);
+		Assert.False(hand.gameObject.activeSelf);
+		Assert.Equal(crystals, game_main.stats.RealMoney);
+		step(14);
+
+		for (int i = 0; i < 30 * 60 && Application.loadedLevelName == "game"; i++)
 		{
 			host.frames(1);
-			if (Application.loadedLevelName != "game") break;
-			Transform p = ui.transform.Find("Panel/tutorial_panel(Clone)");
-			if (p != null)
-			{
-				string t = p.GetComponent<tutorial_panel>().panel_text.text;
-				if (t != last && Localization.instance.Get("tutorial.step" + 1).Length > 0 && Enumerable.Range(1, 14).Any(n => Localization.instance.Get("tutorial.step" + n) == t)) output.WriteLine(i / 30f + " text: " + t + " played " + p.audio.played.Count);
-				last = t;
-				Transform h = ui.transform.Find("Panel/hand(Clone)");
-				if (h.gameObject.activeSelf != hand) { hand = !hand; output.WriteLine(i / 30f + " hand " + hand + " " + h.localPosition); }
-			}
-			if (i % 300 == 0) output.WriteLine(i / 30f + " wave " + g.get_units().current_wave + " hp " + l.hp + " energy " + l.energy + " units " + g.get_units().current_unit_count);
 		}
-		output.WriteLine(Application.loadedLevelName);
-		foreach (var e in EngineHost.exceptions) output.WriteLine(e.ToString());
+		Assert.Equal("battle_result_screen", Application.loadedLevelName);
+		Assert.True(game_main.last_battle_result_data.is_win);
+		Assert.True(game_main.stats.IsCompletedSubmission(1));
+		// Later battles start without the tutorial: their wave info window opens.
+		Assert.True(host.start_battle(2).ui.wave_info_window.is_opened);
+		Assert.Empty(EngineHost.exceptions);
 	}
 }

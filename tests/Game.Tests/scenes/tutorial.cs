@@ -25,7 +25,7 @@ public static partial class host
 		{
 			for (int i = 1; i <= 14; i++)
 			{
-				EngineHost.RegisterAsset(TUTORIAL + voice + "/" + i, new AudioClip { name = voice + i, length = 1f });
+				EngineHost.RegisterAsset(TUTORIAL + voice + "/" + i, new AudioClip { name = voice + i, length = 4f });
 			}
 		}
 		EngineHost.RegisterAsset(TUTORIAL + "tutorial_panel", prefab("tutorial_panel", go => {
@@ -57,7 +57,7 @@ public static partial class host
 		level l = go.GetComponent<level>();
 		path p1 = l.paths[0], p2 = l.paths[1];
 		l.waves = new[] {
-			new unit_wave { money_drop = 20, time_before_next = 1f, flying_units_paths = new path[0], items = new[] { _pack(unit.unit_prefab.Zombie, 2, p1, 0, 20f, 1f) } },
+			new unit_wave { money_drop = 20, time_before_next = 1f, flying_units_paths = new path[0], items = new[] { _pack(unit.unit_prefab.Zombie, 2, p1, 0, 0.5f, 16f) } },
 			new unit_wave { money_drop = 20, time_before_next = 1f, flying_units_paths = new path[0], items = new[] { _pack(unit.unit_prefab.Zombie, 2, p1, 0, 15f, 1f) } },
 			new unit_wave { money_drop = 20, time_before_next = 1f, flying_units_paths = new[] { p2 }, items = new[] { _pack(unit.unit_prefab.Butterfly, 1, p2, 0, 25f, 1f) } },
 			new unit_wave { money_drop = 20, time_before_next = 1f, flying_units_paths = new path[0], items = new[] { _pack(unit.unit_prefab.Zombie, 3, p1, 0, 0.5f, 1f) } },
