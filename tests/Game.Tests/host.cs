@@ -72,6 +72,17 @@ public static partial class host
 	}
 
 	/// <summary>
+	/// A tap on the battlefield at a world point: press, release and click as NGUI hands them to the fall-through object.
+	/// </summary>
+	public static void tap(Vector2 world)
+	{
+		Input.mousePosition = game.instance.main_camera.camera.WorldToScreenPoint(world);
+		UICamera.fallThrough.SendMessage("OnPress", true);
+		UICamera.fallThrough.SendMessage("OnPress", false);
+		UICamera.fallThrough.SendMessage("OnClick");
+	}
+
+	/// <summary>
 	/// Each static `scene_NAME()` of this class (scenes/*.cs) builds scene NAME when the game loads it; each
 	/// `register_NAME()` registers prefabs and assets at reset, register_ui first (the others use its atlas and font).
 	/// </summary>

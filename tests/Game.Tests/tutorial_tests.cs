@@ -7,7 +7,7 @@ using Xunit;
 public class tutorial_tests
 {
 	tutorial_panel panel;
-	Transform hand;
+	Transform hand, arrow;
 
 	/// <summary>
 	/// Runs frames until the tutorial panel has typed step n's text, and checks that step's voice is playing.
@@ -20,6 +20,7 @@ public class tutorial_tests
 			host.frames(1);
 			panel = panel ?? game.instance.ui.GetComponentInChildren<tutorial_panel>();
 			hand = hand ?? host.panel(game.instance.ui).transform.Find("hand(Clone)");
+			arrow = arrow ?? host.panel(game.instance.ui).transform.Find("arrow(Clone)");
 		}
 		Assert.Equal(text, panel.panel_text.text);
 		Assert.Equal("voice_eng" + n, panel.audio.clip.name);
@@ -27,14 +28,16 @@ public class tutorial_tests
 	}
 
 	/// <summary>
-	/// Checks the hand is shown over a battlefield point (the flying pointer places it at that point's screen position).
+	/// Checks the pointer (the hand unless given) is shown over a battlefield point: the flying pointer places it at
+	/// that point's screen position.
 	/// </summary>
-	void points_at(Vector3 world)
+	void points_at(Vector3 world, Transform pointer = null)
 	{
+		pointer = pointer ?? hand;
 		host.frames(1);
-		Assert.True(hand.gameObject.activeSelf);
+		Assert.True(pointer.gameObject.activeSelf);
 		Vector2 screen = game.instance.main_camera.camera.WorldToScreenPoint(world);
-		Vector2 at = (Vector2)hand.localPosition * game.instance.ui.scale + new Vector2(Screen.width / 2, Screen.height / 2);
+		Vector2 at = (Vector2)pointer.localPosition * game.instance.ui.scale + new Vector2(Screen.width / 2, Screen.height / 2);
 		Assert.Equal(screen, at);
 	}
 
@@ -45,14 +48,6 @@ public class tutorial_tests
 	{
 		Assert.True(hand.gameObject.activeSelf);
 		Assert.Equal((Vector2)widget.position, (Vector2)hand.position);
-	}
-
-	static void tap(Vector3 world)
-	{
-		Input.mousePosition = game.instance.main_camera.camera.WorldToScreenPoint(world);
-		UICamera.fallThrough.SendMessage("OnPress", true);
-		UICamera.fallThrough.SendMessage("OnPress", false);
-		UICamera.fallThrough.SendMessage("OnClick");
 	}
 
 	[Fact]
@@ -69,10 +64,11 @@ public class tutorial_tests
 		Assert.Equal(0, l.energy);
 		Assert.False(ui.wave_info_window.is_opened);
 
-		for (int n = 1; n <= 4; n++)
-		{
-			step(n);
-		}
+		step(1);
+		step(2);
+		points_at(l.main_build_position, arrow);
+		step(3);
+		step(4);
 		Assert.Equal(0, u.current_unit_count);
 		step(5);
 		Assert.True(u.current_unit_count > 0);
@@ -83,7 +79,7 @@ public class tutorial_tests
 		Vector2 tile = l.tiles.get_tile_pos(game_main.tutorial_tile_position);
 		host.click(ui.towers_panel.transform.Find("machinegun").gameObject);
 		points_at(tile);
-		tap(tile);
+		host.tap(tile);
 		GameObject confirm = ui.tower_actions_btns.transform.Find("confirm_btn").gameObject;
 		points_at(confirm.transform.position);
 		host.click(confirm);
@@ -100,7 +96,7 @@ public class tutorial_tests
 		Assert.False(ui.wave_info_window.is_opened);
 		step(9);
 		points_at(tower.transform.position);
-		tap(tower.transform.position);
+		host.tap(tower.transform.position);
 		GameObject upgrade = ui.tower_actions_btns.transform.Find("upgrade_btn").gameObject;
 		points_at(upgrade.transform.position);
 		host.click(upgrade);
@@ -112,13 +108,12 @@ public class tutorial_tests
 			step(n);
 		}
 		points_at(ui.buffs_panel.transform.Find("airstrike/Background"));
+		// The wave's first units come in; the button, then a tap on one of them, fires the airstrike.
 		host.frames(30);
 		host.click(ui.buffs_panel.transform.Find("airstrike").gameObject);
 		Transform target = g.units_holder.GetComponentsInChildren<unit>().First().transform;
 		points_at(target.position);
-		Input.mousePosition = g.main_camera.camera.WorldToScreenPoint(target.position);
-		UICamera.fallThrough.SendMessage("OnPress", true);
-		UICamera.fallThrough.SendMessage("OnPress", false);
+		host.tap(target.position);
 		Assert.False(hand.gameObject.activeSelf);
 		Assert.Equal(crystals, game_main.stats.RealMoney);
 		step(14);
