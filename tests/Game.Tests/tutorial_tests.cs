@@ -55,6 +55,7 @@ public class tutorial_tests
 	{
 		main game_main = host.start();
 		int crystals = game_main.stats.RealMoney;
+		host.tutorial_level();
 		game g = host.start_battle(1);
 		level l = g.get_level();
 		battle_ui ui = g.ui;

@@ -315,7 +315,7 @@ public static partial class host
 		GameObject level_prefab = _level();
 		for (int i = 1; i <= 8; i++)
 		{
-			EngineHost.RegisterAsset("levels/level" + i, i == 1 ? _tutorial_level() : level_prefab);
+			EngineHost.RegisterAsset("levels/level" + i, level_prefab);
 		}
 		GameObject larva = _unit(unit.unit_prefab.larva);
 		mob_spawner_item[] spawns = { new mob_spawner_item { unit = larva, spawn_offset = new Vector2(10, 0) }, new mob_spawner_item { unit = larva, spawn_offset = new Vector2(-10, 0) } };

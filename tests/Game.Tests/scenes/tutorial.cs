@@ -1,5 +1,5 @@
 // The tutorial's parts battle_ui loads from Resources in the first battle (the voice clips, tutorial_panel, the
-// arrow and the hand), with placeholder art, and the first battle's level (levels/level1) with a wave per step.
+// arrow and the hand), with placeholder art, and a first battle's level (levels/level1) with a wave per step.
 using System.Linq;
 using UnityEngine;
 
@@ -48,10 +48,11 @@ public static partial class host
 	}
 
 	/// <summary>
-	/// The first battle's level: the battles' level with five short waves, one per tutorial step that a wave
-	/// starts (build, upgrade, flyers, airstrike, skills), each long enough for the player's action.
+	/// Makes levels/level1 the first battle's level as the tutorial needs it: the battles' level with five waves, one
+	/// per tutorial step a wave starts (build, upgrade, flyers, airstrike, skills), each long enough for the player's
+	/// action. (Other tests replay submission 1 on the shared level.)
 	/// </summary>
-	static GameObject _tutorial_level()
+	public static void tutorial_level()
 	{
 		GameObject go = _level();
 		level l = go.GetComponent<level>();
@@ -63,6 +64,6 @@ public static partial class host
 			new unit_wave { money_drop = 20, time_before_next = 1f, flying_units_paths = new path[0], items = new[] { _pack(unit.unit_prefab.Zombie, 3, p1, 0, 0.5f, 1f) } },
 			new unit_wave { money_drop = 20, flying_units_paths = new path[0], items = new[] { _pack(unit.unit_prefab.Zombie, 1, p1, 0, 0.5f, 1f) } },
 		};
-		return go;
+		EngineHost.RegisterAsset("levels/level1", go);
 	}
 }
