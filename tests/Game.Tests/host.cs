@@ -74,12 +74,18 @@ public static partial class host
 	}
 
 	/// <summary>
-	/// A tap on the battlefield at a world point: press, release and click as NGUI hands them to the fall-through object.
+	/// A tap on the battlefield at a world point: press, release and click as NGUI hands them to the fall-through object;
+	/// with drag, the finger moves that many pixels in between.
 	/// </summary>
-	public static void tap(Vector2 world)
+	public static void tap(Vector2 world, float drag = 0f)
 	{
 		Input.mousePosition = game.instance.main_camera.camera.WorldToScreenPoint(world);
 		UICamera.fallThrough.SendMessage("OnPress", true);
+		if (drag > 0f)
+		{
+			Input.mousePosition += new Vector3(drag, 0f, 0f);
+			UICamera.fallThrough.SendMessage("OnDrag", new Vector2(drag, 0f));
+		}
 		UICamera.fallThrough.SendMessage("OnPress", false);
 		UICamera.fallThrough.SendMessage("OnClick");
 	}

@@ -30,15 +30,6 @@ public class skill_tests
 	/// <summary>
 	/// A battle of submission 2 (past the tutorial) with 20 crystals, its wave info window closed.
 	/// </summary>
-	static game battle()
-	{
-		host.start();
-		host.complete_tutorial();
-		game g = host.start_battle(2);
-		host.close_wave_info();
-		return g;
-	}
-
 	static bank_window bank()
 	{
 		return UnityEngine.Object.FindObjectOfType(typeof(bank_window)) as bank_window;
@@ -47,7 +38,7 @@ public class skill_tests
 	[Fact]
 	public void each_skill_runs_from_its_button_for_its_price_then_cools_down()
 	{
-		game g = battle();
+		game g = host.battle();
 		level l = g.get_level();
 		units u = g.get_units();
 		player_stats stats = main.instance.stats;
@@ -69,12 +60,7 @@ public class skill_tests
 		unit target = u.GetComponentsInChildren<unit>()[0];
 		Vector2 aim = target.transform.position;
 		host.click(btn(g, "airstrike"));
-		Input.mousePosition = g.main_camera.camera.WorldToScreenPoint(aim);
-		foreach (bool down in new[] { true, false })
-		{
-			UICamera.fallThrough.SendMessage("OnPress", down);
-		}
-		UICamera.fallThrough.SendMessage("OnClick");
+		host.tap(aim);
 		Assert.Equal(7, stats.RealMoney);
 		airstrike_animation strike = g.get_buff_anim("airstrike").GetComponent<airstrike_animation>();
 		Assert.True(strike.is_playing);
@@ -105,7 +91,7 @@ public class skill_tests
 	[Fact]
 	public void skills_are_refused_unpaid_when_they_cannot_be_used()
 	{
-		game g = battle();
+		game g = host.battle();
 		level l = g.get_level();
 		units u = g.get_units();
 		player_stats stats = main.instance.stats;
@@ -135,7 +121,7 @@ public class skill_tests
 	[Fact]
 	public void too_few_crystals_open_the_bank_window_where_only_a_paid_purchase_adds_and_saves()
 	{
-		game g = battle();
+		game g = host.battle();
 		level l = g.get_level();
 		player_stats stats = main.instance.stats;
 		stats.RealMoney = 4;

@@ -9,32 +9,6 @@ public class tower_build_tests
 {
 	static readonly Vector2 TILE = new Vector2(2, 2);
 
-	static game battle()
-	{
-		host.start();
-		host.complete_tutorial();
-		game g = host.start_battle(2);
-		host.close_wave_info();
-		return g;
-	}
-
-	/// <summary>
-	/// A press and release on the battlefield at a world point, as NGUI hands one to the fall-through object;
-	/// with drag, the finger moves that many pixels in between.
-	/// </summary>
-	static void tap(Vector2 world, float drag = 0f)
-	{
-		Input.mousePosition = game.instance.main_camera.camera.WorldToScreenPoint(world);
-		UICamera.fallThrough.SendMessage("OnPress", true);
-		if (drag > 0f)
-		{
-			Input.mousePosition += new Vector3(drag, 0f, 0f);
-			UICamera.fallThrough.SendMessage("OnDrag", new Vector2(drag, 0f));
-		}
-		UICamera.fallThrough.SendMessage("OnPress", false);
-		UICamera.fallThrough.SendMessage("OnClick");
-	}
-
 	static Vector2 at(Vector2 tile)
 	{
 		return game.instance.get_level().tiles.get_tile_pos(tile);
@@ -73,7 +47,7 @@ public class tower_build_tests
 	static building build(Vector2 tile)
 	{
 		host.click(tower_btn("machinegun"));
-		tap(at(tile));
+		host.tap(at(tile));
 		host.click(action("confirm_btn"));
 		host.frames(65);
 		return game.instance.get_level().buildings[tile].GetComponent<building>();
@@ -82,7 +56,7 @@ public class tower_build_tests
 	[Fact]
 	public void a_tower_is_built_on_a_free_tile_upgraded_and_sold_through_the_buttons()
 	{
-		game g = battle();
+		game g = host.battle();
 		level l = g.get_level();
 		player_achievment_progress progress = main.instance.stats.AchievmentProgress;
 		progress.report_progress(9, types.build_tower);
@@ -91,7 +65,7 @@ public class tower_build_tests
 		host.click(tower_btn("machinegun"));
 		Assert.True(l.is_tilemap_visible);
 		Assert.True(g.ui.is_waiting_to_select_tile);
-		tap(at(TILE));
+		host.tap(at(TILE));
 		GameObject preview = g.buildings_holder.transform.Find("machinegun1(Clone)").gameObject;
 		Assert.Equal(at(TILE), (Vector2)preview.transform.position);
 		Assert.Equal(new[] { "confirm_btn", "decline_btn" }, actions_shown());
@@ -110,7 +84,7 @@ public class tower_build_tests
 		host.frames(10);
 		Assert.False(tower.is_upgrading);
 
-		tap(at(TILE));
+		host.tap(at(TILE));
 		Assert.Equal(new[] { "sell_btn", "upgrade_btn" }, actions_shown());
 		Assert.Equal("60", action("upgrade_btn").transform.Find("tf/Label").GetComponent<UILabel>().text);
 		host.click(action("upgrade_btn"));
@@ -123,7 +97,7 @@ public class tower_build_tests
 		Assert.Equal("machinegun2(Clone)", upgraded.name);
 		Assert.Equal(at(TILE), (Vector2)upgraded.transform.position);
 
-		tap(at(TILE));
+		host.tap(at(TILE));
 		Assert.Equal("50", action("sell_btn").transform.Find("tf/Label").GetComponent<UILabel>().text);
 		host.click(action("sell_btn"));
 		Assert.Equal(250, l.energy);
@@ -139,7 +113,7 @@ public class tower_build_tests
 	[Fact]
 	public void a_locked_tower_too_little_energy_a_taken_or_unbuildable_tile_build_nothing()
 	{
-		game g = battle();
+		game g = host.battle();
 		level l = g.get_level();
 		Transform fire = tower_btn("fire").transform;
 		Assert.False(fire.Find("ico").gameObject.activeSelf);
@@ -154,7 +128,7 @@ public class tower_build_tests
 		foreach (Vector2 tile in new[] { TILE, new Vector2(0, 1), new Vector2(12, 2) })
 		{
 			host.click(tower_btn("machinegun"));
-			tap(at(tile));
+			host.tap(at(tile));
 			Assert.False(g.ui.is_preview_active);
 			Assert.False(l.is_tilemap_visible);
 			Assert.Single(l.buildings);
@@ -172,22 +146,22 @@ public class tower_build_tests
 	[Fact]
 	public void upgrade_is_refused_when_too_poor_locked_or_at_the_top()
 	{
-		game g = battle();
+		game g = host.battle();
 		level l = g.get_level();
 		build(TILE);
 		l.energy = 59;
-		tap(at(TILE));
+		host.tap(at(TILE));
 		Assert.Equal(new[] { "sell_btn", "not_enough_btn" }, actions_shown());
 		host.click(action("not_enough_btn"));
 		Assert.Equal("Not enough energy", notice());
 		Assert.Empty(actions_shown());
 
-		tap(at(TILE));
+		host.tap(at(TILE));
 		l.energy = 60;
 		Assert.Equal(new[] { "sell_btn", "upgrade_btn" }, actions_shown());
 		host.click(action("upgrade_btn"));
 		host.frames(100);
-		tap(at(TILE));
+		host.tap(at(TILE));
 		Assert.Equal(new[] { "sell_btn", "low_level_btn" }, actions_shown());
 		host.click(action("low_level_btn"));
 		Assert.Equal("Tower not researched yet", notice());
@@ -195,10 +169,10 @@ public class tower_build_tests
 
 		main.instance.stats.AccessOpened.Add(13);
 		l.energy = 90;
-		tap(at(TILE));
+		host.tap(at(TILE));
 		host.click(action("upgrade_btn"));
 		host.frames(130);
-		tap(at(TILE));
+		host.tap(at(TILE));
 		Assert.Equal(new[] { "sell_btn", "max_btn" }, actions_shown());
 		host.click(action("max_btn"));
 		Assert.Equal("Top grade reached", notice());
@@ -209,18 +183,18 @@ public class tower_build_tests
 	[Fact]
 	public void a_drag_does_not_hide_the_tower_buttons_a_tap_does_and_an_upgrading_tower_shows_none()
 	{
-		game g = battle();
+		game g = host.battle();
 		build(TILE);
 		Vector2 away = at(new Vector2(6, 5));
-		tap(at(TILE));
-		tap(away, 30f);
+		host.tap(at(TILE));
+		host.tap(away, 30f);
 		Assert.Equal(new[] { "sell_btn", "upgrade_btn" }, actions_shown());
-		tap(away);
+		host.tap(away);
 		Assert.Empty(actions_shown());
 
-		tap(at(TILE));
+		host.tap(at(TILE));
 		host.click(action("upgrade_btn"));
-		tap(at(TILE));
+		host.tap(at(TILE));
 		Assert.Empty(actions_shown());
 		Assert.Empty(EngineHost.exceptions);
 	}

@@ -11,15 +11,6 @@ public class tower_tests
 	// A tile in the map's lower left, out of the wave paths' reach of every tower.
 	static readonly Vector2 TILE = new Vector2(2, 1);
 
-	static game battle()
-	{
-		host.start();
-		host.complete_tutorial();
-		game g = host.start_battle(2);
-		host.close_wave_info();
-		return g;
-	}
-
 	static void run_until(Func<bool> done, int max_frames = 600)
 	{
 		for (int i = 0; i < max_frames && !done(); i++)
@@ -50,7 +41,7 @@ public class tower_tests
 	[InlineData("bfg")]
 	public void a_tower_built_kills_a_unit_in_range_and_leaves_one_out_of_range(string type)
 	{
-		game g = battle();
+		game g = host.battle();
 		building tower = host.place_tower(type + "1", TILE);
 		Vector2 at = tower.transform.position;
 		unit near = host.hold_unit(unit.unit_prefab.Zombie, at + new Vector2(-60, 0));
@@ -83,7 +74,7 @@ public class tower_tests
 	[Fact]
 	public void a_tower_targets_the_unit_nearest_its_path_end_that_it_may_hit()
 	{
-		game g = battle();
+		game g = host.battle();
 		building bfg = host.place_tower("bfg1", TILE);
 		Vector2 at = bfg.transform.position;
 		// Units held on the first path, toward its next point or away from it.
@@ -107,7 +98,7 @@ public class tower_tests
 	[Fact]
 	public void the_speed_up_buff_shortens_the_attack_timeout_by_its_percent()
 	{
-		game g = battle();
+		game g = host.battle();
 		((speedup_buff_struct)main.instance.get_buff(base_buff_struct.buff_types.towers_speedup)).effect_in_percents = 50;
 		building tower = host.place_tower("machinegun1", TILE);
 		unit target = host.hold_unit(unit.unit_prefab.Zombie, (Vector2)tower.transform.position + new Vector2(-60, 0));
@@ -126,7 +117,7 @@ public class tower_tests
 	[Fact]
 	public void a_kill_pays_the_money_drop_and_the_research_drop_at_its_chance()
 	{
-		game g = battle();
+		game g = host.battle();
 		player_stats stats = main.instance.stats;
 		building tower = host.place_tower("lazer1", TILE);
 		unit target = host.hold_unit(unit.unit_prefab.Zombie, (Vector2)tower.transform.position + new Vector2(-60, 0));

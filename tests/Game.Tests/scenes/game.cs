@@ -26,6 +26,18 @@ public static partial class host
 	}
 
 	/// <summary>
+	/// A battle of submission 2 for a new player past the tutorial, its wave info window closed.
+	/// </summary>
+	public static game battle()
+	{
+		start();
+		complete_tutorial();
+		game g = start_battle(2);
+		close_wave_info();
+		return g;
+	}
+
+	/// <summary>
 	/// Closes the wave info window with its close button, if it is open.
 	/// </summary>
 	public static void close_wave_info()
