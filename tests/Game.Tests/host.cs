@@ -2,6 +2,7 @@
 // and the scenes and prefabs the game loads, built in code (scenes/*.cs) with placeholder art.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -73,12 +74,29 @@ public static partial class host
 	}
 
 	/// <summary>
+	/// A tap on the battlefield at a world point: press, release and click as NGUI hands them to the fall-through object;
+	/// with drag, the finger moves that many pixels in between.
+	/// </summary>
+	public static void tap(Vector2 world, float drag = 0f)
+	{
+		Input.mousePosition = game.instance.main_camera.camera.WorldToScreenPoint(world);
+		UICamera.fallThrough.SendMessage("OnPress", true);
+		if (drag > 0f)
+		{
+			Input.mousePosition += new Vector3(drag, 0f, 0f);
+			UICamera.fallThrough.SendMessage("OnDrag", new Vector2(drag, 0f));
+		}
+		UICamera.fallThrough.SendMessage("OnPress", false);
+		UICamera.fallThrough.SendMessage("OnClick");
+	}
+
+	/// <summary>
 	/// Each static `scene_NAME()` of this class (scenes/*.cs) builds scene NAME when the game loads it; each
-	/// `register_NAME()` registers prefabs and assets at reset.
+	/// `register_NAME()` registers prefabs and assets at reset, register_ui first (the others use its atlas and font).
 	/// </summary>
 	static void register_scenes()
 	{
-		foreach (MethodInfo method in typeof(host).GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+		foreach (MethodInfo method in typeof(host).GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(m => m.Name != "register_ui"))
 		{
 			MethodInfo builder = method;
 			if (builder.Name.StartsWith("scene_"))
