@@ -64,6 +64,7 @@ namespace UnityEngine
 			_fixedTime = 0f;
 			Time.ResetState();
 			Input.ResetState();
+			Random.seed = 0;
 			Debug.isDebugBuild = false;
 			WWW.handler = null;
 			GUI.clicked.Clear();
