@@ -24,8 +24,9 @@ public class save_tests
 	}
 
 	/// <summary>
-	/// The battle as the player sees it: level (hp, energy, wave cursors), skill cooldowns, units (kind, place,
-	/// hp, speed, effects and their abilities' state) and clouds.
+	/// The battle as the player sees it: level (hp, energy, wave cursors, speed-up), skill cooldowns, units (kind,
+	/// place, hp, speed, effects and their abilities' state), towers (type, grade, angle, build or upgrade progress,
+	/// shots in flight), the repair animation and the clouds.
 	/// </summary>
 	static List<string> battle()
 	{
