@@ -15,15 +15,6 @@ public class battle_tests
 	/// <summary>
 	/// Runs frames (closing each wave's info window) until the condition holds or the battle is over.
 	/// </summary>
-	static void run_until(Func<bool> done, int max_frames = 3000)
-	{
-		for (int i = 0; i < max_frames && !done() && Application.loadedLevelName == "game"; i++)
-		{
-			host.close_wave_info();
-			EngineHost.Frame(host.FRAME);
-		}
-	}
-
 	[Fact]
 	public void a_battle_is_won_when_the_last_wave_is_cleared_with_hp_left()
 	{
@@ -37,11 +28,11 @@ public class battle_tests
 		Assert.Equal("Wave 1/2", text(ui.waves_tf));
 		Assert.Equal("20", text(ui.hp_tf));
 
-		run_until(() => l.hp < 20);
+		host.run_battle_until(() => l.hp < 20);
 		Assert.Equal("19", text(ui.hp_tf));
 		Assert.True(l.transform.Find("explosion(Clone)").renderer.enabled);
 
-		run_until(() => g.get_units().current_wave == 1);
+		host.run_battle_until(() => g.get_units().current_wave == 1);
 		Assert.Equal(300 + 50, l.energy);
 		Assert.Equal("350", text(ui.energy_tf));
 		Assert.Equal("Wave 2/2", text(ui.waves_tf));
@@ -50,10 +41,10 @@ public class battle_tests
 		Assert.True(ui.counter.transform.Find("3").gameObject.activeSelf);
 		host.frames(1);
 		Assert.True(ui.path_to_pointer.ContainsKey(l.paths[1]));
-		run_until(() => g.get_units().current_unit_count > 0);
+		host.run_battle_until(() => g.get_units().current_unit_count > 0);
 		Assert.False(ui.path_to_pointer.ContainsKey(l.paths[1]));
 
-		run_until(() => false);
+		host.run_battle_until(() => false);
 		Assert.Equal("battle_result_screen", Application.loadedLevelName);
 		// 12 of 20 hp left is 60; 410 of the 490 energy the level can give is 84%, /5 is 16: 76, 3 stars.
 		battle_result_data result = game_main.last_battle_result_data;
@@ -85,7 +76,7 @@ public class battle_tests
 			host.frames(1);
 		}
 		Assert.Equal(300 + 6 * 10 + 50, l.energy);
-		run_until(() => false);
+		host.run_battle_until(() => false);
 		Assert.Equal("battle_result_screen", Application.loadedLevelName);
 		// Reached wave 2 of 2 (index 1): 1 * k^0 of 2 * k^1 research (k = 1.0885) is 1 of 2: 50%, 2 stars.
 		battle_result_data result = game_main.last_battle_result_data;

@@ -18,15 +18,6 @@ public class skill_tests
 		return btn(g, name).transform.Find("hider").gameObject.activeSelf;
 	}
 
-	static void run_until(Func<bool> done, int max_frames = 3000)
-	{
-		for (int i = 0; i < max_frames && !done() && Application.loadedLevelName == "game"; i++)
-		{
-			host.close_wave_info();
-			EngineHost.Frame(host.FRAME);
-		}
-	}
-
 	/// <summary>
 	/// A battle of submission 2 (past the tutorial) with 20 crystals, its wave info window closed.
 	/// </summary>
@@ -44,7 +35,7 @@ public class skill_tests
 		player_stats stats = main.instance.stats;
 		building tower = host.place_tower("machinegun1", new Vector2(9, 7));
 		float timeout = tower.attack_timeout;
-		run_until(() => u.current_unit_count > 1 && !tower.is_upgrading);
+		host.run_battle_until(() => u.current_unit_count > 1 && !tower.is_upgrading);
 
 		host.click(btn(g, "slowdown"));
 		Assert.Equal(16, stats.RealMoney);
@@ -66,10 +57,10 @@ public class skill_tests
 		Assert.True(strike.is_playing);
 		Assert.Equal(aim.x + Screen.height * 0.5f, strike.transform.position.x, 1);
 		Assert.Equal(aim.y + Screen.height * Mathf.Sqrt(3) / 2, strike.transform.position.y, 1);
-		run_until(() => !strike.is_playing);
+		host.run_battle_until(() => !strike.is_playing);
 		Assert.True(target.life < 100);
 
-		run_until(() => l.hp <= l.max_hp - 2);
+		host.run_battle_until(() => l.hp <= l.max_hp - 2);
 		host.click(btn(g, "repair"));
 		Assert.Equal(4, stats.RealMoney);
 		Assert.Equal(l.max_hp, l.hp);
@@ -77,11 +68,11 @@ public class skill_tests
 		// Each button waits skills_cooldown (10 s) after its use: a press meanwhile is ignored.
 		Assert.True(blocked(g, "repair"));
 		l.on_unit_passed(2);
-		run_until(() => false, 285);
+		host.run_battle_until(() => false, 285);
 		Assert.Equal(timeout, tower.attack_timeout);
 		host.click(btn(g, "repair"));
 		Assert.Equal(4, stats.RealMoney);
-		run_until(() => false, 16);
+		host.run_battle_until(() => false, 16);
 		Assert.False(blocked(g, "repair"));
 		host.click(btn(g, "repair"));
 		Assert.Equal(1, stats.RealMoney);
@@ -106,7 +97,7 @@ public class skill_tests
 		Assert.Null(bank());
 
 		// Slow-down already on, an airstrike playing, the repair animation showing.
-		run_until(() => u.current_unit_count > 0);
+		host.run_battle_until(() => u.current_unit_count > 0);
 		l.on_unit_passed(10);
 		foreach (buff type in new[] { buff.enemies_slowdown, buff.airstrike, buff.hp_restore })
 		{
@@ -125,7 +116,7 @@ public class skill_tests
 		level l = g.get_level();
 		player_stats stats = main.instance.stats;
 		stats.RealMoney = 4;
-		run_until(() => g.get_units().current_unit_count > 0);
+		host.run_battle_until(() => g.get_units().current_unit_count > 0);
 		l.on_unit_passed(5);
 
 		// A price equal to the crystals leaves none; then repair (3) opens the bank window and pauses.

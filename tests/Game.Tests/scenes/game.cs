@@ -38,6 +38,18 @@ public static partial class host
 	}
 
 	/// <summary>
+	/// Runs battle frames, closing the wave info window as it opens, until done or the battle scene is left.
+	/// </summary>
+	public static void run_battle_until(Func<bool> done, int max_frames = 3000)
+	{
+		for (int i = 0; i < max_frames && !done() && Application.loadedLevelName == "game"; i++)
+		{
+			close_wave_info();
+			EngineHost.Frame(FRAME);
+		}
+	}
+
+	/// <summary>
 	/// Closes the wave info window with its close button, if it is open.
 	/// </summary>
 	public static void close_wave_info()
