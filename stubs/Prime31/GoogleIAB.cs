@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class GoogleIAB
 {
-	const string PACKAGE_NAME = "com.garmerel.walkingdead";
+	const string PACKAGE_NAME = "com.example.game";
 
 	/// <summary>Stand-in only: false (the default) makes every purchase fail as unpaid.</summary>
 	public static bool paid;

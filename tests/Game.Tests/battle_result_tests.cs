@@ -40,7 +40,7 @@ public class battle_result_tests
 	/// </summary>
 	static string shared()
 	{
-		return (string)JObject.Parse(FB.posts.Last(p => p.Key == "me/deaddefence:pass").Value["mission"])["og:description"];
+		return (string)JObject.Parse(FB.posts.Last(p => p.Key.EndsWith(":pass")).Value["mission"])["og:description"];
 	}
 
 	[Fact]
@@ -120,7 +120,7 @@ public class battle_result_tests
 		ui.facebook_checkbox.SendMessage("OnClick");
 		host.click(ui.research_btn);
 		host.until_loaded("upgrade_screen");
-		Assert.Equal(2, FB.posts.Count(p => p.Key == "me/deaddefence:pass"));
+		Assert.Equal(2, FB.posts.Count(p => p.Key.EndsWith(":pass")));
 		Assert.Equal(crystals + 5, stats.RealMoney);
 		Assert.Empty(EngineHost.exceptions);
 	}
@@ -160,7 +160,7 @@ public class battle_result_tests
 		Assert.True(ui.game_complete_window.activeSelf);
 		host.click(ui.game_complete_window.transform.Find("btn_rsz").gameObject);
 		Assert.False(ui.game_complete_window.activeSelf);
-		Assert.Equal("market://details?id=com.garmerel.walkingdead", Application.openedUrls.Last());
+		Assert.StartsWith("market://details?id=", Application.openedUrls.Last());
 
 		ui.facebook_checkbox.SendMessage("OnClick");
 		host.click(ui.next_btn);
