@@ -248,7 +248,7 @@ public abstract class base_ui : MonoBehaviour
       NGUITools.SetActive(support_btn, false);
     }
 
-    if (main.is_in_tutorial) {
+    if (main.is_in_tutorial || main.instance.screen == main.Screens.menu) {
       NGUITools.SetActive(restart_btn, false);
       NGUITools.SetActive(menu_btn, false);
     }

@@ -43,7 +43,9 @@ public class menu_tests
 	{
 		main game_main = host.start();
 		host.frames(2);
+		host.complete_tutorial();
 		Transform window = open_settings(menu(), menu().settings_btn);
+		Assert.False(window.Find("restart_btn").gameObject.activeSelf);
 		Assert.False(window.Find("menu_btn").gameObject.activeSelf);
 		window.Find("sound_checkbox").gameObject.SendMessage("OnClick");
 		Assert.False(game_main.stats.IsSoundEnabled);
@@ -58,7 +60,6 @@ public class menu_tests
 		Assert.True(window == null);
 		Assert.False(menu().overlay_tex.activeSelf);
 
-		host.complete_tutorial();
 		game battle = host.start_battle(2);
 		window = open_settings(battle.ui, battle.ui.menu_btn);
 		Assert.False(window.Find("support_btn").gameObject.activeSelf);
