@@ -69,6 +69,8 @@ public class units : MonoBehaviour
 
   protected void _hide_slowdown_effect()
   {
+    // Sprites destroyed with a slowed unit that reached the base leave the pool first.
+    _slowdown_buff_anims.RemoveAll(a => a == null);
     foreach (tk2dSprite sprite in _slowdown_buff_anims)
     {
       // Only sprites currently parented to a unit are released; the parent's unit component loses
@@ -382,6 +384,7 @@ public class units : MonoBehaviour
     if (target.is_freezed_by_skill)
     {
       target.is_freezed_by_skill = false;
+      _slowdown_buff_anims.RemoveAll(a => a == null);
       tk2dSprite sprite = _slowdown_buff_anims.FirstOrDefault(a => a.transform.parent == target.transform);
       if (sprite != null)
       {

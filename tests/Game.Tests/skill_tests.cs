@@ -80,6 +80,33 @@ public class skill_tests
 	}
 
 	[Fact]
+	public void the_slow_down_ends_for_every_unit_left_after_slowed_ones_reached_the_base()
+	{
+		game g = host.battle();
+		units u = g.get_units();
+		host.run_battle_until(() => u.current_unit_count > 3);
+		host.click(btn(g, "slowdown"));
+		unit[] slowed = u.GetComponentsInChildren<unit>();
+		// A slowed unit walks its path's last stretch and passes the base, taking its effect sprite with it.
+		void pass(unit passing)
+		{
+			int last = passing.cur_path.point_count() - 1;
+			passing.transform.position = Vector2.Lerp(passing.cur_path.get_path_point(last - 1), passing.cur_path.get_path_point(last), 0.85f);
+			passing.start(passing.cur_path, last);
+			host.run_battle_until(() => passing == null, 60);
+			Assert.True(passing == null);
+		}
+		// One passes, then a slowed one dies; another passes before the slow-down ends.
+		pass(slowed[0]);
+		slowed[1].hit(slowed[1].life);
+		pass(slowed[2]);
+
+		host.run_battle_until(() => !u.is_slowdown_used);
+		Assert.Empty(EngineHost.exceptions);
+		Assert.All(u.GetComponentsInChildren<unit>(), x => Assert.False(x.is_freezed_by_skill));
+	}
+
+	[Fact]
 	public void skills_are_refused_unpaid_when_they_cannot_be_used()
 	{
 		game g = host.battle();
