@@ -265,6 +265,13 @@ public abstract class building : MonoBehaviour
 		float clipTime = reader.ReadSingle();
 		_sprite.Play(clipId, clipTime);
 		transform.position = reader.ReadVector3();
+		// A tower saved mid-upgrade finishes it after the time it had left.
+		if(is_upgrading && _is_builded)
+		{
+			on_building_upgrade_complete += game.instance.get_level()._on_building_upgrade_complete;
+			NGUITools.SetActive(upgrade_progressbar, true);
+			main.get_timer().Add(_progress_bar_target - _time_since_upgrade_start, _on_upgrade_complete);
+		}
 	}
 	protected void _build_tower()
 	{

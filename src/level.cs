@@ -774,7 +774,7 @@ public class level : MonoBehaviour
         // tiles share one visibility.
         get { return this._tilemap.transform.GetChild(0).renderer.enabled; }
     }
-    protected void _on_building_upgrade_complete(building new_building, Vector2 tile_pos)
+    public void _on_building_upgrade_complete(building new_building, Vector2 tile_pos)
     {
         this.buildings[tile_pos] = new_building.gameObject;
         new_building.tile_pos = tile_pos;

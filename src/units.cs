@@ -120,6 +120,11 @@ public class units : MonoBehaviour
     // The wave reference is rebuilt from the saved index, so the level's wave list must match the
     // one present when the state was written.
     _current_wave = game.instance.get_level().waves[_wave_index];
+    // A battle saved between two waves waits again for the next one.
+    if (_is_waiting_for_next_wave)
+    {
+      main.get_timer().Add(_current_wave.time_before_next, _process_wave_start);
+    }
     // The unit records that follow must be read in exactly the order write_save_data wrote them:
     // count first, then one record per child unit.
     int readed_unit_count = reader.ReadInt32();

@@ -131,6 +131,45 @@ public class save_tests
 		return main.instance.last_battle_result_data;
 	}
 
+	/// <summary>
+	/// Leave to the menu from the battle's settings, which saves the battle.
+	/// </summary>
+	static void leave_to_menu()
+	{
+		host.click(game.instance.ui.menu_btn);
+		GameObject settings = GameObject.Find("settings_window(Clone)");
+		host.click(settings.transform.Find("menu_btn").gameObject);
+	}
+
+	[Fact]
+	public void a_battle_left_between_two_waves_with_a_tower_mid_upgrade_goes_on_when_resumed()
+	{
+		game g = host.battle();
+		units all = g.get_units();
+		Vector2 tile = new Vector2(6, 6);
+		host.place_tower("machinegun1", tile);
+		// Wave 1's six units all gone: the next frame pays its money and waits a second for wave 2.
+		host.run_battle_until(() => all.spawned_units_count == 6 && all.current_unit_count == 0);
+		host.frames(1);
+		g.get_level().upgrade(tile);
+
+		leave_to_menu();
+		host.until_loaded("main_menu");
+		host.click(((menu_ui)main.ui).continue_btn);
+		host.until_loaded("game");
+		g = game.instance;
+		level l = g.get_level();
+		Assert.Equal(0, g.get_units().current_wave);
+		Assert.True(l.buildings[tile].GetComponent<building>().is_upgrading);
+		// Wave 2 comes after its second; machinegun2 takes 3 s from the press, none of which passed before the save.
+		host.run_battle_until(() => false, 80);
+		Assert.Equal(1, g.get_units().current_wave);
+		Assert.StartsWith("machinegun1", l.buildings[tile].name);
+		host.run_battle_until(() => l.buildings[tile].name.StartsWith("machinegun2"), 30);
+		Assert.False(l.buildings[tile].GetComponent<building>().is_upgrading);
+		Assert.Empty(EngineHost.exceptions);
+	}
+
 	[Fact]
 	public void a_battle_left_from_the_settings_resumes_on_continue_and_ends_the_same()
 	{
@@ -138,9 +177,7 @@ public class save_tests
 		battle_result_data uninterrupted = run_to_end();
 
 		game g = battle_under_way();
-		host.click(g.ui.menu_btn);
-		GameObject settings = GameObject.Find("settings_window(Clone)");
-		host.click(settings.transform.Find("menu_btn").gameObject);
+		leave_to_menu();
 		List<string> left = battle();
 		Assert.Equal(2, g.get_clouds().Count);
 		Assert.True(g.get_buff_anim("hp_restore").renderer.enabled);
