@@ -35,14 +35,20 @@ namespace UnityEngine
 			}
 		}
 
-		/// World box: localBounds placed by the transform's position and scale.
+		/// World box: the axis-aligned box around localBounds' corners placed by the transform (position, rotation, scale).
 		public Bounds bounds
 		{
 			get
 			{
-				Vector3 size = Vector3.Scale(transform.lossyScale, localBounds.size);
-				size = new Vector3(Mathf.Abs(size.x), Mathf.Abs(size.y), Mathf.Abs(size.z));
-				return new Bounds(transform.TransformPoint(localBounds.center), size);
+				Vector3 lo = localBounds.min, hi = localBounds.max;
+				Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue), max = -min;
+				for (int i = 0; i < 8; i++)
+				{
+					Vector3 p = transform.TransformPoint(new Vector3((i & 1) == 0 ? lo.x : hi.x, (i & 2) == 0 ? lo.y : hi.y, (i & 4) == 0 ? lo.z : hi.z));
+					min = new Vector3(Mathf.Min(min.x, p.x), Mathf.Min(min.y, p.y), Mathf.Min(min.z, p.z));
+					max = new Vector3(Mathf.Max(max.x, p.x), Mathf.Max(max.y, p.y), Mathf.Max(max.z, p.z));
+				}
+				return new Bounds((min + max) * 0.5f, max - min);
 			}
 		}
 	}

@@ -174,6 +174,12 @@ public class save_tests
 	public void a_battle_left_from_the_settings_resumes_on_continue_and_ends_the_same()
 	{
 		battle_under_way();
+		// A resumed unit starts its stretch again from where it stood and moves from its second frame on
+		// (unit.start), so the battle run through holds its units for that frame too.
+		unit[] walking = game.instance.get_units().GetComponentsInChildren<unit>();
+		Array.ForEach(walking, u => u.setRun(false));
+		EngineHost.Frame(host.FRAME);
+		Array.ForEach(walking, u => u.setRun(true));
 		battle_result_data uninterrupted = run_to_end();
 
 		game g = battle_under_way();

@@ -44,7 +44,8 @@ public class tower_tests
 		game g = host.battle();
 		building tower = host.place_tower(type + "1", TILE);
 		Vector2 at = tower.transform.position;
-		unit near = host.hold_unit(unit.unit_prefab.Zombie, at + new Vector2(-60, 0));
+		// Up and to the left: a flame turned to it must still cover it.
+		unit near = host.hold_unit(unit.unit_prefab.Zombie, at + new Vector2(-45, 45));
 		unit far = host.hold_unit(unit.unit_prefab.Zombie, at + new Vector2(tower.max_distance + 20, 0));
 		near.life = tower.hit_strength * 2;
 
@@ -61,8 +62,8 @@ public class tower_tests
 		Assert.True(hit_by_own_means);
 		if (tower is rotable_building)
 		{
-			// Turned to the unit on its left.
-			Assert.InRange(((rotable_building)tower).angle, 180 - tower.animation_angle, 180 + tower.animation_angle);
+			// Turned to the unit up on its left.
+			Assert.InRange(((rotable_building)tower).angle, 135 - tower.animation_angle, 135 + tower.animation_angle);
 		}
 		Assert.Equal(energy + near.money_drop, g.get_level().energy);
 		Assert.Equal(100, far.life);
