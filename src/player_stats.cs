@@ -276,8 +276,8 @@ public class player_stats
     }
 
     /// <summary>
-    /// A non-forced call does nothing. A forced call on an access that is already open goes through
-    /// the normal checked unlock.
+    /// A non-forced call does nothing. A forced call on an access that is already open does nothing
+    /// either.
     /// </summary>
     public void UnlockAccess(int access_id, bool is_forced) { 
         if (is_forced)
@@ -295,8 +295,6 @@ public class player_stats
                 if (tower_achieve != null) {
                     achiev_progress.report_progress(100, tower_achieve);
                 }
-            } else {
-                UnlockAccess(access_id);
             }
         }
     }

@@ -442,7 +442,7 @@ public class upgrade_ui : base_ui {
 					_toggle_freeze_info(true);
 					freeze_strength_tf.text = card_tower_info.freeze_effect_strength.ToString() + " (+" + diff.freeze_strength_diff.ToString() + "%)";
 					_set_upgrade_tfs_color(freeze_strength_tf, diff.freeze_strength_diff != 0);
-					freeze_length_tf.text = card_tower_info.freeze_effect_strength.ToString() + " (+" + diff.freeze_length_diff.ToString() + "%)";
+					freeze_length_tf.text = card_tower_info.freeze_effect_length.ToString() + " (+" + diff.freeze_length_diff.ToString() + "%)";
 					_set_upgrade_tfs_color(freeze_length_tf, diff.freeze_length_diff != 0);
 				} else {
 					_toggle_freeze_info(false);

@@ -82,6 +82,17 @@ public class upgrade_tests
 	}
 
 	[Fact]
+	public void the_freezers_card_shows_its_next_grades_freeze_strength_and_length()
+	{
+		upgrade_ui ui = open(0);
+		main.instance.stats.AccessOpened.Add(31);
+		drag(ui, -60);
+		Assert.Equal("Freezer", text(ui.cur_tower_name));
+		Assert.Equal("40 (+30%)", ui.freeze_strength_tf.text);
+		Assert.Equal("2.5 (+25%)", ui.freeze_length_tf.text);
+	}
+
+	[Fact]
 	public void refusals_report_the_last_broken_rule_and_open_nothing()
 	{
 		player_stats stats = host.start().stats;
@@ -127,20 +138,25 @@ public class upgrade_tests
 	[Fact]
 	public void unlock_all_opens_every_grade_only_once_paid()
 	{
-		upgrade_ui ui = open(0);
+		// The Freezer's first grade opened for 40 of 200 points.
+		upgrade_ui ui = open(200, 2);
 		player_stats stats = main.instance.stats;
+		Assert.Equal("Freezer", text(ui.cur_tower_name));
+		host.click(ui.upgrade_btn);
 		int crystals = stats.RealMoney;
 		Assert.True(ui.buy_all_btn.activeSelf);
 		host.click(ui.buy_all_btn);
 		host.frames(10);
-		Assert.Equal(new[] { 1, 11, 12 }, stats.AccessOpened);
+		Assert.Equal(new[] { 1, 11, 12, 31 }, stats.AccessOpened);
 
 		GoogleIAB.paid = true;
 		GameServer.Install();
 		GameServer.billingAnswer = "OK";
 		host.click(ui.buy_all_btn);
 		host.frames(10);
-		Assert.Equal(main.instance.accesses.Select(a => a.id).OrderBy(id => id), stats.AccessOpened.Distinct().OrderBy(id => id));
+		// Each access once; the points spent before are not taken again.
+		Assert.Equal(main.instance.accesses.Select(a => a.id).OrderBy(id => id), stats.AccessOpened.OrderBy(id => id));
+		Assert.Equal(160, stats.ResearchMoney);
 		Assert.False(ui.buy_all_btn.activeSelf);
 		Assert.Equal(crystals, stats.RealMoney);
 		Assert.Null(Object.FindObjectOfType(typeof(popup_panel)));
