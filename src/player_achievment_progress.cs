@@ -44,6 +44,8 @@ public class player_achievment_progress
    
         public void report()
         {
+            // The platform answers whether it took the progress: false while its user is not signed in.
+            main.instance.current_splat.ReportProgress(id, progress, (bool is_success) => is_reported = is_success);
         }
     }
 

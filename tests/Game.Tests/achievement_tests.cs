@@ -70,6 +70,53 @@ public class achievement_tests
 		Assert.Empty(EngineHost.exceptions);
 	}
 
+	/// <summary>
+	/// The is_reported flags the player save writes for the achievements' progress.
+	/// </summary>
+	static bool[] reported(player_achievment_progress progress)
+	{
+		System.IO.MemoryStream stream = new System.IO.MemoryStream();
+		PFBinaryWriter writer = new PFBinaryWriter(stream);
+		progress.write_save_data(writer);
+		writer.Flush();
+		stream.Position = 0;
+		PFBinaryReader reader = new PFBinaryReader(stream);
+		return Enumerable.Range(0, reader.ReadInt32()).Select(i => { reader.ReadString(); bool is_reported = reader.ReadBoolean(); reader.ReadSingle(); return is_reported; }).ToArray();
+	}
+
+	[Fact]
+	public void the_achieve_screen_reports_progress_to_the_platform_only_once_signed_in()
+	{
+		main game_main = host.start();
+		player_achievment_progress progress = game_main.stats.AchievmentProgress;
+		// With the two machinegun openings of the start: four achievements completed, for 5 + 5 + 10 + 5 points.
+		progress.report_progress(10, types.build_tower);
+		progress.report_progress(5, types.sell_tower);
+		// The menu's achievements window, then its battle list; the platform is asked once the doors open.
+		void open_list()
+		{
+			host.frames(2);
+			host.click(((menu_ui)main.ui).achieve_btn);
+			host.frames(1);
+			host.click(((achievement_window)Object.FindObjectOfType(typeof(achievement_window))).transform.Find("battle_btn").gameObject);
+			host.until_loaded("achieve_screen");
+			host.frames(30);
+			host.click(((achivements_ui)main.ui).back_btn);
+			host.until_loaded("main_menu");
+		}
+
+		// Sign-in refused (the default): nothing is reported.
+		open_list();
+		Assert.Equal(new[] { false, false, false, false }, reported(progress));
+		Assert.False(game_main.current_splat.localUser.authenticated);
+
+		Social.signInAllowed = true;
+		open_list();
+		Assert.Equal(new[] { true, true, true, true }, reported(progress));
+		Assert.Equal(25, progress.achievements_score);
+		Assert.Empty(EngineHost.exceptions);
+	}
+
 	[Fact]
 	public void a_damaged_wave_resets_an_unfinished_clean_streak_and_leaves_a_finished_one()
 	{
