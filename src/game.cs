@@ -493,9 +493,13 @@ public class tower_struct{
 	/// <summary>
 	/// Percent change relative to smallest, snapped to multiples of 5. 12 vs 10 gives 20, and 11.7
 	/// vs 10 gives 17, which becomes 15. Any result from 1 to 9 becomes 5, so a small gain never
-	/// shows as 0. C# % keeps the sign, so -7 becomes -5, rounding toward zero.
+	/// shows as 0. C# % keeps the sign, so -7 becomes -5, rounding toward zero. A zero smallest
+	/// (a stat the tower lacks) gives 0.
 	/// </summary>
 	protected static int _get_values_diff_in_percents(float greatest, float smallest){
+		if(smallest == 0){
+			return 0;
+		}
 		float diff = greatest - smallest;
 		int result = Mathf.RoundToInt(diff / (smallest / 100));
 		if(result > 0 && result < 10){
@@ -829,13 +833,13 @@ public class game : UnityEngine.MonoBehaviour {
 				ui.place_preview_at(_tile_pos);
 			}else if(_drag_delta.x <= max_allowed_drag_before_hide_buttons.x && _drag_delta.y <= max_allowed_drag_before_hide_buttons.y){
 				ui.hide_building_buttons();
-			}else{
-				ui.hide_building_buttons();
 			}
+			_drag_delta = default(Vector2);
 			return;		
 		}
 		
 		if(_process_map_gui_raycast()){
+			_drag_delta = default(Vector2);
 			return;
 		}
 		
@@ -951,6 +955,7 @@ public class game : UnityEngine.MonoBehaviour {
 
 		
 		tk2dAnimatedSprite anim = go.GetComponent<tk2dAnimatedSprite>();
+		anim.animationCompleteDelegate -= _on_skill_animation_done;
 		anim.animationCompleteDelegate += _on_skill_animation_done;
 		
 		return anim;
