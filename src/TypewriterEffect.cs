@@ -72,7 +72,7 @@ public class TypewriterEffect : IgnoreTimeScale
                     // height and the limit grows by one.
                     if (_mLabel.relativeSize.y > LinesUntillNewLine + _linesUp)
                     {
-                        transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y + transform.localScale.y + _mLabel.font.horizontalSpacing, _startPosition.z);
+                        transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y + transform.localScale.y + _mLabel.font.verticalSpacing, _startPosition.z);
                         _linesUp++;
                     }
                 }

@@ -66,7 +66,7 @@ public class achivements_ui : base_ui
         
         panel.clipRange = new Vector4(0, (float)(-_uiRoot.activeHeight / 2), Screen.width * k, (float)_uiRoot.activeHeight);
         BoxCollider collider = items_container.GetComponent<BoxCollider>();
-        float hh = _items_grid.cellHeight * main.instance.achievments.Length;
+        float hh = _items_grid.cellHeight * items_container.transform.childCount;
         collider.size = new Vector3(_items_grid.cellWidth, hh, 1);
         collider.center = new Vector3(0, (-hh + _items_grid.cellHeight) / 2, 0);
     }

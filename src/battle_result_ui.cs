@@ -300,8 +300,9 @@ public class battle_result_ui: base_ui
 			NGUITools.SetActive(research_money_container, true);
 		}		
 		
-		// The handler is added on each call, so every extra call to this method adds one more run
-		// of _on_research_money_tween_finish per tween finish.
+		// Removed before it is added, so a second call (an additional submission won with stars)
+		// does not run _on_research_money_tween_finish twice per tween finish.
+		research_money_container.GetComponent<TweenScale>().onFinished -= this._on_research_money_tween_finish;
 		research_money_container.GetComponent<TweenScale>().onFinished += this._on_research_money_tween_finish;
 	}
 	

@@ -300,6 +300,7 @@ public class battle_ui : base_ui {
 
     public override void OnDestroy() {
         main.instance.stats.on_real_money_changed -= _on_real_money_changed;
+        main.instance.stats.on_research_money_changed -= _on_research_money_changed;
     }
 
     protected base_buff_struct.buff_types _buff_btn_to_enum(string name) {
@@ -577,8 +578,8 @@ public class battle_ui : base_ui {
 
 	protected void _update_time_btns() {
 		var level = game.instance.get_level();
-		NGUITools.SetActive(pause_btn, level.speed_state == level.speed_states.PAUSED);
-		NGUITools.SetActive(unpause_btn, (level.speed_state == level.speed_states.PAUSED) || (level.speed_state == level.speed_states.SPEEDUP));
+		NGUITools.SetActive(pause_btn, level.speed_state == level.speed_states.NORMAL || level.speed_state == level.speed_states.SPEEDUP);
+		NGUITools.SetActive(unpause_btn, level.speed_state == level.speed_states.PAUSED);
 		NGUITools.SetActive(speedup_btn, level.speed_state == level.speed_states.PAUSED || level.speed_state == level.speed_states.NORMAL);
 		NGUITools.SetActive(speedown_btn, level.speed_state == level.speed_states.SPEEDUP);
 
@@ -1560,9 +1561,9 @@ public class battle_ui : base_ui {
                     return;
                 }
                 
-                // Random.Range with ints excludes the upper bound, so the last unit in the list is
-                // never picked; with one unit the range is 0 to 0 and picks it.
-                point_unit = units[ UnityEngine.Random.Range(0, units.Count-1) ];
+                // Random.Range with ints excludes the upper bound, so any unit in the list can be
+                // picked.
+                point_unit = units[ UnityEngine.Random.Range(0, units.Count) ];
                 
                 if(point_unit != null) {
                     _tutor_hand.GetComponent<flying_pointer_controller>().show( point_unit, false, false );

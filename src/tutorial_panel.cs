@@ -26,6 +26,7 @@ public class tutorial_panel : MonoBehaviour {
 	protected AudioClip _next_clip;
 	protected bool _is_inited;
 	protected bool _is_played_to_end;
+	protected int _shows_count;
 
 	private void Awake () {
 		// Guarded because show() may call Awake itself before Unity does, and the handlers must
@@ -78,6 +79,10 @@ public class tutorial_panel : MonoBehaviour {
 	}
 
 	protected void _skip_step () {
+		CancelInvoke ("_delayed_voice_start");
+		CancelInvoke ("_reset_head_animation");
+		// A skipped line counts as played to end, so a resume does not start it again.
+		_is_played_to_end = true;
 		audio.Stop ();
 		_typewriter.Stop ();
 		hide ();
@@ -105,9 +110,12 @@ public class tutorial_panel : MonoBehaviour {
 	}
 
 	protected void _on_writer_animation_done () {
-		// Auto-hides a fixed time after the text finishes typing. The 1 is passed to the timer
-		// together with the delay and the hide callback.
-		main.instance.timer.Add (main.instance.tutorial_time_before_dialog_hide, hide, 1);
+		// Auto-hides a fixed time after the text finishes typing, unless another panel has been
+		// shown since. The 1 is passed to the timer together with the delay and the hide callback.
+		int shown = _shows_count;
+		main.instance.timer.Add (main.instance.tutorial_time_before_dialog_hide, () => {
+			if (shown == _shows_count) hide ();
+		}, 1);
 	}
 
 
@@ -118,9 +126,11 @@ public class tutorial_panel : MonoBehaviour {
 			_typewriter.Play (_current_text);
 		} else {
 			if (_callback != null) {
-				_callback ();
-				// Cleared so a later hide without a new callback does not run it again.
+				// Cleared before the call so a later hide without a new callback does not run it
+				// again, and a callback that shows the next step with its own callback keeps it.
+				System.Action callback = _callback;
 				_callback = null;
+				callback ();
 			}
 		}
 	}
@@ -154,6 +164,7 @@ public class tutorial_panel : MonoBehaviour {
 		_pos_tweener.to = to;
 		_pos_tweener.Play (true);
 		_is_showed = true;
+		_shows_count++;
 	}
 
 	/// <summary>

@@ -118,6 +118,7 @@ public class wave_info_window : MonoBehaviour
 		
 		// gather units
 		List<unit.unit_prefab> gathered = new List<unit.unit_prefab>();
+		List<unit.unit_prefab> hidden = new List<unit.unit_prefab>();
 		
 		_hidden_units_count = 0;
 		_is_flying_units_exists = false;
@@ -135,10 +136,11 @@ public class wave_info_window : MonoBehaviour
 				enum_type = unit.unit_prefab.DREAD;
 			}
 			
-			// A hidden type is never added to gathered, so every hidden item in the wave counts
-			// again and gets its own unknown preview.
-			if (!gathered.Contains(enum_type)) {
+			// Each hidden type counts once, so it gets one unknown preview however many of its
+			// items the wave holds.
+			if (!gathered.Contains(enum_type) && !hidden.Contains(enum_type)) {
 				if (item.is_hidden_in_wave_info) {
+					hidden.Add(enum_type);
 					_hidden_units_count ++;
 				} else {
 					gathered.Add(enum_type);

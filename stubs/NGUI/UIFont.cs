@@ -13,6 +13,7 @@ public class UIFont : MonoBehaviour
 	}
 
 	public int horizontalSpacing;
+	public int verticalSpacing;
 
 	/// x: characters of the longest line, y: lines (multiply by the label's scale for pixels).
 	public Vector2 CalculatePrintedSize(string text, bool encoding, SymbolStyle symbolStyle)

@@ -126,14 +126,22 @@ public class battle_tests
 		battle_ui ui = g.ui;
 		host.close_wave_info();
 		Assert.Equal(1f, Time.timeScale);
+		// Running: the pause button is shown, not the unpause one; paused, the other way round.
+		Assert.True(ui.pause_btn.activeSelf);
+		Assert.False(ui.unpause_btn.activeSelf);
 		host.click(ui.speedup_btn);
 		Assert.Equal(level.speed_states.SPEEDUP, l.speed_state);
 		Assert.Equal(2f, Time.timeScale);
 		Assert.True(ui.speedown_btn.activeSelf);
-		host.click(ui.unpause_btn);
-		Assert.Equal(0f, Time.timeScale);
+		Assert.True(ui.pause_btn.activeSelf);
 		host.click(ui.pause_btn);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.False(ui.pause_btn.activeSelf);
+		Assert.True(ui.unpause_btn.activeSelf);
+		host.click(ui.unpause_btn);
 		Assert.Equal(level.speed_states.NORMAL, l.speed_state);
+		Assert.True(ui.pause_btn.activeSelf);
+		Assert.False(ui.unpause_btn.activeSelf);
 		Assert.Equal(1f, Time.timeScale);
 		EngineHost.PressKey(KeyCode.F5);
 		host.frames(1);

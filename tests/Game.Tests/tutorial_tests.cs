@@ -130,4 +130,25 @@ public class tutorial_tests
 		Assert.True(host.start_battle(2).ui.wave_info_window.is_opened);
 		Assert.Empty(EngineHost.exceptions);
 	}
+
+	[Fact]
+	public void a_skipped_step_leaves_the_next_panel_up_for_its_own_time()
+	{
+		host.start();
+		host.tutorial_level();
+		host.start_battle(1);
+		step(1);
+		// Typed: the panel's auto-hide is due 4 s later. The player skips before it.
+		host.frames(2);
+		host.click(panel.gameObject);
+		Assert.False(panel.audio.isPlaying);
+		step(2);
+		Vector3 shown = panel.GetComponent<TweenPosition>().to;
+		Assert.Equal(shown, panel.transform.localPosition);
+		// Step 2 stays up until its own auto-hide, 4 s after its text was typed.
+		host.frames(90);
+		Assert.Equal(Localization.instance.Get("tutorial.step2"), panel.panel_text.text);
+		Assert.Equal(shown, panel.transform.localPosition);
+		Assert.Empty(EngineHost.exceptions);
+	}
 }
