@@ -17,12 +17,14 @@ public class Timer
 
     /// <summary>
     /// Rebuilt into a new list rather than removed in place so finished callbacks can drop out
-    /// during the loop.
+    /// during the loop. The loop runs over a copy, so a callback may add callbacks; those are kept
+    /// and first called on the next Update.
     /// </summary>
     public void Update()
     {
         var keepList = new List<TimerCallback>();
-        foreach(var callback in _callbacks)
+        var called = _callbacks.ToArray();
+        foreach(var callback in called)
         {
             if (callback.Call() == false)
             {
@@ -30,6 +32,7 @@ public class Timer
             }
         }
 
+        keepList.AddRange(_callbacks.GetRange(called.Length, _callbacks.Count - called.Length));
         _callbacks = keepList;
     }
 

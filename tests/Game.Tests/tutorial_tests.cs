@@ -130,4 +130,17 @@ public class tutorial_tests
 		Assert.True(host.start_battle(2).ui.wave_info_window.is_opened);
 		Assert.Empty(EngineHost.exceptions);
 	}
+	[Fact]
+	public void a_step_on_mains_timer_can_schedule_the_next_step()
+	{
+		host.start();
+		// As the tutorial chains its steps: a callback of main's timer adds the next one, which runs after its own delay.
+		int step = 0;
+		main.get_timer().Add(0.5f, () => { step = 1; main.get_timer().Add(0.5f, () => step = 2); });
+		host.frames(16);
+		Assert.Equal(1, step);
+		host.frames(16);
+		Assert.Equal(2, step);
+		Assert.Empty(EngineHost.exceptions);
+	}
 }
