@@ -46,8 +46,14 @@ public class damage_cloud_item : MonoBehaviour, i_unit_component {
 		} else
 		if (clip_id == animation_end_id) {
 			// Hiding the renderer is what stops Update from ticking; it marks the cloud as
-			// finished.
+			// finished, so the units it still holds are untagged here for other clouds to claim.
 			renderer.enabled = false;
+			foreach (Transform item in game.instance.get_units().transform) {
+				unit target = item.gameObject.GetComponent<unit>();
+				if (target.cloud_id == _id) {
+					target.cloud_id = -1;
+				}
+			}
 		}
 	}
 	
@@ -89,8 +95,8 @@ public class damage_cloud_item : MonoBehaviour, i_unit_component {
 			}
 			
 			if (Vector2.Distance(item.position, poison_position) < _radius) {
-				// A unit is tagged by the first cloud that reaches it and untagged only when it
-				// leaves that same cloud.
+				// A unit is tagged by the first cloud that reaches it and untagged when it leaves
+				// that same cloud or that cloud ends.
 				if (target.cloud_id == -1) {
 					target.cloud_id = _id;
 				}
