@@ -356,12 +356,13 @@ public class unit : MonoBehaviour
             return;
         }
 
-        // delta is a percentage of current speed. Example: speed 10 and delta 30 gives new_speed 7
-        // and fps_progress 0.7, so a 30 fps clip plays at 21 fps.
-        var new_speed = speed - (speed / 100) * delta;
+        // delta is a percentage of the unslowed speed, so a stronger slow replaces a weaker one
+        // rather than compounding it. Example: speed 10 and delta 30 gives new_speed 7 and
+        // fps_progress 0.7, so a 30 fps clip plays at 21 fps.
+        var new_speed = _default_speed - (_default_speed / 100) * delta;
 
         /* progress persent as 0.5 = 50% */
-        float fps_progress = new_speed / speed;
+        float fps_progress = new_speed / _default_speed;
 
         /* progress is more than some other slowdown applied to this unit. our will be more significant. recalculate */
         if (delta > _slowdown_strength) {
@@ -380,8 +381,13 @@ public class unit : MonoBehaviour
 
         _unit_sprite.ClipFps = _fps;
 
-        // Every accepted slow schedules its own reset, so the earliest reset restores full speed
-        // even if a stronger slow is still meant to run.
+        // Every accepted slow schedules its own reset; a pending reset of an earlier slow is
+        // pushed back so it does not restore full speed before this one ends.
+        foreach (var pending in main.get_timer().GetCallbackInfo(this)) {
+            if (pending.callback.Method.Name == "_reset_speed") {
+                pending.currentTime = Mathf.Min(pending.currentTime, pending.interval - time);
+            }
+        }
         main.get_timer().Add(time, _reset_speed, 1);
     }
 
@@ -410,10 +416,14 @@ public class unit : MonoBehaviour
     {
         slow_down(delta, time);
 
-        // Removes one earlier hue count before adding the new hue, so stronger slows replace the
-        // colour instead of stacking counts.
+        // Ends the earlier hues' pending timers on the next frame, so stronger slows replace the
+        // colour instead of stacking counts, and each count is removed once.
         if (delta >= _slowdown_strength && _hue_recieved_times != 0) {
-            hide_hit_effect();
+            foreach (var pending in main.get_timer().GetCallbackInfo(this)) {
+                if (pending.callback.Method.Name == "hide_hit_effect") {
+                    pending.currentTime = pending.interval;
+                }
+            }
         }
 
         show_hit_effect(hue);
@@ -578,8 +588,9 @@ public class unit : MonoBehaviour
             var int3 = reader.ReadInt32();
 
             // Timers are rebuilt from saved method names, with their interval, repeat count,
-            // elapsed time and completed count restored.
-            Timer.timerDelegate delegat = new Timer.timerDelegate(_string_to_void_method[method_name]);
+            // elapsed time and completed count restored. Bound to this unit and method, so a later
+            // save finds them again by target and name.
+            Timer.timerDelegate delegat = (Timer.timerDelegate)Delegate.CreateDelegate(typeof(Timer.timerDelegate), this, _string_to_void_method[method_name].Method);
             main.get_timer().Add(interval, delegat, int2, float2, int3);
         }
 
@@ -609,9 +620,9 @@ public class unit : MonoBehaviour
         _default_speed -= delta;
         speed -= delta;
 
-        // Base fps is set back to 30, not divided back, before the percent is taken from the
-        // already reduced speed.
-        _default_fps = 30;
+        // Base fps is divided back by the same ratio speed_up raised it by, before the percent is
+        // taken from the already reduced speed.
+        _default_fps = _default_fps * _default_speed / (_default_speed + delta);
         var delta_percent = delta / (_default_speed / 100);
         _fps -= _default_fps * (delta_percent / 100);
         _unit_sprite.ClipFps = _fps;

@@ -254,4 +254,25 @@ public class save_tests
 		Assert.False(File.Exists(game_saved_data.PATH));
 		Assert.Empty(EngineHost.exceptions);
 	}
+	[Fact]
+	public void a_slow_down_resumed_twice_still_ends_on_time()
+	{
+		game g = host.battle();
+		host.run_battle_until(() => g.get_units().current_unit_count > 0);
+		click_skill("slowdown");
+		for (int i = 0; i < 2; i++)
+		{
+			leave_to_menu();
+			host.until_loaded("main_menu");
+			host.click(((menu_ui)main.ui).continue_btn);
+			host.until_loaded("game");
+		}
+		units all = game.instance.get_units();
+		unit slowed = all.GetComponentsInChildren<unit>()[0];
+		Assert.Equal(100f, slowed.speed);
+		host.run_battle_until(() => !all.is_slowdown_used);
+		host.frames(2);
+		Assert.Equal(200f, slowed.speed);
+		Assert.Empty(EngineHost.exceptions);
+	}
 }
