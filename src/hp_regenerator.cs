@@ -63,6 +63,7 @@ public class hp_regenerator : MonoBehaviour, i_unit_component {
 			animation_effect.renderer.enabled = true;
 			
 			_is_was_max_hp = false;
+			_is_was_dead = false;
 			
 			if (_target.is_under_hue == false) {
 				_tween_delta += Time.deltaTime * tween_speed;

@@ -374,8 +374,9 @@ public class level : MonoBehaviour
         foreach (var obj in this.buildings.Values)
         {
             var building = obj.GetComponent<building>();
-            // Upgrading towers get no animation; upgrade() already returned theirs to the pool.
-            if (building.is_upgrading)
+            // Upgrading towers get no animation; upgrade() already returned theirs to the pool. A
+            // tower that already holds one (a forced re-apply) keeps it and gets no second.
+            if (building.is_upgrading || this._speedup_buffs_anims.Any(a => a.transform.parent == obj.transform))
                 continue;
             var buff_anim = this._get_speedup_animation_from_pool();
 

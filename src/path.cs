@@ -35,12 +35,11 @@ public class path : MonoBehaviour
 
     /// <summary>
     /// Returns the node after the nearest one, so a unit continues forward, except at the final
-    /// node. The initial distance to node 0 leaves out the extents offset, so node 0 is compared
-    /// unfairly.
+    /// node. Every node, node 0 included, is compared with the extents offset.
     /// </summary>
     public int get_closest_point_to(Vector2 to)
     {
-        var dist = Vector2.Distance(this._nodes[0], to);
+        var dist = float.MaxValue;
         var index = 0;
         var bounds = game.instance.get_bounds();
         Vector2 vector2 = new Vector2(bounds.extents.x, bounds.extents.y);

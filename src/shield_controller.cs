@@ -160,5 +160,6 @@ public class shield_controller : MonoBehaviour, i_unit_component {
 		current_shield_capacity = reader.ReadSingle();
 		_time_since_shield_destroy = reader.ReadSingle();
 		_is_under_shield = reader.ReadBoolean();
+		effect_animation.renderer.enabled = _is_under_shield;
 	}
 }

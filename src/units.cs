@@ -280,6 +280,7 @@ public class units : MonoBehaviour
     }
     else
     {
+      _hp_on_wave_start = l.hp;
       _process_wave_start();
     }
   }

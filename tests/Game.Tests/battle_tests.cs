@@ -236,4 +236,46 @@ public class battle_tests
 		Assert.Equal(3, larvae(g));
 		Assert.Empty(EngineHost.exceptions);
 	}
+	[Fact]
+	public void a_cloud_that_ends_lets_a_unit_it_held_be_hit_by_the_next_cloud()
+	{
+		game g = host.battle();
+		// A corpse dies at path2's start; a unit held there by a full slow comes into its cloud shortly before it ends.
+		spawn(g, unit.unit_prefab.Corpse, 1).hit(1000);
+		host.frames(50);
+		unit held = spawn(g, unit.unit_prefab.Zombie, 1);
+		held.slow_down(100, 30);
+		host.frames(30);
+		Assert.False(g.get_clouds()[0].renderer.enabled);
+		Assert.True(held.life < 100f);
+		float life = held.life;
+		spawn(g, unit.unit_prefab.Corpse, 1).hit(1000);
+		host.frames(10);
+		Assert.True(held.life < life);
+		Assert.Empty(EngineHost.exceptions);
+	}
+
+	[Fact]
+	public void a_stronger_slow_takes_its_share_of_the_base_speed_and_its_tint_lasts_until_it_ends()
+	{
+		game g = host.battle();
+		unit u = spawn(g, unit.unit_prefab.Zombie);
+		Color blue = new Color(0.5f, 0.5f, 1f, 1f), cyan = new Color(0.5f, 1f, 1f, 1f);
+		// A grade 1 freezer's slow (30% for 2 s), then a grade 3 one's (50% for 3 s): half the speed and the clip's rate.
+		u.slow_down(30, 2, blue);
+		host.frames(3);
+		u.slow_down(50, 3, cyan);
+		Assert.Equal(100f, u.speed);
+		Assert.Equal(15f, u.sprite.ClipFps);
+		// The first slow's end leaves the second one's tint; the second's end turns the unit white, as later slows' ends do.
+		host.frames(60);
+		Assert.Equal(cyan, u.sprite.color);
+		host.frames(32);
+		Assert.Equal(Color.white, u.sprite.color);
+		Assert.Equal(200f, u.speed);
+		u.slow_down(30, 1, blue);
+		host.frames(32);
+		Assert.Equal(Color.white, u.sprite.color);
+		Assert.Empty(EngineHost.exceptions);
+	}
 }
