@@ -81,6 +81,9 @@ public class LoadingGate : MonoBehaviour
 	
 	public void Hide()
 	{
+		// The close waits for both doors again, as Show's open does.
+		_isFirstDone = false;
+		
 		upTween.animationCurve = hideCurve;
 		upTween.method = hideTweenMethod;
 		

@@ -95,7 +95,7 @@ public class PFSAPI : MonoBehaviour
 	
 	public void EventFinish(int eventIndex)
 	{
-		if(eventIndex < _events.Count())
+		if(eventIndex >= 0 && eventIndex < _events.Count())
 		{
 			PFEvent e = (PFEvent)_events.ElementAt(eventIndex);
 			
@@ -230,7 +230,7 @@ public class PFSAPI : MonoBehaviour
 		form.AddField("events", jsonEvents);
 		
 		var www = new WWW(PF_API_ANDROID_URL + "/event.php", form);
-		StartCoroutine(WaitForFlushRequest(www));
+		StartCoroutine(WaitForFlushRequest(www, new List<object>(_events)));
 	}
 	
 	private List<object> GetEventsFromFile()
@@ -253,18 +253,23 @@ public class PFSAPI : MonoBehaviour
 		return events;
 	}
 	
-	private System.Collections.IEnumerator WaitForFlushRequest(WWW www)
+	private System.Collections.IEnumerator WaitForFlushRequest(WWW www, List<object> sent)
 	{
 		yield return www;
+		
+		// Only the events this flush sent leave the list; those recorded since wait for the next flush,
+		// and the session's index follows its event.
+		object sessionEvent = _sessionEventIndex >= 0 && _sessionEventIndex < _events.Count ? _events[_sessionEventIndex] : null;
+		List<object> unsent = new List<object>(_events.Except(sent));
 		
 		if (www.error == null && www.text == "OK")
 		{
 			Debug.Log("PFSAPI Flush request Text: " + www.text);
-			_events = new List<object>();
+			_events = unsent;
 			
 			using (BinaryWriter writer = new BinaryWriter(File.Open(PATH, FileMode.Create)))
 			{
-				string json = Json.encode(new SAPIData{sessionID = _sessionID, events = _events});
+				string json = Json.encode(new SAPIData{sessionID = _sessionID, events = new List<object>()});
 				writer.Write(json);
 			}
 		}
@@ -279,7 +284,7 @@ public class PFSAPI : MonoBehaviour
 			
 			var events = GetEventsFromFile();
 			
-			var result = new List<object>(events.Concat(_events));
+			var result = new List<object>(events.Concat(_events.Intersect(sent)));
 			
 			if(result.Count() > (MAX_EVENTS))
 			{
@@ -292,8 +297,9 @@ public class PFSAPI : MonoBehaviour
 				writer.Write(json);
 			}
 			
-			_events = new List<object>();
+			_events = unsent;
 		}
+		_sessionEventIndex = _events.IndexOf(sessionEvent);
 	}
 	
 	private void Start()

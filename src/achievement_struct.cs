@@ -35,12 +35,12 @@ public class achievement_struct
             }
             Debug.Log(_localized_text.Length);
             Debug.Log(localization_key);
-            return _localized_text[1];
+            return _localized_text.Length > 1 ? _localized_text[1] : string.Empty;
         }
     }
     protected void _localize() {
-        // Replaces the array with the split result, so a localized string with no '|' leaves no
-        // description entry.
+        // Replaces the array with the split result; a localized string with no '|' leaves no
+        // description entry, which description reads as empty.
         _localized_text = Localization.instance.Get(localization_key).Split('|');
     }
     public string ico_name;

@@ -96,12 +96,14 @@ public class player_achievment_progress
         int count = reader.ReadInt32();
         for (int i = 0; i < count; i++) {
             // The object initializer assigns progress before the callback, so the setter has no
-            // handler yet while loading.
+            // handler yet while loading; the saved is_reported is set after it, as the setter clears it.
+            string id = reader.ReadString();
+            bool is_reported = reader.ReadBoolean();
             _progress.Add(new achieve_progress() {
-                id = reader.ReadString(),
-                is_reported = reader.ReadBoolean(),
+                id = id,
                 progress = reader.ReadSingle(),
-                on_achievement_earned = process_achievement_earned_event
+                on_achievement_earned = process_achievement_earned_event,
+                is_reported = is_reported
             });
         }
 
@@ -133,8 +135,8 @@ public class player_achievment_progress
         // Only an unfinished entry is updated, so a completed achievement is never lowered or
         // fired a second time.
         achieve_progress reported_achievement = _progress.FirstOrDefault(a => a.id == achievement.gamecenter_id);
-        // A new entry is created only when value is at most 100; larger first reports are dropped.
-        if (reported_achievement == null && value <= 100) {
+        // A new entry takes any value; the setter caps it at 100.
+        if (reported_achievement == null) {
             _progress.Add(new achieve_progress()
             {
                 id = achievement.gamecenter_id,

@@ -186,4 +186,35 @@ public class achievement_tests
 		Assert.True(earned("machinegun3", "fire3"));
 		Assert.Empty(EngineHost.exceptions);
 	}
+
+	[Fact]
+	public void a_first_report_past_the_target_pays_the_save_keeps_what_was_reported_and_a_plain_text_is_all_title()
+	{
+		main game_main = host.start();
+		Social.signInAllowed = true;
+		game_main.current_splat.localUser.Authenticate(ok => game_main.stats.AchievmentProgress.try_report_achievement_progress());
+		int crystals = game_main.stats.RealMoney;
+		// 12 towers of 10 in one report.
+		game_main.stats.AchievmentProgress.report_progress(12, types.build_tower);
+		Assert.True(game_main.stats.AchievmentProgress.is_completed_achievement("build_towers_10"));
+		Assert.Equal(crystals + of(types.build_tower).crystal_reward, game_main.stats.RealMoney);
+		Application.Quit();
+
+		// Read back while not signed in.
+		host.reset(keep_saves: true);
+		bootstrap.start(host.save_folder);
+		Assert.Equal(new[] { true, true, true }, reported(main.instance.stats.AchievmentProgress));
+
+		// A language text without the '|' between title and description.
+		of(types.build_tower).localization_key = "achievements.untranslated";
+		host.frames(2);
+		host.click(((menu_ui)main.ui).achieve_btn);
+		host.frames(1);
+		host.click(((achievement_window)Object.FindObjectOfType(typeof(achievement_window))).transform.Find("battle_btn").gameObject);
+		host.until_loaded("achieve_screen");
+		Transform item = ((achivements_ui)main.ui).items_container.transform.Cast<Transform>().Single(t => t.name == "earned_item(Clone)");
+		Assert.Equal("achievements.untranslated", item.Find("title").GetComponent<UILabel>().text);
+		Assert.Equal("", item.Find("desc").GetComponent<UILabel>().text);
+		Assert.Empty(EngineHost.exceptions);
+	}
 }

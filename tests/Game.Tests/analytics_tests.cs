@@ -87,5 +87,9 @@ public class analytics_tests
 		host.frames(1);
 		Assert.Equal(filed.Select(e => field(e, "error")), GameServer.events.Select(e => field(e, "error")));
 		Assert.Empty(filed_events());
+		// The session started while that flush waited for its answer goes with the next one, finished.
+		pause(true);
+		Assert.Equal(new[] { 1L }, GameServer.events.Skip(30).Select(e => (long)field(e, "eventID")));
+		Assert.NotEqual(0.0, (double)field(GameServer.events.Last(), "finishTime"));
 	}
 }

@@ -56,4 +56,17 @@ public class start_tests
 		Assert.False(player_saved_data.is_save_data_exists);
 		Assert.False(File.Exists(player_saved_data.PATH));
 	}
+
+	[Fact]
+	public void the_loading_doors_report_one_open_and_one_close_per_screen_change()
+	{
+		main game_main = host.start();
+		int opened = 0, closed = 0;
+		game_main.loader.OnOpenAnimationDone += () => opened++;
+		game_main.loader.OnCloseAnimationStart += () => closed++;
+		game_main.screen = main.Screens.map;
+		host.until_loaded("map_screen");
+		host.frames(90);
+		Assert.Equal(new[] { 1, 1 }, new[] { opened, closed });
+	}
 }
