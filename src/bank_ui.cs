@@ -241,13 +241,14 @@ public class bank_ui : base_ui
 
     private void LogIn()
     {
-        main.facebook.LogIn(OnGetMeDone, null);
+        main.facebook.LogIn(OnGetMeDone, hide_loading);
     }
 
     private void OnGetMeDone(Newtonsoft.Json.Linq.JToken meToken)
     {
         Debug.Log("LOGIN getMeDone");
 
+        hide_loading();
         
         if (meToken != null)
         {

@@ -44,7 +44,7 @@ public class label_value_tweener : MonoBehaviour
     }
 
     /// <summary>
-    /// Changing this flag after Awake does not create the animator, so _animator may still be null.
+    /// Turning the flag on after Awake gets the animator on the next Update.
     /// </summary>
     public void play(bool is_assign_via_color_animator)
     {
@@ -90,8 +90,8 @@ public class label_value_tweener : MonoBehaviour
                 nnewValue = Mathf.RoundToInt(newValue).ToString();
             }
 
-            // Covers Update running before Awake has set the target.
-            if(target == null)
+            // Covers Update running before Awake has set the target, or the animator flag turned on after it.
+            if(target == null || (is_assign_via_color_animator && _animator == null))
             {
                 Awake();
             }

@@ -67,9 +67,8 @@ public class mission_struct
     }
 
     public sub_mission_struct last_submission {
-        // Takes the second highest query_position, which throws when there are fewer than two
-        // submissions.
-        get { return submissions.OrderByDescending(a => a.query_position).Skip(1).First(); }
+        // The regular submission with the highest query_position; an additional one after it is a bonus.
+        get { return submissions.Where(a => !a.is_additional).OrderByDescending(a => a.query_position).First(); }
     }
 
 

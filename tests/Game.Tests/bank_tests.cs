@@ -125,6 +125,7 @@ public class bank_tests
 		host.click(fb_btn());
 		Assert.Equal(crystals + game_main.facebook_login_crystals_reward, game_main.stats.RealMoney);
 		Assert.True(fb_btn().transform.parent.Find("is_done").gameObject.activeSelf);
+		Assert.False(host.panel(ui).transform.Find("loading(Clone)").gameObject.activeSelf);
 		host.click(fb_btn());
 		Assert.Equal(crystals + game_main.facebook_login_crystals_reward, game_main.stats.RealMoney);
 		Assert.Empty(EngineHost.exceptions);

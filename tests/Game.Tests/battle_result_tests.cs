@@ -173,4 +173,33 @@ public class battle_result_tests
 		Assert.Equal(crystals, stats.RealMoney);
 		Assert.Empty(EngineHost.exceptions);
 	}
+
+	[Fact]
+	public void a_mission_without_a_bonus_pays_its_crystals_for_its_last_submission_only()
+	{
+		main game_main = host.start();
+		host.complete_tutorial();
+		// The Outskirts' bonus made a regular submission: it is now the mission's last.
+		JsonUtility.FromJsonOverwrite("{\"__is_additional\": false}", game_main.get_submission(8));
+		Assert.Null(reward(play(7).real_money_container));
+		Assert.Equal("20", reward(play(8).real_money_container));
+		Assert.Empty(EngineHost.exceptions);
+	}
+
+	[Fact]
+	public void a_counter_given_its_colour_animator_after_waking_counts_through_it()
+	{
+		host.reset();
+		UILabel label = host.child<UILabel>(null, "counter");
+		ColorProgressAnimator colours = label.gameObject.AddComponent<ColorProgressAnimator>();
+		colours.maxValue = 10;
+		label_value_tweener counter = label.gameObject.AddComponent<label_value_tweener>();
+		counter.to = 10;
+		counter.speed = 1;
+		counter.play(true);
+		host.frames(40);
+		Assert.Equal("10", label.text);
+		Assert.Equal(colours.maxValueColor, label.color);
+		Assert.Empty(EngineHost.exceptions);
+	}
 }
