@@ -195,9 +195,8 @@ public class airstrike_animation : MonoBehaviour
         if(_is_playing)
         {
             writer.Write(_destination);
-            // Only rockets that have not launched yet are written, so fewer values than rockets
-            // may be saved.
-            writer.Write(_rockets_delays.Values.ToArray());
+            // One delay per rocket in array order; -1 marks a rocket that has already launched.
+            writer.Write(_rockets.Select(a => _rockets_delays.ContainsKey(a) ? _rockets_delays[a] : -1.0f).ToArray());
             writer.Write(_time_since_animation_start);
             for(int i = 0; i < _hitted_targets.Keys.Count; ++i)
             {
@@ -225,9 +224,11 @@ public class airstrike_animation : MonoBehaviour
             var rocket_deps = reader.ReadFloatArray();
             for(int i = 0; i < rocket_deps.Length; ++i)
             {
-                // Saved delays are given to rockets in array order, which need not be the rockets
-                // they came from.
-                _rockets_delays[_rockets[i]] = rocket_deps[i];
+                // Saved delays are given to rockets in array order, skipping rockets already launched.
+                if (rocket_deps[i] >= 0)
+                {
+                    _rockets_delays[_rockets[i]] = rocket_deps[i];
+                }
             }
          
             _time_since_animation_start = reader.ReadSingle();
@@ -237,7 +238,8 @@ public class airstrike_animation : MonoBehaviour
             {
                 var arr = reader.ReadIntArray();
                 var key = _hitted_targets.ElementAt(i).Key; // Because we mean what we create them at Awake
-                _hitted_targets[key] = game.instance.get_units().get_units_by_id(arr);
+                // Ids that all match no unit any more (destroyed since) give null: no unit hit.
+                _hitted_targets[key] = game.instance.get_units().get_units_by_id(arr) ?? new List<unit>();
             }
             for (int i = 0; i < _rockets.Length; ++i)
             {

@@ -106,8 +106,8 @@ public class bfg_orb : MonoBehaviour
         writer.Write(_destination);
 
         // Read back with get_units_by_id on load; the field order here must match read_save_data
-        // exactly.
-        writer.Write(_target.id);
+        // exactly. -1 marks a target that is gone.
+        writer.Write(_target ? _target.id : -1);
         writer.Write(_sprite.clipId);
         writer.Write(_sprite.ClipTimeSeconds);
 

@@ -96,7 +96,8 @@ public class lazer : standing_building
         _flare_sprite.SaveState(writer);
 
         // Saved as ids, not references, so targets can be found again after loading.
-        int[] target_indexes = _targets.Select(a => a.id).ToArray();
+        // No target search has run yet while _targets is null: no ids.
+        int[] target_indexes = _targets == null ? new int[0] : _targets.Select(a => a.id).ToArray();
         writer.Write(target_indexes);
 
         foreach (GameObject beam in _beams)
@@ -291,6 +292,7 @@ public class lazer : standing_building
         if (_is_animation_completed)
         {
             _is_attack_started = false;
+            _is_animation_completed = false;
             return 0;
         }
 

@@ -136,10 +136,12 @@ public class rocket : MonoBehaviour
 
         if (on_explosion_frame_change != null)
         {
+            _sprite.animationEventDelegate -= _on_explosion_frames_trigger;
             _sprite.animationEventDelegate += _on_explosion_frames_trigger;
         }
         
 
+        _trail_sprite.animationCompleteDelegate -= _on_trail_anim_done;
         _trail_sprite.animationCompleteDelegate += _on_trail_anim_done;
         _trail_sprite.Play("end");
     }
@@ -272,6 +274,18 @@ public class rocket : MonoBehaviour
         _trail_sprite.transform.position = reader.ReadVector3();
         _trail_sprite.renderer.enabled = reader.ReadBoolean();
         _trail.transform.rotation = reader.ReadQuaternion();
+
+        // A rocket saved mid-explosion needs the hooks _destroy gave it again, since _destroy is not
+        // rerun on load.
+        if (_holded && renderer.enabled)
+        {
+            _sprite.animationCompleteDelegate += _on_anim_done;
+            if (on_explosion_frame_change != null)
+            {
+                _sprite.animationEventDelegate += _on_explosion_frames_trigger;
+            }
+            _trail_sprite.animationCompleteDelegate += _on_trail_anim_done;
+        }
     }
 
     protected float _get_angle(Vector2 position)

@@ -237,8 +237,8 @@ public abstract class rotable_building : building
 
     protected bool _is_can_start_attack()
     {
-        // The difference is not taken around the circle, so 359 and 1 do not count as aligned.
-        return Mathf.Abs(_current_angle - _target_angle) < animation_angle;
+        // The difference is taken around the circle, so 359 and 1 count as aligned.
+        return Mathf.Abs(Mathf.DeltaAngle(_current_angle, _target_angle)) < animation_angle;
     }
 
     protected float _get_angle(Vector2 position)

@@ -202,6 +202,90 @@ public class save_tests
 	}
 
 	[Fact]
+	public void a_battle_left_mid_airstrike_fires_each_waiting_rocket_once_when_resumed()
+	{
+		game g = host.battle();
+		host.run_battle_until(() => g.get_units().current_unit_count > 0);
+		Assert.True(g.use_skill(base_buff_struct.buff_types.airstrike));
+		airstrike_animation strike = g.get_buff_anim("airstrike").GetComponent<airstrike_animation>();
+		// Left with two rockets in flight and the others waiting for their delays.
+		host.run_battle_until(() => strike.GetComponentsInChildren<rocket>().Count(r => !r.is_holded) >= 2);
+		Vector3[] at = strike.GetComponentsInChildren<rocket>().Select(r => r.is_holded ? r.transform.position : Vector3.zero).ToArray();
+
+		leave_to_menu();
+		host.until_loaded("main_menu");
+		host.click(((menu_ui)main.ui).continue_btn);
+		host.until_loaded("game");
+		strike = game.instance.get_buff_anim("airstrike").GetComponent<airstrike_animation>();
+		rocket[] rockets = strike.GetComponentsInChildren<rocket>();
+		bool[] left = new bool[rockets.Length];
+		host.run_battle_until(() => {
+			for (int i = 0; i < rockets.Length; i++)
+			{
+				left[i] |= at[i] != Vector3.zero && !rockets[i].is_holded;
+			}
+			return !strike.is_playing;
+		}, 150);
+		Assert.False(strike.is_playing);
+		Assert.Equal(at.Select(p => p != Vector3.zero), left);
+		Assert.Empty(EngineHost.exceptions);
+	}
+
+	[Fact]
+	public void a_battle_left_mid_airstrike_after_its_rockets_killed_units_ends_the_strike_when_resumed()
+	{
+		game g = host.battle();
+		host.run_battle_until(() => g.get_units().current_unit_count > 0);
+		Vector2 aim = g.get_units().GetComponentInChildren<unit>().transform.position;
+		unit[] weak = new[] { new Vector2(0, 0), new Vector2(40, 40), new Vector2(-40, 40), new Vector2(40, -40), new Vector2(-40, -40) }
+			.Select(offset => host.hold_unit(unit.unit_prefab.Zombie, aim + offset)).ToArray();
+		Array.ForEach(weak, u => u.life = 30);
+		click_skill("airstrike");
+		host.tap(aim);
+		airstrike_animation strike = g.get_buff_anim("airstrike").GetComponent<airstrike_animation>();
+		host.run_battle_until(() => weak.Any(u => u == null) || !strike.is_playing);
+		Assert.True(strike.is_playing);
+
+		leave_to_menu();
+		host.until_loaded("main_menu");
+		host.click(((menu_ui)main.ui).continue_btn);
+		host.until_loaded("game");
+		strike = game.instance.get_buff_anim("airstrike").GetComponent<airstrike_animation>();
+		host.run_battle_until(() => !strike.is_playing, 150);
+		Assert.False(strike.is_playing);
+		Assert.Empty(EngineHost.exceptions);
+	}
+
+	[Fact]
+	public void a_battle_left_with_a_lazer_building_and_an_orb_after_a_unit_gone_resumes()
+	{
+		game g = host.battle();
+		building bfg = host.place_tower("bfg1", new Vector2(2, 1));
+		unit target = host.hold_unit(unit.unit_prefab.Zombie, (Vector2)bfg.transform.position + new Vector2(-150, 20));
+		host.run_battle_until(() => GameObject.Find("orb(Clone)") != null);
+		target.hit(target.life);
+		host.run_battle_until(() => target == null, 30);
+		Assert.True(target == null);
+		// A lazer placed just now has run no target search.
+		Vector2 tile = new Vector2(4, 1);
+		host.place_tower("lazer1", tile);
+		host.frames(1);
+		Assert.NotNull(GameObject.Find("orb(Clone)"));
+
+		leave_to_menu();
+		host.until_loaded("main_menu");
+		host.click(((menu_ui)main.ui).continue_btn);
+		host.until_loaded("game");
+		g = game.instance;
+		Assert.True(g.get_level().buildings[tile].GetComponent<building>().is_upgrading);
+		Assert.NotNull(GameObject.Find("orb(Clone)"));
+		// The orb goes on to where the unit was and explodes.
+		host.run_battle_until(() => GameObject.Find("orb(Clone)") == null, 60);
+		Assert.Null(GameObject.Find("orb(Clone)"));
+		Assert.Empty(EngineHost.exceptions);
+	}
+
+	[Fact]
 	public void the_player_saved_on_pause_starts_again_as_saved()
 	{
 		main game_main = host.start();

@@ -107,6 +107,25 @@ public class skill_tests
 	}
 
 	[Fact]
+	public void each_airstrike_rocket_explosion_frame_reaches_the_strike_once_however_many_strikes()
+	{
+		game g = host.battle();
+		host.run_battle_until(() => g.get_units().current_unit_count > 0);
+		airstrike_animation strike = g.get_buff_anim("airstrike").GetComponent<airstrike_animation>();
+		rocket[] rockets = strike.GetComponentsInChildren<rocket>();
+		int frames = 0;
+		Array.ForEach(rockets, r => r.on_explosion_frame_change += _ => frames++);
+		for (int i = 1; i <= 3; i++)
+		{
+			Assert.True(g.use_skill(buff.airstrike));
+			host.run_battle_until(() => !strike.is_playing);
+			// One event frame in each rocket's explosion.
+			Assert.Equal(i * rockets.Length, frames);
+		}
+		Assert.Empty(EngineHost.exceptions);
+	}
+
+	[Fact]
 	public void skills_are_refused_unpaid_when_they_cannot_be_used()
 	{
 		game g = host.battle();

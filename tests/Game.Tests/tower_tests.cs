@@ -73,6 +73,34 @@ public class tower_tests
 	}
 
 	[Fact]
+	public void a_turret_fires_at_a_unit_level_on_its_right()
+	{
+		host.battle();
+		// Aimed at 360 degrees while it faces 0: already aligned.
+		building tower = host.place_tower("machinegun1", TILE);
+		unit target = host.hold_unit(unit.unit_prefab.Zombie, (Vector2)tower.transform.position + tower.tower_central_point + new Vector2(60, 0));
+		run_until(() => target.life < 100);
+		Assert.Empty(EngineHost.exceptions);
+	}
+
+	[Fact]
+	public void a_lazer_plays_its_attack_once_per_shot_and_rests_after_each()
+	{
+		host.battle();
+		building tower = host.place_tower("lazer1", TILE);
+		unit target = host.hold_unit(unit.unit_prefab.Zombie, (Vector2)tower.transform.position + new Vector2(-60, 0));
+		tk2dAnimatedSprite sprite = tower.GetComponent<tk2dAnimatedSprite>();
+		for (int shot = 1; shot <= 3; shot++)
+		{
+			run_until(() => target.life <= 100 - shot * tower.hit_strength);
+			// The attack clip ends in 0.2 s, well before the next shot (1.2 s).
+			host.frames(10);
+			Assert.Equal("stay01", sprite.CurrentClip.name);
+		}
+		Assert.Empty(EngineHost.exceptions);
+	}
+
+	[Fact]
 	public void a_tower_targets_the_unit_nearest_its_path_end_that_it_may_hit()
 	{
 		game g = host.battle();
