@@ -860,7 +860,8 @@ public class FacebookPlatform
 
 	private void OnSignInFail() 
 	{
-		
+		if (onFail != null) 
+			onFail();
 	}
 
 	/// <summary>

@@ -120,6 +120,8 @@ public class bank_tests
 		GameServer.Install();
 		host.click(fb_btn());
 		Assert.Equal(crystals, game_main.stats.RealMoney);
+		// The refused sign-in hides the loading at once, not after its auto-hide.
+		Assert.False(host.panel(ui).transform.Find("loading(Clone)").gameObject.activeSelf);
 
 		FB.signInAllowed = true;
 		host.click(fb_btn());
