@@ -1,4 +1,4 @@
-// Job 17: achievements reported by a battle, the reward and the popup, the menu's window and the achieve screen;
+// Achievements reported by a battle, the reward and the popup, the menu's window and the achieve screen;
 // the progress rules (streak reset, grade minimum) and the player save.
 using System.Linq;
 using UnityEngine;

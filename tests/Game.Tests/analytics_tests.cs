@@ -1,4 +1,4 @@
-// Job 19: PFSAPI's session and events, flushed to the game server's stand-in; a failed flush keeps the last 30.
+// PFSAPI's session and events, flushed to the game server's stand-in; a failed flush keeps the last 30.
 using System;
 using System.Collections.Generic;
 using System.IO;

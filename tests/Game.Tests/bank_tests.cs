@@ -1,4 +1,4 @@
-// Job 16: the bank screen from the menu: products from the store, a purchase verified by the server, crystals
+// The bank screen from the menu: products from the store, a purchase verified by the server, crystals
 // granted and saved; its refusals (unpaid, server, offline) and the one-time Facebook login reward.
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Job 14: the battle result screen after a won and a lost battle, its buttons and windows, sharing a win on Facebook;
+// The battle result screen after a won and a lost battle, its buttons and windows, sharing a win on Facebook;
 // and the reward rules behind it (research for more stars, the mission's crystals once, the share reward once).
 using System.IO;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Jobs 7, 8 and 10: a battle from main.load_level to its result, the unit abilities, speed and camera; and the
+// A battle from main.load_level to its result, the unit abilities, speed and camera; and the
 // rules they rest on (pack release order and timing, score and stars).
 using System;
 using System.Linq;

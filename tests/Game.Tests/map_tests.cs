@@ -1,4 +1,4 @@
-// Job 6: the map screen (mission list and arrows, submission info, Go, research, back) and the lock rules it rests on.
+// The map screen (mission list and arrows, submission info, Go, research, back) and the lock rules it rests on.
 using System.IO;
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Jobs 2-5: the main menu, the settings window, quit with Escape, the debug tools.
+// The main menu, the settings window, quit with Escape, the debug tools.
 using System.IO;
 using PFExtensions;
 using UnityEngine;

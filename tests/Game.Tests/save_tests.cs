@@ -1,4 +1,4 @@
-// Job 13: the battle save (left to the menu from the settings, resumed from Continue) and the player save
+// The battle save (left to the menu from the settings, resumed from Continue) and the player save
 // (written on pause, read at the next start); the version rule.
 using System;
 using System.Collections.Generic;

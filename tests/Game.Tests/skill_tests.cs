@@ -1,4 +1,4 @@
-// Job 12: the paid skills from battle_ui's buttons (airstrike, repair, towers speed-up, enemies slow-down) with
+// The paid skills from battle_ui's buttons (airstrike, repair, towers speed-up, enemies slow-down) with
 // their cooldown, and the in-battle bank window when crystals are short; the refusals the skills rest on.
 using System;
 using System.Linq;

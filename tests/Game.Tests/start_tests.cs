@@ -1,4 +1,4 @@
-// Job 1: the bootstrap scene `main` starts (new player, then from the player save), and the save-file rules.
+// The bootstrap scene `main` starts (new player, then from the player save), and the save-file rules.
 using System.IO;
 using System.Linq;
 using UnityEngine;

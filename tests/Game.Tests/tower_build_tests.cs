@@ -1,4 +1,4 @@
-// Job 11: build a tower on a free tile (tower button, tile, confirm), upgrade it, sell it; and the refusals
+// Build a tower on a free tile (tower button, tile, confirm), upgrade it, sell it; and the refusals
 // (locked tower, too little energy, tile taken or not buildable, upgrade locked/too poor/at the top, a drag).
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Job 9: the six towers find, hit and kill units; and the rules it rests on (target choice, flying units, the
+// The six towers find, hit and kill units; and the rules it rests on (target choice, flying units, the
 // speed-up buff's attack timeout, the kill reward).
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Job 18: a new player's first battle, guided by the tutorial (panel, voice, arrow and hand) through the player's
+// A new player's first battle, guided by the tutorial (panel, voice, arrow and hand) through the player's
 // actions to the win.
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Job 15: the upgrade screen (tower carousel, grade research under the access rules, unlock-all purchase, back).
+// The upgrade screen (tower carousel, grade research under the access rules, unlock-all purchase, back).
 using System.Linq;
 using UnityEngine;
 using Xunit;

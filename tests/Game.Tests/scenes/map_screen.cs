@@ -1,4 +1,4 @@
-// Scene `map_screen` (job 6): map_ui on the UI root with the GUI camera and its panel (mission header, arrows, the
+// Scene `map_screen`: map_ui on the UI root with the GUI camera and its panel (mission header, arrows, the
 // submission list and its button pool prefab, the submission info panel, go/back/research/continue buttons), and the
 // globe: its camera and a map_mission_point per submission of data/.
 using UnityEngine;
