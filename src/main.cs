@@ -140,46 +140,43 @@ public class main : MonoBehaviour
 
 	public static SystemLanguage GetApplicationSystemLanguage()
 	{
-		SystemLanguage SystemLanguage = Application.systemLanguage;
-		return SystemLanguage;
+		return Application.systemLanguage;
 	}
 
 	public string isJailBreaked()
 	{
-		string returnString = string.Empty;
-
 		loader.logLabel.text = string.Empty;
-		return returnString;
+		return string.Empty;
 	}
 
 	/// <summary>
 	/// Forwards only errors, exceptions and warnings to PFSAPI, tagged 1000, 1001 and 1002; other
-	/// log types leave text empty and are dropped.
+	/// log types leave the tag empty and are dropped.
 	/// </summary>
 	protected void _log_callback_handler(string message, string stack, LogType log_type)
 	{
 		Dictionary<string, string> dictionary = new Dictionary<string, string>();
 		dictionary.Add ("Stack", stack);
-		string text = string.Empty;
-		int num = 0;
+		string tag = string.Empty;
+		int event_id = 0;
 		if (log_type == LogType.Error) {
-			text = "***ERROR***";
-			num = 1000;
+			tag = "***ERROR***";
+			event_id = PFEvent.E_ERROR;
 		}
 		if (log_type == LogType.Exception) {
-			text = "***EXCEPTION***";
-			num = 1001;
+			tag = "***EXCEPTION***";
+			event_id = PFEvent.E_EXEPTION;
 		}
 		if (log_type == LogType.Warning) {
-			text = "*warning*";
-			num = 1002;
+			tag = "*warning*";
+			event_id = PFEvent.E_WARNING;
 		}
-		if (text != string.Empty) {
-			string text2 = text + " " + message;
+		if (tag != string.Empty) {
+			string tagged_message = tag + " " + message;
 			// _pfsapi is set at the end of Awake; a log raised earlier in Awake reaches this
 			// handler while it is still null.
-			this._pfsapi.LogError (num, text2);
-			Debug.Log("!!! " + num + " " + text2);
+			this._pfsapi.LogError (event_id, tagged_message);
+			Debug.Log("!!! " + event_id + " " + tagged_message);
 		}
 	}
 
@@ -210,8 +207,7 @@ public class main : MonoBehaviour
 	{
 		get
 		{
-			base_ui result = (base_ui)UnityEngine.Object.FindObjectOfType(typeof(base_ui));
-			return result;
+			return (base_ui)UnityEngine.Object.FindObjectOfType(typeof(base_ui));
 		}
 	}
 
@@ -259,10 +255,9 @@ public class main : MonoBehaviour
 	{
 		get
 		{
-			List<int> result = (from a in this.accesses
+			return (from a in this.accesses
 				where a.is_avaible_on_start == true
 				select a.id).ToList<int>();
-			return result;
 		}
 	}
 
@@ -288,18 +283,16 @@ public class main : MonoBehaviour
 	/// </summary>
 	public tower_struct get_tower_info(string name)
 	{
-		int num = name.IndexOf('(');
-		if (num >= 0)
+		int paren_index = name.IndexOf('(');
+		if (paren_index >= 0)
 		{
-			name = name.Remove(num);
+			name = name.Remove(paren_index);
 		}
-		tower_struct[] array = this.towers;
-		for (int i = 0; i < array.Length; i++)
+		foreach (tower_struct tower in this.towers)
 		{
-			tower_struct tower_struct = array[i];
-			if (tower_struct.tower_full_name == name)
+			if (tower.tower_full_name == name)
 			{
-				return tower_struct;
+				return tower;
 			}
 		}
 		return null;
@@ -311,13 +304,11 @@ public class main : MonoBehaviour
 	public access_struct get_access(int access_id)
 	{
 		access_struct access_info = null;
-		access_struct[] array = this.accesses;
-		for (int i = 0; i < array.Length; i++)
+		foreach (access_struct access in this.accesses)
 		{
-			access_struct access_struct = array[i];
-			if (access_struct.id == access_id)
+			if (access.id == access_id)
 			{
-				access_info = access_struct;
+				access_info = access;
 				break;
 			}
 		}
@@ -334,19 +325,17 @@ public class main : MonoBehaviour
 	/// </summary>
 	public access_struct get_access(string tower_name)
 	{
-		int num = tower_name.IndexOf('(');
-		if (num >= 0)
+		int paren_index = tower_name.IndexOf('(');
+		if (paren_index >= 0)
 		{
-			tower_name = tower_name.Remove(num);
+			tower_name = tower_name.Remove(paren_index);
 		}
 		access_struct result = null;
-		access_struct[] array = this.accesses;
-		for (int i = 0; i < array.Length; i++)
+		foreach (access_struct access in this.accesses)
 		{
-			access_struct access_struct = array[i];
-			if (access_struct.tower_name_as_string.ToString() + access_struct.grade.ToString() == tower_name)
+			if (access.tower_name_as_string.ToString() + access.grade.ToString() == tower_name)
 			{
-				result = access_struct;
+				result = access;
 			}
 		}
 		return result;
@@ -399,11 +388,11 @@ public class main : MonoBehaviour
 			{
 				player_saved_data.save();
 			}
-			string text;
+			string scene_name;
 			switch (value)
 			{
 			case main.Screens.menu:
-				text = "main_menu";
+				scene_name = "main_menu";
 				// Menu music restarts only when arriving from battle or map; from other screens
 				// the current track keeps playing.
 				if (this._screen == main.Screens.battle || this._screen == main.Screens.map)
@@ -414,38 +403,38 @@ public class main : MonoBehaviour
 			case main.Screens.battle:
 				this._main_theme_player.clip = null;
 				this._main_theme_player.Pause();
-				text = "game";
+				scene_name = "game";
 				break;
 			case main.Screens.bank:
-				text = "bank_screen";
+				scene_name = "bank_screen";
 				break;
 			case main.Screens.upgrade:
-				text = "upgrade_screen";
+				scene_name = "upgrade_screen";
 				break;
 			case main.Screens.map:
-				text = "map_screen";
+				scene_name = "map_screen";
 				this._main_theme_player.PlayMusic(this.map_screen_theme);
 				break;
 			case main.Screens.achieve:
-				text = "achieve_screen";
+				scene_name = "achieve_screen";
 				break;
 			case main.Screens.battle_result:
-				text = "battle_result_screen";
+				scene_name = "battle_result_screen";
 				break;
 			default:
-				text = "null";
+				scene_name = "null";
 				break;
 			}
 			// From the bootstrap scene "main" the level loads synchronously; from anywhere else it
 			// goes through the loading screen and an async load.
 			if (Application.loadedLevelName == "main")
 			{
-				Application.LoadLevel(text);
+				Application.LoadLevel(scene_name);
 				this.loader.Hide();
 			}
 			else
 			{
-				this.loader.Show("scene_loader.loading_title", new Action<string>(this._level_loader_wrapper), text);
+				this.loader.Show("scene_loader.loading_title", new Action<string>(this._level_loader_wrapper), scene_name);
 			}
 			// Resets any slowdown or pause left over from the previous screen.
 			Time.timeScale = 1f;
@@ -496,10 +485,10 @@ public class main : MonoBehaviour
 	{
 		get
 		{
-			string[] array = new string[this.bank_products.Length + 1];
-			this.bank_products.Select((bank_product_struct a) => a.product_id).ToArray<string>().CopyTo(array, 0);
-			array[array.Length - 1] = this.buy_all_in_app_id;
-			return array;
+			string[] ids = new string[this.bank_products.Length + 1];
+			this.bank_products.Select((bank_product_struct a) => a.product_id).ToArray<string>().CopyTo(ids, 0);
+			ids[ids.Length - 1] = this.buy_all_in_app_id;
+			return ids;
 		}
 	}
 
@@ -519,12 +508,12 @@ public class main : MonoBehaviour
 	public mission_struct get_mission(int current_query_position, int delta)
 	{
 		int next_query_position = current_query_position + delta;
-		mission_struct mission_struct = this.missions.FirstOrDefault((mission_struct a) => a.query_position == next_query_position);
-		if (mission_struct == null)
+		mission_struct mission = this.missions.FirstOrDefault((mission_struct a) => a.query_position == next_query_position);
+		if (mission == null)
 		{
 			if (delta == 1)
 			{
-				mission_struct = this.missions.First<mission_struct>();
+				mission = this.missions.First<mission_struct>();
 			}
 			else
 			{
@@ -532,10 +521,10 @@ public class main : MonoBehaviour
 				{
 					throw new ArgumentException("Unknown delta");
 				}
-				mission_struct = this.missions.Last<mission_struct>();
+				mission = this.missions.Last<mission_struct>();
 			}
 		}
-		return mission_struct;
+		return mission;
 	}
 
 	public void erase_player_stats()
@@ -549,14 +538,12 @@ public class main : MonoBehaviour
 	public sub_mission_struct get_submission(int submission_id)
 	{
 		sub_mission_struct result = null;
-		mission_struct[] array = this.missions;
-		for (int i = 0; i < array.Length; i++)
+		foreach (mission_struct mission in this.missions)
 		{
-			mission_struct mission_struct = array[i];
-			sub_mission_struct sub_mission_struct = mission_struct.submissions.FirstOrDefault((sub_mission_struct a) => a.id == submission_id);
-			if (sub_mission_struct != null)
+			sub_mission_struct submission = mission.submissions.FirstOrDefault((sub_mission_struct a) => a.id == submission_id);
+			if (submission != null)
 			{
-				result = sub_mission_struct;
+				result = submission;
 			}
 		}
 		return result;
@@ -566,14 +553,12 @@ public class main : MonoBehaviour
 	{
 		get
 		{
-			int num = 0;
-			mission_struct[] array = this.missions;
-			for (int i = 0; i < array.Length; i++)
+			int count = 0;
+			foreach (mission_struct mission in this.missions)
 			{
-				mission_struct mission_struct = array[i];
-				num += mission_struct.submissions.Length;
+				count += mission.submissions.Length;
 			}
-			return num;
+			return count;
 		}
 	}
 
@@ -585,13 +570,13 @@ public class main : MonoBehaviour
 		mission_struct result = null;
 		for (int i = 0; i < this.missions.Length; i++)
 		{
-			mission_struct mission_struct = this.missions[i];
-			for (int j = 0; j < mission_struct.submissions.Length; j++)
+			mission_struct mission = this.missions[i];
+			for (int j = 0; j < mission.submissions.Length; j++)
 			{
-				sub_mission_struct sub_mission_struct = mission_struct.submissions[j];
-				if (sub_mission_struct.id == submission_id)
+				sub_mission_struct submission = mission.submissions[j];
+				if (submission.id == submission_id)
 				{
-					result = mission_struct;
+					result = mission;
 				}
 			}
 		}
@@ -634,7 +619,7 @@ public class main : MonoBehaviour
 	private void Start()
 	{
 		this.timer = new Timer();
-		tk2dSystem.CurrentPlatform = ((!this.Platform2X) ? "1x" : "2x");
+		tk2dSystem.CurrentPlatform = (this.Platform2X ? "2x" : "1x");
 		UnityEngine.Object.DontDestroyOnLoad(base.gameObject);
 		Screen.sleepTimeout = -1;
 		// The menu screen is set before saved progress loads, so stats is still null at this
@@ -643,16 +628,14 @@ public class main : MonoBehaviour
 		// In debug builds, stops at startup if two accesses share an id.
 		if (Debug.isDebugBuild)
 		{
-			List<int> list = new List<int>();
-			access_struct[] array = this.accesses;
-			for (int i = 0; i < array.Length; i++)
+			List<int> seen_ids = new List<int>();
+			foreach (access_struct access in this.accesses)
 			{
-				access_struct access_struct = array[i];
-				if (list.IndexOf(access_struct.id) >= 0)
+				if (seen_ids.IndexOf(access.id) >= 0)
 				{
-					throw new ArgumentException("Access with id " + access_struct.id + " have duplicates");
+					throw new ArgumentException("Access with id " + access.id + " have duplicates");
 				}
-				list.Add(access_struct.id);
+				seen_ids.Add(access.id);
 			}
 		}
 		// Existing save data replaces the defaults; otherwise a fresh player starts with the
@@ -895,20 +878,20 @@ public class FacebookPlatform
 		{
 			Newtonsoft.Json.Linq.JToken json = Newtonsoft.Json.Linq.JToken.Parse(result.Text);
 
-			List<string> V1 = new List<string>();
-			List<string> V2 = new List<string>();
+			List<string> friendIds = new List<string>();
+			List<string> friendNames = new List<string>();
 			foreach(Newtonsoft.Json.Linq.JToken tkn in json["data"]) 
 			{
-				V1.Add(tkn["id"].ToString());
-				V2.Add(tkn["name"].ToString());
+				friendIds.Add(tkn["id"].ToString());
+				friendNames.Add(tkn["name"].ToString());
 			}
 
-			if (V1.Count != 0) 
+			if (friendIds.Count != 0) 
 			{
-				int i = UnityEngine.Random.Range(0, V1.Count);
-				string[] AS = {V1[i]};
-				Debug.Log(V2[i] + "   " + V1[i]);
-				FB.AppRequest(Localization.Localize("bank_screen.invite_friends"), AS, null, null, null, string.Empty, string.Empty, null);
+				int i = UnityEngine.Random.Range(0, friendIds.Count);
+				string[] to = {friendIds[i]};
+				Debug.Log(friendNames[i] + "   " + friendIds[i]);
+				FB.AppRequest(Localization.Localize("bank_screen.invite_friends"), to, null, null, null, string.Empty, string.Empty, null);
 				
 			}
 			else 
@@ -926,16 +909,16 @@ public class FacebookPlatform
 	public void WallPost(string nameObj, string query, string data) 
 	{
 		Debug.Log("DATA: " + data);
-		Dictionary<string, string> dictionary = new Dictionary<string, string>();
-		dictionary["fb:explicitly_shared"] = "true";
-		dictionary[nameObj] = data;
+		Dictionary<string, string> formData = new Dictionary<string, string>();
+		formData["fb:explicitly_shared"] = "true";
+		formData[nameObj] = data;
 
 		Newtonsoft.Json.Linq.JObject json = new Newtonsoft.Json.Linq.JObject();
 		json.Add("value", "EVERYONE");
-		dictionary["privacy"] = json.ToString();
+		formData["privacy"] = json.ToString();
 
 		Debug.Log(nameObj + " " + query);
 
-		FB.API(query, Facebook.HttpMethod.POST, null, dictionary);
+		FB.API(query, Facebook.HttpMethod.POST, null, formData);
 	}
 }
