@@ -257,8 +257,7 @@ public class player_stats
         var grade = GetHighestAvaibleGrade(tower);
         var query = main.instance.towers.Where(item => item.tower == tower && item.grade == grade);
         // Throws when no tower_struct matches the grade, which includes grade 0.
-        var result = query.First();
-        return result;
+        return query.First();
     }
 
     public AccessUnlockResults UnlockAccess(int access_id)
