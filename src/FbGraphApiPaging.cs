@@ -32,7 +32,7 @@ public class FbGraphApiPaging
 	
 	protected void parsePrevious(Dictionary<string,object> rawData) {
 		if(rawData.ContainsKey("previous")) {
-			this.previous = (string)rawData["previous"].ToString();
+			this.previous = rawData["previous"].ToString();
 			return;
 		}
 		this.previous = string.Empty;
@@ -40,7 +40,7 @@ public class FbGraphApiPaging
 	
 	protected void parseNext(Dictionary<string,object> rawData) {
 		if(rawData.ContainsKey("next")) {
-			this.next = (string)rawData["next"].ToString();
+			this.next = rawData["next"].ToString();
 			return;
 		}
 		this.next = string.Empty;
