@@ -20,7 +20,7 @@ public static class ngui_ex
 		value = PFExtensions.PFExtension.ToLimited(value, 0.0f, 1.0f);
         iterate_over_childs_ngui_childs<UIWidget>(go, (UIWidget a) =>
         {
-            a.alpha = (float)value;
+            a.alpha = value;
         });
     }
 
