@@ -20,8 +20,8 @@ public class InternetHelper : MonoBehaviour
 	/// </summary> 
 	public static bool Available()
 	{
-		// On network type 1 without Wi-Fi, reports offline without sending a request.
-		if (DeviceInfo.NetworkType == 1 && !DeviceInfo.isWiFiConnected) 
+		// On GPRS without Wi-Fi, reports offline without sending a request.
+		if (DeviceInfo.NetworkType == (int)DeviceInfo.NETWORK_TYPE.GPRS && !DeviceInfo.isWiFiConnected) 
 		{
 			return false;
 		}
