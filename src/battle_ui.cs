@@ -93,7 +93,6 @@ public class battle_ui : base_ui {
     
     protected tutor_hand_states _tutor_hand_state = tutor_hand_states.idle;
 
-    private static Dictionary<string, int> ft;
     protected enum tutor_hand_states {
         idle,
         pointing_tower_ico,
@@ -238,22 +237,22 @@ public class battle_ui : base_ui {
                 // if this skill is in cooldown -- do not show it
                 continue;
 
-            var buff_name = _buff_btn_to_enum( cooldown_ico.transform.parent.name );
+            var buff_type = _buff_btn_to_enum( cooldown_ico.transform.parent.name );
             // Slowdown and airstrike are greyed out while no units are on the field.
-            if(buff_name == base_buff_struct.buff_types.enemies_slowdown ||
-               buff_name == base_buff_struct.buff_types.airstrike) {
+            if(buff_type == base_buff_struct.buff_types.enemies_slowdown ||
+               buff_type == base_buff_struct.buff_types.airstrike) {
                 NGUITools.SetActive( cooldown_ico.gameObject, (game.instance.get_units().current_unit_count == 0) );
                 continue;
             }
 
             // Repair is greyed out while base hp is already at its maximum.
-            if(buff_name == base_buff_struct.buff_types.hp_restore) {
+            if(buff_type == base_buff_struct.buff_types.hp_restore) {
                 NGUITools.SetActive( cooldown_ico.gameObject, game.instance.get_level().is_hp_max );
                 continue;
             }
 
             // Speedup is greyed out until at least one tower is built.
-            if(buff_name == base_buff_struct.buff_types.towers_speedup) {
+            if(buff_type == base_buff_struct.buff_types.towers_speedup) {
                 NGUITools.SetActive( cooldown_ico.gameObject, (game.instance.get_level().buildings.Values.Count == 0) );
                 continue;
             }
@@ -628,15 +627,15 @@ public class battle_ui : base_ui {
 
                 if(min_x < active_btn.transform.localPosition.x) {
                     // need to reorder
-                    GameObject disabled_with_max_x = null;
+                    GameObject disabled_with_min_x = null;
                     foreach(var disabled_btn in disabled_towers) {
                         if(disabled_btn.transform.localPosition.x == min_x) {
-                            disabled_with_max_x = disabled_btn;
+                            disabled_with_min_x = disabled_btn;
                         }
                     }
-                    var current_pos = disabled_with_max_x.transform.localPosition;
+                    var current_pos = disabled_with_min_x.transform.localPosition;
 
-                    disabled_with_max_x.transform.localPosition = active_btn.transform.localPosition;
+                    disabled_with_min_x.transform.localPosition = active_btn.transform.localPosition;
                     active_btn.transform.localPosition = current_pos;
                 }
             }
@@ -1090,8 +1089,7 @@ public class battle_ui : base_ui {
 	/// clock returns to 0 (ready).
 	/// </summary>
 	protected void _update_cooldown_tween(UIFilledSprite hider) {
-		float delta = Time.deltaTime;
-		_ico_to_cd[hider] += delta;
+		_ico_to_cd[hider] += Time.deltaTime;
         if(_ico_to_cd[hider] >= main.instance.skills_cooldown) {
             NGUITools.SetActive( hider.gameObject, false );
             // Right after a cooldown ends the buff may still be unusable (no enemies, full hp, no
@@ -1100,7 +1098,7 @@ public class battle_ui : base_ui {
             hider.fillAmount = 1f;
             _ico_to_cd[hider] = 0f;
         } else {
-            hider.fillAmount = 1f - (_ico_to_cd[hider] / (float)main.instance.skills_cooldown);
+            hider.fillAmount = 1f - (_ico_to_cd[hider] / main.instance.skills_cooldown);
         }
 	}
 
@@ -1147,8 +1145,7 @@ public class battle_ui : base_ui {
         Vector2 bounds_position = new Vector2(0, -(top_max_height - bot_max_height));
         // offset to the middle of the screen
         bounds_position += new Vector2(Screen.width / 2, Screen.height / 2);
-        Bounds result = new Bounds(bounds_position, bounds_size);
-        return result;
+        return new Bounds(bounds_position, bounds_size);
     }
 
 	/// <summary>
@@ -1240,9 +1237,8 @@ public class battle_ui : base_ui {
     protected Vector2 _preview_position {
         get{
             var current_game = game.instance;
-            var tile_pos = current_game.get_level().tiles
+            return current_game.get_level().tiles
                                            .get_tile_pos( _preview_grid_position );
-            return tile_pos;
         }
     }
 
@@ -1278,9 +1274,8 @@ public class battle_ui : base_ui {
 	protected Vector2 _preview_grid_position {
 		get{
             var current_game = game.instance;
-			var tile_pos = current_game.get_level().tiles
+			return current_game.get_level().tiles
                                            .get_tile( current_game.main_camera.mouse_position() );
-			return tile_pos;
 		}
 	}
 
@@ -1311,15 +1306,15 @@ public class battle_ui : base_ui {
 		_lock_for_layer("UIWindows");
         show_overlay();
 
-		var win_win = (GameObject)Instantiate(lose_window);
-		win_win.transform.parent = transform;
-		win_win.transform.localScale = Vector3.one;
-        win_win.transform.Find("desc").gameObject.GetComponent<UILabel>()
+		var lose_win = (GameObject)Instantiate(lose_window);
+		lose_win.transform.parent = transform;
+		lose_win.transform.localScale = Vector3.one;
+        lose_win.transform.Find("desc").gameObject.GetComponent<UILabel>()
                .text = main.instance
                            .get_submission( main.instance.stats.CurrentSubmissionId )
                            .title;
 
-		var btns = win_win.transform.Find("btns");
+		var btns = lose_win.transform.Find("btns");
 		UIEventListener.Get(btns.Find("menu_btn").gameObject).onClick += _on_to_menu_btn_click;
 		UIEventListener.Get(btns.Find("restart_btn").gameObject).onClick += _on_restart_btn_click;
 	}
@@ -1359,8 +1354,7 @@ public class battle_ui : base_ui {
         // Fourteen clips are loaded, numbered 1 to 14 in the resource folder; the tutorial steps
         // index them 0 to 13. A missing file leaves a null entry in its slot.
         for(int i=0; i<14; i++) {
-            AudioClip tut_clip = (AudioClip)Resources.Load( resource_path + "/" + (i+1) );
-            _tutor_voice.Add( tut_clip );
+            _tutor_voice.Add( (AudioClip)Resources.Load( resource_path + "/" + (i+1) ) );
         }
 
         var tutor_prefab = (GameObject)Resources.Load(tutorial_panel_prefab_path);
@@ -1411,8 +1405,7 @@ public class battle_ui : base_ui {
         main.get_timer().Add( main.instance.tutorial_time_between_dialogs[1], ()=>{
             NGUITools.SetActive( _tutor_arrow, true );
 
-            var target_rotation = Quaternion.Euler( new Vector3(0f, 0f, 180f) );
-            _tutor_arrow.transform.rotation = target_rotation;
+            _tutor_arrow.transform.rotation = Quaternion.Euler( new Vector3(0f, 0f, 180f) );
 
             var bounds = NGUIMath.CalculateRelativeWidgetBounds( transform, hp_tf.transform );
             _tutor_arrow.transform.localPosition = new Vector3(bounds.center.x,
