@@ -34,8 +34,7 @@ public abstract class base_ui : MonoBehaviour
 
       Transform overlay_holder = _main_panel.transform.Find("overlay_holder");
       if (!overlay_holder) {
-        GameObject go_holder = new GameObject("overlay_holder");
-        overlay_holder = go_holder.transform;
+        overlay_holder = new GameObject("overlay_holder").transform;
 
         overlay_holder.parent = this._main_panel.transform;
         overlay_holder.localScale = Vector3.one;
@@ -149,8 +148,7 @@ public abstract class base_ui : MonoBehaviour
     go.transform.localScale = Vector3.one;
     go.transform.position = position;
 
-    string text = Localization.instance.Get(message_key);
-    go.transform.Find("Label").GetComponent<UILabel>().text = text;
+    go.transform.Find("Label").GetComponent<UILabel>().text = Localization.instance.Get(message_key);
 
     TweenPosition pos = go.GetComponent<TweenPosition>();
     pos.from = go.transform.localPosition;
@@ -183,9 +181,9 @@ public abstract class base_ui : MonoBehaviour
     this._confirm_window.show(callback, message_localization_key, title_key, accept_key, decline_key, showAcceptIco);
     this._confirm_window.on_confirm_window_close += this._on_confirm_window_close;
 
-    LayerMask temp = this._prev_layer;
+    LayerMask prev_layer = this._prev_layer;
     this._lock_for_layer("UIWindows");
-    this._prev_layer = temp;
+    this._prev_layer = prev_layer;
 
     this._confirm_window.transform.position = new Vector3(0, 0, this.overlay_tex.transform.parent.position.z - 1);
   }
@@ -232,16 +230,14 @@ public abstract class base_ui : MonoBehaviour
     GameObject restore_btn = settings_instance.transform.Find("restore_btn").gameObject;
     GameObject restart_btn = settings_instance.transform.Find("restart_btn").gameObject;
     GameObject menu_btn    = settings_instance.transform.Find("menu_btn").gameObject;
-    GameObject checkbox = settings_instance.transform.Find("sound_checkbox").gameObject;
-    GameObject checkbox1 = settings_instance.transform.Find("music_checkbox").gameObject;
-    UICheckbox ch = checkbox.GetComponent<UICheckbox>();
-    UICheckbox ch1 = checkbox1.GetComponent<UICheckbox>();
+    UICheckbox sound_checkbox = settings_instance.transform.Find("sound_checkbox").gameObject.GetComponent<UICheckbox>();
+    UICheckbox music_checkbox = settings_instance.transform.Find("music_checkbox").gameObject.GetComponent<UICheckbox>();
     
-    ch.onStateChange += this._on_sound_checkbox_checked;
-    ch1.onStateChange += this._on_music_checkbox_checked;
+    sound_checkbox.onStateChange += this._on_sound_checkbox_checked;
+    music_checkbox.onStateChange += this._on_music_checkbox_checked;
     
-    ch.isChecked = main.instance.stats.IsSoundEnabled;
-    ch1.isChecked = main.instance.stats.IsMusicEnabled;
+    sound_checkbox.isChecked = main.instance.stats.IsSoundEnabled;
+    music_checkbox.isChecked = main.instance.stats.IsMusicEnabled;
 
     if (main.instance.screen == main.Screens.battle) {
       NGUITools.SetActive(restore_btn, false);
