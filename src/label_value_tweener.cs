@@ -80,14 +80,14 @@ public class label_value_tweener : MonoBehaviour
             _time_since_start += Time.deltaTime;
             float currentProgress = _time_since_start / speed;
             float newValue = Mathf.Lerp(from, to, currentProgress);
-            string nnewValue;
+            string newValueText;
             if (is_show_fractional_part)
             {
-                nnewValue = newValue.ToString();
+                newValueText = newValue.ToString();
             }
             else
             {
-                nnewValue = Mathf.RoundToInt(newValue).ToString();
+                newValueText = Mathf.RoundToInt(newValue).ToString();
             }
 
             // Covers Update running before Awake has set the target, or the animator flag turned on after it.
@@ -104,7 +104,7 @@ public class label_value_tweener : MonoBehaviour
             }
             else
             {
-                target.text = nnewValue;
+                target.text = newValueText;
             }
         }
     }
