@@ -51,7 +51,7 @@ public class flying_pointer_controller : MonoBehaviour
         camera camera = game.instance.main_camera;
         // World goes to the main camera's viewport, then to GUI-camera screen pixels, so the two
         // cameras can differ.
-        Vector2 viewport_point_position = camera.camera.WorldToViewportPoint((Vector3) _flying_pointer_target);
+        Vector2 viewport_point_position = camera.camera.WorldToViewportPoint(_flying_pointer_target);
         Vector2 gui_camera_position = game.instance.gui_camera.camera.ViewportToScreenPoint(viewport_point_position);
         // The unclamped target, centred on the screen. The angle is measured from the clamped
         // position toward this point.
@@ -94,8 +94,8 @@ public class flying_pointer_controller : MonoBehaviour
             {
                 dist_1 = 1;
             }
-            Vector2 x = new Vector2(gui_camera_position.x, gui_camera_position_hero.y);
-            float dist_2 = Vector2.Distance(gui_camera_position, x);
+            Vector2 corner = new Vector2(gui_camera_position.x, gui_camera_position_hero.y);
+            float dist_2 = Vector2.Distance(gui_camera_position, corner);
             float angle = 0;
             if (gui_camera_position.y > gui_camera_position_hero.y)
             {
