@@ -82,15 +82,15 @@ public class confirm_window : MonoBehaviour
             NGUITools.SetActive(no_label.transform.parent.gameObject, true);
             // two_buttons_mode_positions packs two points: x,y for the accept button and z,w for
             // the decline button.
-            yes_label.transform.parent.transform.localPosition = new Vector2(two_buttons_mode_positions.x, two_buttons_mode_positions.y);
-            no_label.transform.parent.transform.localPosition = new Vector2(two_buttons_mode_positions.z, two_buttons_mode_positions.w);
+            yes_label.transform.parent.localPosition = new Vector2(two_buttons_mode_positions.x, two_buttons_mode_positions.y);
+            no_label.transform.parent.localPosition = new Vector2(two_buttons_mode_positions.z, two_buttons_mode_positions.w);
         }
 
         acceptIco.SetActive(showAcceptIco);
 
         // With no icon, the accept label is centred on its button.
         if (!showAcceptIco) {
-            yes_label.transform.transform.localPosition = Vector2.zero;
+            yes_label.transform.localPosition = Vector2.zero;
         }
  
 
