@@ -40,7 +40,7 @@ public class tutorial_panel : MonoBehaviour {
 			_is_inited = true;
 			UIEventListener.Get(gameObject).onClick += _on_panel_click;
 			
-			if ((bool)game.instance) {
+			if (game.instance) {
 				game.instance.get_level().on_speed_changed += _on_game_speed_changed;
 			}
 			// Mute follows the saved sound setting from the start, and _on_sound_changed keeps it
@@ -56,7 +56,7 @@ public class tutorial_panel : MonoBehaviour {
 
 	private void OnDestroy() {
 		main.instance.stats.on_sound_changed -= _on_sound_changed;
-		if ((bool)game.instance) {
+		if (game.instance) {
 			game.instance.get_level().on_speed_changed -= _on_game_speed_changed;
 		}
 	}
