@@ -55,7 +55,7 @@ public class flying_pointer_controller : MonoBehaviour
         Vector2 gui_camera_position = game.instance.gui_camera.camera.ViewportToScreenPoint(viewport_point_position);
         // The unclamped target, centred on the screen. The angle is measured from the clamped
         // position toward this point.
-        Vector2 gui_camera_position_hero = gui_camera_position - new Vector2(Screen.width / 2, Screen.height / 2);
+        Vector2 gui_camera_position_unclamped = gui_camera_position - new Vector2(Screen.width / 2, Screen.height / 2);
 
         if (_is_disallow_outside_viewport)
         {
@@ -87,17 +87,17 @@ public class flying_pointer_controller : MonoBehaviour
         if (_is_rotate_to_position)
         {
             // find angle to rotate arrow
-            float dist_1 = Vector2.Distance(gui_camera_position, gui_camera_position_hero);
+            float dist_1 = Vector2.Distance(gui_camera_position, gui_camera_position_unclamped);
             // When the clamped and real positions coincide, the distance is set to 1 so the acos
             // ratio avoids 0/0.
             if (dist_1 == 0)
             {
                 dist_1 = 1;
             }
-            Vector2 corner = new Vector2(gui_camera_position.x, gui_camera_position_hero.y);
+            Vector2 corner = new Vector2(gui_camera_position.x, gui_camera_position_unclamped.y);
             float dist_2 = Vector2.Distance(gui_camera_position, corner);
             float angle = 0;
-            if (gui_camera_position.y > gui_camera_position_hero.y)
+            if (gui_camera_position.y > gui_camera_position_unclamped.y)
             {
                 // gui_camera_position is above? rotate CCW
                 angle = -(Mathf.Acos(dist_2 / dist_1)) * Mathf.Rad2Deg - 90;
@@ -109,9 +109,9 @@ public class flying_pointer_controller : MonoBehaviour
             }
             // When the target lies to the right of the clamp point, the angle is mirrored so the
             // arrow points the other way.
-            if (gui_camera_position_hero.x > gui_camera_position.x)
+            if (gui_camera_position_unclamped.x > gui_camera_position.x)
             {
-                if (gui_camera_position.y >= gui_camera_position_hero.y)
+                if (gui_camera_position.y >= gui_camera_position_unclamped.y)
                 {
                     angle = (Mathf.Acos(dist_2 / dist_1)) * Mathf.Rad2Deg - 90;
                 }
