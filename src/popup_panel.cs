@@ -28,9 +28,9 @@ public class popup_panel : MonoBehaviour {
     }
     protected tween_states _tween_state = tween_states.idle;
 
-    private List<show_stack_item> _show_stack = new List<show_stack_item>(); 
+    private List<show_queue_item> _show_queue = new List<show_queue_item>(); 
 
-    internal class show_stack_item {
+    internal class show_queue_item {
         public achievement_struct achieve_data;
     }
 
@@ -67,7 +67,7 @@ public class popup_panel : MonoBehaviour {
         // While a slide is running, requests are queued in arrival order and replayed when the
         // panel returns to idle.
         if (_tween_state != tween_states.idle) {
-            _show_stack.Add(new show_stack_item {
+            _show_queue.Add(new show_queue_item {
                 achieve_data = achieve,
             });
             return;
@@ -94,9 +94,9 @@ public class popup_panel : MonoBehaviour {
             _tween_state = tween_states.up;
         } else if (_tween_state == tween_states.up) {
             _tween_state = tween_states.idle;
-            if (_show_stack.Count > 0) {
-                var next = _show_stack.First();
-                _show_stack.Remove(next);
+            if (_show_queue.Count > 0) {
+                var next = _show_queue.First();
+                _show_queue.Remove(next);
                 show(next.achieve_data);
             }
         }
