@@ -59,7 +59,7 @@ public class upgrade_ui : base_ui {
 	public GameObject	cur_tower_name;
 	public GameObject 	towers_sprites;
 
-	protected UILabel	_real_money_label;
+	protected UILabel	_research_money_label;
 	protected UILabel 	_upgrade_money_label;
 	protected UILabel	_cur_tower_label;
 	protected bool 		_is_user_control;
@@ -77,11 +77,11 @@ public class upgrade_ui : base_ui {
 		UIEventListener.Get (back_btn).onClick += _on_back_btn_click;
 		UIEventListener.Get (upgrade_btn).onClick += _on_upgrade_btn_click;
 		_cur_tower_name_label = cur_tower_name.GetComponent<UILabel> ();
-		_real_money_label = real_money_tf.GetComponent<UILabel> ();
+		_research_money_label = real_money_tf.GetComponent<UILabel> ();
 		_upgrade_money_label = upgrade_price_tf.GetComponent<UILabel> ();
 		_cur_tower_label = cur_tower_name.GetComponent<UILabel>();
-		main.instance.stats.on_research_money_changed += _on_real_money_changed;
-		_on_real_money_changed (main.instance.stats.ResearchMoney);
+		main.instance.stats.on_research_money_changed += _on_research_money_changed;
+		_on_research_money_changed (main.instance.stats.ResearchMoney);
 		UIEventListener.Get (buildings_place).onPress += _on_buildings_press;
 		UIEventListener.Get (buildings_place).onDrag += _on_buildings_drag;
 		UIEventListener.Get(buy_all_btn).onClick += _on_buy_all_btn_click;
@@ -237,8 +237,7 @@ public class upgrade_ui : base_ui {
 
 	protected void _generate_towers_preview () {
 		System.Array enum_values = System.Enum.GetValues (typeof(game.towers_name));
-		foreach (game.towers_name cur_tower in enum_values) {
-			game.towers_name tower_type = cur_tower;			
+		foreach (game.towers_name tower_type in enum_values) {
 			GameObject preview = (GameObject) Instantiate (towers_sprites);
 			preview.transform.parent = buildings_place.transform;
 			preview.transform.localScale = Vector3.one;
@@ -314,29 +313,28 @@ public class upgrade_ui : base_ui {
 	}
 
 	protected void _slide_to_closest () {
-		// Despite its name, this holds the nearest multiple of _delta_angle in degrees, truncated
-		// to int.
-		int closest_idx = (int) (Mathf.RoundToInt(ellipse_scroll / _delta_angle) * _delta_angle);
+		// The nearest multiple of _delta_angle in degrees, truncated to int.
+		int closest_angle = (int) (Mathf.RoundToInt(ellipse_scroll / _delta_angle) * _delta_angle);
 		// Within 1 degree of the target, the scroll snaps to it exactly, so it stops instead of
 		// oscillating.
-		if (closest_idx + 1 > ellipse_scroll && closest_idx - 1 < ellipse_scroll) {
-			ellipse_scroll = closest_idx;
+		if (closest_angle + 1 > ellipse_scroll && closest_angle - 1 < ellipse_scroll) {
+			ellipse_scroll = closest_angle;
 			return;
 		}
 
-		if (closest_idx % 10 != 0) {
-			closest_idx++;
+		if (closest_angle % 10 != 0) {
+			closest_angle++;
 		}
 		// Moves at slideback_velocity degrees per second, independent of frame rate.
 		float real_velocity = slideback_velocity * Time.deltaTime;
-		if (closest_idx > 0) {
-			if (closest_idx > ellipse_scroll) {
+		if (closest_angle > 0) {
+			if (closest_angle > ellipse_scroll) {
 				ellipse_scroll += real_velocity;
 			} else {
 				ellipse_scroll -= real_velocity;
 			}
 		} else {
-			if (closest_idx < ellipse_scroll) {
+			if (closest_angle < ellipse_scroll) {
 				ellipse_scroll -= real_velocity;
 			} else {
 				ellipse_scroll += real_velocity;
@@ -351,8 +349,8 @@ public class upgrade_ui : base_ui {
 		}
 	}
 
-	protected void _on_real_money_changed (int value) {
-		_real_money_label.text = value.ToString ();
+	protected void _on_research_money_changed (int value) {
+		_research_money_label.text = value.ToString ();
 	}
 
 	protected void _update_selection (GameObject tower, bool forced = false) {
@@ -367,8 +365,7 @@ public class upgrade_ui : base_ui {
 			if (cur_tower_grade == 0) {
 				_toggle_info_panels_visibility(false, true, false);
 				UILabel description_tf = description_panel.transform.Find ("description_tf").gameObject.GetComponent<UILabel>();
-				string description_key = Localization.instance.Get("global.towers." + _cur_tower_enum.ToString() + "_desc");
-				description_tf.text =  description_key;
+				description_tf.text = Localization.instance.Get("global.towers." + _cur_tower_enum.ToString() + "_desc");
 				access_struct first_level_access = main.instance.get_access(_cur_tower_enum.ToString() + '1');
 				price_tf.text = main.instance.get_access(_cur_tower_enum.ToString() + '1').price.ToString (); 
 				_update_upgrade_btn_label("upgrade_screen.open_btn");
@@ -468,9 +465,9 @@ public class upgrade_ui : base_ui {
 		} else {
 			grades_sprite.renderer.enabled = true;
 			grades_sprite.Play("grade" + grade);
-			Bounds bound1 = tower.GetComponent<tk2dAnimatedSprite>().GetBounds();
-			Bounds bound2 = grades_sprite.GetBounds();
-			grades_sprite.gameObject.transform.localPosition = new Vector3(-bound1.extents.x - bound2.extents.x, bound1.center.y, -1);
+			Bounds tower_bounds = tower.GetComponent<tk2dAnimatedSprite>().GetBounds();
+			Bounds grades_bounds = grades_sprite.GetBounds();
+			grades_sprite.gameObject.transform.localPosition = new Vector3(-tower_bounds.extents.x - grades_bounds.extents.x, tower_bounds.center.y, -1);
 		}
 	}
 
