@@ -187,8 +187,8 @@ public class battle_result_ui: base_ui
 		// so the lone currency reward sits centred.
 		if(_last_battle_result.real_money_reward == 0)
 		{
-			var position = research_money_container.transform.parent;
-			position.localPosition = new Vector3(0, position.transform.localPosition.y, -1);
+			var container_parent = research_money_container.transform.parent;
+			container_parent.localPosition = new Vector3(0, container_parent.localPosition.y, -1);
 		}
 		else
 		{
@@ -487,16 +487,16 @@ public class battle_result_ui: base_ui
 		
 		if(next_submis == null || next_submis.is_additional)
 		{
-			var next_misid = main.instance.missions.FirstOrDefault(a=>a.query_position == cur_mis.query_position + 1);
+			var next_mis = main.instance.missions.FirstOrDefault(a=>a.query_position == cur_mis.query_position + 1);
 			
-			if(next_misid == null)
+			if(next_mis == null)
 			{
 				return true;
 			}		
 
 			// First throws when the next mission has no submission at position 0, so the null
 			// check below is never reached for that case.
-			next_submis = next_misid.submissions.First(a=>a.query_position == 0);
+			next_submis = next_mis.submissions.First(a=>a.query_position == 0);
 
 			if(next_submis == null)
 			{
