@@ -127,13 +127,12 @@ public class map_ui : base_ui {
 			// so after one second of frames the camera has turned by roughly the whole difference.
 			// The last frame can overshoot slightly.
 			if (_rotate_time <= 1) {
-				var tmp_anlges_diff = new Vector2();
-				tmp_anlges_diff = _angles_diff * Time.deltaTime;
-				_current_angle += tmp_anlges_diff;
+				var angles_step = _angles_diff * Time.deltaTime;
+				_current_angle += angles_step;
 				// Yaw goes first, about world up; pitch goes second, about world right. Swapping
 				// them changes where the camera ends up.
-				main_camera.transform.RotateAround(earth_center, Vector3.up, tmp_anlges_diff.y);
-				main_camera.transform.RotateAround(earth_center, Vector3.right, tmp_anlges_diff.x);					
+				main_camera.transform.RotateAround(earth_center, Vector3.up, angles_step.y);
+				main_camera.transform.RotateAround(earth_center, Vector3.right, angles_step.x);					
                 _rotate_time += Time.deltaTime;
 			} else {
 				_is_rotatin_to_map_point = false;
@@ -256,8 +255,7 @@ public class map_ui : base_ui {
 		        break;
 		    }
 		}
-		var obj = target_hit.collider.gameObject;
-		_on_submission_btn_click(obj);
+		_on_submission_btn_click(target_hit.collider.gameObject);
 	}
 
 	protected void _on_scroll_finish() {
@@ -359,10 +357,10 @@ public class map_ui : base_ui {
 		int count = _current_selected_mission.submissions.Length;
 		missions_container.transform.localPosition = Vector3.zero;
 		UIRoot uiRoot = NGUITools.FindInParents<UIRoot>(gameObject);
-		var h = uiRoot.activeHeight - Mathf.Abs(mission_container_wrapper.transform.localPosition.y);
+		var clip_height = uiRoot.activeHeight - Mathf.Abs(mission_container_wrapper.transform.localPosition.y);
 		// Clip height is the UI root height minus the wrapper's vertical offset. For example, 640
 		// - 120 gives 520, centred half of that height below the top.
-		missions_container.clipRange = new Vector4(0, -h/2/scale, submission_container.cellWidth, h);
+		missions_container.clipRange = new Vector4(0, -clip_height/2/scale, submission_container.cellWidth, clip_height);
 		submission_container.transform.localPosition = new Vector3(0, mission_container_wrapper.transform.localPosition.y, 0);
 
 		var collider = submission_container.GetComponent<BoxCollider>();
@@ -469,7 +467,7 @@ public class map_ui : base_ui {
 	protected void _resize() {
 		UIRoot uiRoot = NGUITools.FindInParents<UIRoot>(gameObject);
 		float minimumHeight = uiRoot.activeHeight;
-		float multiplyer = (float)minimumHeight / (float)Screen.height;
+		float multiplyer = minimumHeight / (float)Screen.height;
 		// Shifts the camera horizontally so the globe centres in the screen area left of a
 		// ui_width-wide panel. Multiplyer converts UI units to pixels.
 		Vector3 screen_pos = new Vector3((Screen.width - ui_width/multiplyer)/2f, Screen.height/2, -main_camera.transform.position.z);
