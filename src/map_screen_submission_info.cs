@@ -68,8 +68,7 @@ public class map_screen_submission_info : MonoBehaviour
         }
         else
         {
-            int rp_count = _current_submission.research_point_reward[_current_submission.research_point_reward.Length-1];
-            rp_str = rp_count.ToString();
+            rp_str = _current_submission.research_point_reward[_current_submission.research_point_reward.Length-1].ToString();
         }
         max_reward_drop_info.text = Localization.instance.Get(max_reward_drop_info.GetComponent<UILocalize>().key) + " " + rp_str;
 
@@ -77,10 +76,10 @@ public class map_screen_submission_info : MonoBehaviour
 
         // The icon goes just right of the label's printed text: text width × label scale + label x
         // + gap. For example, 100 × 0.5 + 20 + 30 = 100.
-        float width = Vector2.Scale(max_reward_drop_info.font.CalculatePrintedSize(max_reward_drop_info.text, false, UIFont.SymbolStyle.None), max_reward_drop_info.transform.localScale).x +
+        float ico_x = Vector2.Scale(max_reward_drop_info.font.CalculatePrintedSize(max_reward_drop_info.text, false, UIFont.SymbolStyle.None), max_reward_drop_info.transform.localScale).x +
                         max_reward_drop_info.transform.localPosition.x + distance_from_ico;
 
-        points_ico.transform.localPosition = new Vector3(width, points_ico.transform.localPosition.y, 0);
+        points_ico.transform.localPosition = new Vector3(ico_x, points_ico.transform.localPosition.y, 0);
         _show_tween(UICamera.currentCamera.ViewportToScreenPoint(viewport_point));
     }
 
@@ -89,7 +88,7 @@ public class map_screen_submission_info : MonoBehaviour
         Vector2 screen_point = (Vector2)from - new Vector2(Screen.width / 2, Screen.height / 2);
         // The tween's start is taken relative to the preview's parent, so the panel appears to
         // grow out of the clicked point.
-        Vector3 prepared_screen_point = (Vector3)(screen_point - (Vector2)preview_place.transform.parent.gameObject.transform.localPosition);
+        Vector3 prepared_screen_point = screen_point - (Vector2)preview_place.transform.parent.gameObject.transform.localPosition;
         _position_tweener.from = prepared_screen_point;
         _position_tweener.to = Vector3.zero;
         _position_tweener.Play(true);
