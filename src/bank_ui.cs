@@ -255,9 +255,7 @@ public class bank_ui : base_ui
             Debug.Log("LOGIN getMeDone token!=null");
             try
             {
-                base_virality_struct virality = null;
-
-                virality = virality = main.instance.virality.First<base_virality_struct>(a => a.virality_platform == base_virality_struct.virality_platforms.facebook
+                base_virality_struct virality = main.instance.virality.First<base_virality_struct>(a => a.virality_platform == base_virality_struct.virality_platforms.facebook
                     && a.virality_target == base_virality_struct.virality_targets.authorization && a.target_id == 0);
               
                 Debug.Log("post id: " + virality.target_id + ",message: " + virality.message + ", link: " + virality.link + ", link name: " +
