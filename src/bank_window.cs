@@ -59,8 +59,8 @@ public class bank_window : MonoBehaviour
       bank_product_struct bank_product = main.instance.bank_products.First(a => a.product_id == product.productId);
       bank_product.load_from(product);
 
-      GameObject prefab = this._generate_bank_item(bank_product);
-      UIEventListener.Get(prefab.transform.Find("btn_rsz").gameObject).onClick += this._on_bank_item_click;
+      GameObject bank_item = this._generate_bank_item(bank_product);
+      UIEventListener.Get(bank_item.transform.Find("btn_rsz").gameObject).onClick += this._on_bank_item_click;
     }
 
     this.items_container.Reposition();
@@ -70,26 +70,24 @@ public class bank_window : MonoBehaviour
   }
 
   protected GameObject _generate_bank_item(bank_product_struct product) {
-    GameObject prefab;
+    GameObject bank_item;
 
     if (product.bouns_research_value != 0 || product.bonus_crystal_value != 0) {
-      prefab = (GameObject)GameObject.Instantiate(this.bank_bonus_item_prefab);
+      bank_item = (GameObject)GameObject.Instantiate(this.bank_bonus_item_prefab);
 
-      bank_bonus_item item = prefab.GetComponent<bank_bonus_item>();
-      item.load(product);
+      bank_item.GetComponent<bank_bonus_item>().load(product);
     } else {
-      prefab = (GameObject)GameObject.Instantiate(this.bank_usual_item_prefab);
+      bank_item = (GameObject)GameObject.Instantiate(this.bank_usual_item_prefab);
 
-      bank_usual_item item = prefab.GetComponent<bank_usual_item>();
-      item.load(product);
+      bank_item.GetComponent<bank_usual_item>().load(product);
     }
 
-    NGUITools.SetLayer(prefab, LayerMask.NameToLayer("UIWindows"));
-    prefab.transform.parent = this.items_container.transform;
-    prefab.transform.localScale = Vector3.one;
-    prefab.transform.localPosition = new Vector3(0, 0, -2);
+    NGUITools.SetLayer(bank_item, LayerMask.NameToLayer("UIWindows"));
+    bank_item.transform.parent = this.items_container.transform;
+    bank_item.transform.localScale = Vector3.one;
+    bank_item.transform.localPosition = new Vector3(0, 0, -2);
 
-    return prefab;
+    return bank_item;
   }
 
   protected void _show_cant_purchase_alert(string localization_key) {
