@@ -41,41 +41,41 @@ public class achievement_window : MonoBehaviour
         
         
         int g_challenge_all = 0, g_all_story = 0, g_all_battle = 0;
-        int all_ach_d = 0, g_challenge_done = 0, g_story_done = 0, g_battle_done = 0;
+        int all_done = 0, g_challenge_done = 0, g_story_done = 0, g_battle_done = 0;
         
-        foreach (achievement_struct achivs in main.instance.achievments)
+        foreach (achievement_struct achiev in main.instance.achievments)
         {
-            if (achivs.category.ToString() == "challenge")
+            if (achiev.category.ToString() == "challenge")
             {
                 g_challenge_all++;
-                if (main.instance.stats.AchievmentProgress.is_completed_achievement(achivs.gamecenter_id))
+                if (main.instance.stats.AchievmentProgress.is_completed_achievement(achiev.gamecenter_id))
                 {
-                    all_ach_d++;
+                    all_done++;
                     g_challenge_done++;
                 }
             }
-            else if (achivs.category.ToString() == "story")
+            else if (achiev.category.ToString() == "story")
             {
                 g_all_story++;
-                if (main.instance.stats.AchievmentProgress.is_completed_achievement(achivs.gamecenter_id))
+                if (main.instance.stats.AchievmentProgress.is_completed_achievement(achiev.gamecenter_id))
                 {
-                    all_ach_d++;
+                    all_done++;
                     g_story_done++;
                 }
             }
-            else if (achivs.category.ToString() == "battle")
+            else if (achiev.category.ToString() == "battle")
             {
                 g_all_battle++;
-                if (main.instance.stats.AchievmentProgress.is_completed_achievement(achivs.gamecenter_id))
+                if (main.instance.stats.AchievmentProgress.is_completed_achievement(achiev.gamecenter_id))
                 {
-                    all_ach_d++;
+                    all_done++;
                     g_battle_done++;
                 }
             }
         }
         
-        all_slider.sliderValue = (float)all_ach_d / (float)(main.instance.achievments.Length);
-        all.transform.Find("label").GetComponent<UILabel>().text = all_ach_d.ToString() + "/" + main.instance.achievments.Length.ToString();
+        all_slider.sliderValue = (float)all_done / (float)(main.instance.achievments.Length);
+        all.transform.Find("label").GetComponent<UILabel>().text = all_done.ToString() + "/" + main.instance.achievments.Length.ToString();
         
         g_challenge_slider.sliderValue = (float)g_challenge_done / (float)g_challenge_all;
         g_challenge.transform.Find("label").GetComponent<UILabel>().text = g_challenge_done.ToString() + "/" + g_challenge_all.ToString();
