@@ -57,18 +57,18 @@ public class achivements_ui : base_ui
     protected void _adjust_items_container()
     {
         UIRoot _uiRoot = gameObject.FindInParents<UIRoot>();
-		float k = (float) _uiRoot.activeHeight / (float) Screen.height;
+		float ui_units_per_pixel = (float) _uiRoot.activeHeight / (float) Screen.height;
         
         items_container.transform.localPosition = new Vector3(0, -_items_grid.cellHeight / 2, 0);
         
         UIPanel panel = items_container.transform.parent.GetComponent<UIPanel>();
-        panel.transform.localPosition = new Vector3(0, (float)(_uiRoot.activeHeight / 2), 0);
+        panel.transform.localPosition = new Vector3(0, _uiRoot.activeHeight / 2, 0);
         
-        panel.clipRange = new Vector4(0, (float)(-_uiRoot.activeHeight / 2), Screen.width * k, (float)_uiRoot.activeHeight);
+        panel.clipRange = new Vector4(0, -_uiRoot.activeHeight / 2, Screen.width * ui_units_per_pixel, _uiRoot.activeHeight);
         BoxCollider collider = items_container.GetComponent<BoxCollider>();
-        float hh = _items_grid.cellHeight * items_container.transform.childCount;
-        collider.size = new Vector3(_items_grid.cellWidth, hh, 1);
-        collider.center = new Vector3(0, (-hh + _items_grid.cellHeight) / 2, 0);
+        float items_height = _items_grid.cellHeight * items_container.transform.childCount;
+        collider.size = new Vector3(_items_grid.cellWidth, items_height, 1);
+        collider.center = new Vector3(0, (-items_height + _items_grid.cellHeight) / 2, 0);
     }
     
     protected void _load_achieves()
