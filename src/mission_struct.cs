@@ -58,10 +58,10 @@ public class mission_struct
     private bool __is_sorted;
 
     private void _sort_submissions() {
-        Array.Sort<sub_mission_struct>(__submissions, new Comparison<sub_mission_struct>(_mission_sorter));
+        Array.Sort(__submissions, _submission_sorter);
         __is_sorted = true;
     }
-    private int _mission_sorter(sub_mission_struct a, sub_mission_struct b) {
+    private int _submission_sorter(sub_mission_struct a, sub_mission_struct b) {
         // Sorts by descending query_position.
         return b.query_position - a.query_position;
     }
