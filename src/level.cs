@@ -47,7 +47,7 @@ public class level : MonoBehaviour
 
     protected speed_states _speed_state;
 
-    protected int _cur1_spended;
+    protected int _energy_spended;
 
     protected int _prev_wave_index = -1;
 
@@ -97,12 +97,12 @@ public class level : MonoBehaviour
         var towers_speedup_buff = game.instance.get_buff_anim(base_buff_struct.buff_types.towers_speedup.ToString());
         // Pre-creates _pool_size hidden speedup animations parented to the level; a sprite counts
         // as pooled exactly while its parent is the level transform.
-        for (var a = 0; a < _pool_size; a++)
+        for (var i = 0; i < _pool_size; i++)
         {
-            var b = (GameObject) Instantiate(towers_speedup_buff);
-            b.transform.parent = base.gameObject.transform;
-            b.renderer.enabled = false;
-            this._speedup_buffs_anims.Add(b.GetComponent<tk2dAnimatedSprite>());
+            var buff_anim = (GameObject) Instantiate(towers_speedup_buff);
+            buff_anim.transform.parent = base.gameObject.transform;
+            buff_anim.renderer.enabled = false;
+            this._speedup_buffs_anims.Add(buff_anim.GetComponent<tk2dAnimatedSprite>());
         }
         
         this._in_speedup_anim_pool = _pool_size;
@@ -151,10 +151,10 @@ public class level : MonoBehaviour
         // decrement below never takes the counter negative.
         if (this._in_speedup_anim_pool == 0)
         {
-            var obj = (GameObject) Instantiate(this._speedup_buffs_anims[0].gameObject);
-            var component = obj.GetComponent<tk2dAnimatedSprite>();
-            this._speedup_buffs_anims.Add(component);
-            this._return_speedup_animation_to_pool(component);
+            var clone = (GameObject) Instantiate(this._speedup_buffs_anims[0].gameObject);
+            var sprite = clone.GetComponent<tk2dAnimatedSprite>();
+            this._speedup_buffs_anims.Add(sprite);
+            this._return_speedup_animation_to_pool(sprite);
         }
 
         this._in_speedup_anim_pool--;
@@ -179,12 +179,7 @@ public class level : MonoBehaviour
 
     protected void _return_speedup_animation_to_pool(building b)
     {
-        var obj = b.gameObject;
-        var sprite = _speedup_buffs_anims.FirstOrDefault(a =>
-        {
-            var trans = obj.transform;
-            return a.gameObject.transform.parent == trans;
-        });
+        var sprite = _speedup_buffs_anims.FirstOrDefault(a => a.gameObject.transform.parent == b.transform);
 
         // Callers must only pass a building with is_under_buff set; a building without an attached
         // animation throws.
@@ -237,8 +232,6 @@ public class level : MonoBehaviour
                 if (pack.query_position > max_query_pos)
                     max_query_pos = pack.query_position;
         }
-        if (max_query_pos == int.MinValue)
-            max_query_pos = int.MinValue;
         return max_query_pos;
     }
 
@@ -268,9 +261,9 @@ public class level : MonoBehaviour
         set
         {
             // Only decreases count as spending. Example: energy 500 set to 350 adds 150 to
-            // _cur1_spended; increases add nothing.
+            // _energy_spended; increases add nothing.
             if (value < this._energy)
-                this._cur1_spended += (energy - value);
+                this._energy_spended += (energy - value);
             this._energy = value;
 
             if (this.on_energy_changed != null)
@@ -283,13 +276,13 @@ public class level : MonoBehaviour
         // Moves every path's cursor back to the first query position of the current wave and shows
         // warnings for that wave's flying paths.
         var wave = waves[game.instance.get_units().current_wave];
-        for (var a = 0; a < this._current_query_position.Length; a++)
+        for (var path_id = 0; path_id < this._current_query_position.Length; path_id++)
         {
-            this._current_query_position[a] = this._find_min_for_path(a, wave);
+            this._current_query_position[path_id] = this._find_min_for_path(path_id, wave);
         }
-        foreach (var b in wave.flying_units_paths)
+        foreach (var flying_path in wave.flying_units_paths)
         {
-            game.instance.ui.show_flying_warning(b);
+            game.instance.ui.show_flying_warning(flying_path);
         }
     }
 
@@ -299,7 +292,7 @@ public class level : MonoBehaviour
     /// </summary>
     public bool spawn_wave_items()
     {
-        var a = false;
+        var is_spawning = false;
         var current_wave = game.instance.get_units().current_wave;
         // A wave change is detected by comparing with the last index seen, so the reset runs once
         // per wave. After loading, the restored _prev_wave_index stops the saved cursors from
@@ -311,33 +304,33 @@ public class level : MonoBehaviour
         }
 
         var cur_wave = waves[current_wave];
-        for (var b = 0; b < this._current_query_position.Length; b++)
+        for (var path_id = 0; path_id < this._current_query_position.Length; path_id++)
         {
-            var wave_query_pos = this._current_query_position[b];
-            var max_query_pos = this._find_max_query_pos_for_path_id(b, cur_wave);
+            var wave_query_pos = this._current_query_position[path_id];
+            var max_query_pos = this._find_max_query_pos_for_path_id(path_id, cur_wave);
             if (wave_query_pos > max_query_pos)
                 continue;
-            var wave_item = this._try_find_current_pack(cur_wave, wave_query_pos, b);
+            var wave_item = this._try_find_current_pack(cur_wave, wave_query_pos, path_id);
             // The pack at the cursor is finished or missing, so the cursor moves one position
             // forward. The next pack's timers only start ticking on the following frame.
             if (wave_item == null)
             {
-                wave_query_pos = ++this._current_query_position[b];
-                var wave_item2 = this._try_find_current_pack(cur_wave, wave_query_pos, b);
-                if (wave_item2 == null)
+                wave_query_pos = ++this._current_query_position[path_id];
+                var next_pack = this._try_find_current_pack(cur_wave, wave_query_pos, path_id);
+                if (next_pack == null)
                     continue;
-                a = true;
+                is_spawning = true;
             }
             else
             {
-                a = true;
+                is_spawning = true;
                 wave_item.time_since_waiting_start += Time.deltaTime;
                 if (wave_item.time_since_waiting_start > wave_item.timeout_before_start)
                 {
                     // The first unit of a pack is released as soon as its start timeout passes;
                     // later units wait timeout_between_units each.
                     if (wave_item.units_released == 0)
-                        this._release_pack_unit(wave_item, this.paths[b]);
+                        this._release_pack_unit(wave_item, this.paths[path_id]);
                     else
                     {
                         wave_item.time_since_last_unit_release += Time.deltaTime;
@@ -345,12 +338,12 @@ public class level : MonoBehaviour
                         // release subtracts one interval from the accumulated time, and the loop
                         // stops at the pack's count.
                         while (wave_item.units_released < wave_item.count && wave_item.time_since_last_unit_release > wave_item.timeout_between_units)
-                            this._release_pack_unit(wave_item, this.paths[b]);
+                            this._release_pack_unit(wave_item, this.paths[path_id]);
                     }
                 }
             }
         }
-        return a;
+        return is_spawning;
     }
 
     public bool is_under_buff
@@ -464,36 +457,36 @@ public class level : MonoBehaviour
         this._tilemap = new GameObject();
         this._tilemap.transform.position = new Vector3(0f, 0f, -1.0f);
         this._tilemap_tiles = new GameObject[this.tiles.tiles.Length];
-        for (var a = 0; a < this.tiles.height; a++)
+        for (var row = 0; row < this.tiles.height; row++)
         {
             // Odd rows of the hex grid are one tile wider in the index space, and their first and
             // last slots are left empty (null). Index = width*row + row/2 + column; example: width
             // 10, row 3, column 2 gives 33.
-            var b = a%2 == 0;
-            var num = b ? tiles.width : tiles.width + 1;
-            for (var c = 0; c < num; c++)
+            var is_even_row = row%2 == 0;
+            var slot_count = is_even_row ? tiles.width : tiles.width + 1;
+            for (var col = 0; col < slot_count; col++)
             {
-                if (!b)
+                if (!is_even_row)
                 {
-                    if (c == 0 || c == num - 1)
+                    if (col == 0 || col == slot_count - 1)
                     {
-                        this._tilemap_tiles[tiles.width*a + a/2 + c] = null;
+                        this._tilemap_tiles[tiles.width*row + row/2 + col] = null;
                         continue;
                     }
                 }
-                var vector = new Vector2(c, a);
-                var tile_val = tiles.get_tile_val(vector);
+                var tile = new Vector2(col, row);
+                var tile_val = tiles.get_tile_val(tile);
                 // Filler tiles are made only for buildable cells and start hidden. show_tilemap
                 // and hide_tilemap switch their renderers.
                 if (game.instance && tile_val)
                 {
-                    var gameObject = (GameObject) Instantiate(game.instance.tilemap_filler);
-                    gameObject.transform.parent = this._tilemap.transform;
-                    gameObject.transform.position = tiles.get_tile_pos(vector);
-                    gameObject.transform.localPosition = new Vector3(gameObject.transform.position.x,
-                                                                     gameObject.transform.position.y, 0);
-                    gameObject.renderer.enabled = false;
-                    this._tilemap_tiles[tiles.width*a + a/2 + c] = gameObject;
+                    var filler = (GameObject) Instantiate(game.instance.tilemap_filler);
+                    filler.transform.parent = this._tilemap.transform;
+                    filler.transform.position = tiles.get_tile_pos(tile);
+                    filler.transform.localPosition = new Vector3(filler.transform.position.x,
+                                                                  filler.transform.position.y, 0);
+                    filler.renderer.enabled = false;
+                    this._tilemap_tiles[tiles.width*row + row/2 + col] = filler;
                 }
             }
         }
@@ -506,26 +499,26 @@ public class level : MonoBehaviour
     /// </summary>
     protected int _calculate_max_energy_drop()
     {
-        var i = 0;
+        var max_drop = 0;
         foreach (var unit_wave in waves)
         {
             foreach (var pack in unit_wave.items)
             {
-                var comp = unit.enum_to_prefab(pack.unit_prefab).GetComponent<unit>();
-                i += comp.money_drop*pack.count;
-                var compassma = comp.GetComponent<mob_spawner>();
-                if (compassma != null)
+                var prefab_unit = unit.enum_to_prefab(pack.unit_prefab).GetComponent<unit>();
+                max_drop += prefab_unit.money_drop*pack.count;
+                var spawner = prefab_unit.GetComponent<mob_spawner>();
+                if (spawner != null)
                 {
-                    foreach (var ass in compassma.spawned_items)
+                    foreach (var spawned_item in spawner.spawned_items)
                     {
-                        i += ass.unit.GetComponent<unit>().money_drop*pack.count;
+                        max_drop += spawned_item.unit.GetComponent<unit>().money_drop*pack.count;
                     }
                 }
             }
-            i += unit_wave.money_drop;
+            max_drop += unit_wave.money_drop;
         }
-        i += this.start_energy;
-        return i;
+        max_drop += this.start_energy;
+        return max_drop;
     }
 
     public void process_level_end(bool is_win)
@@ -589,8 +582,8 @@ public class level : MonoBehaviour
             // koeff 2 gives 70.
             var energy_saved = Mathf.RoundToInt(this._energy/(float) max_energy_drop*100f);
             Debug.Log("energy saved: "+energy_saved);
-            var num3 = this._max_hp/100f;
-            result = Mathf.RoundToInt(this._hp/num3) + (energy_saved/main.instance.reward_calculation_koeff);
+            var one_percent_hp = this._max_hp/100f;
+            result = Mathf.RoundToInt(this._hp/one_percent_hp) + (energy_saved/main.instance.reward_calculation_koeff);
             result = Mathf.Min(100, result);
         }
         // Each 20% is one star, so 0..100 maps to 0..5; research_point_reward must have an entry
@@ -609,11 +602,11 @@ public class level : MonoBehaviour
         }
         if (is_win)
         {
-            main.pfsapi.EventStart(30, main.instance.stats.CurrentSubmissionId, 1, 0, 0, 0);
+            main.pfsapi.EventStart(PFEvent.E_MISSION_FINISH, main.instance.stats.CurrentSubmissionId, 1, 0, 0, 0);
         }
         else
         {
-            main.pfsapi.EventStart(30, main.instance.stats.CurrentSubmissionId, 0, 0, 0, 0);
+            main.pfsapi.EventStart(PFEvent.E_MISSION_FINISH, main.instance.stats.CurrentSubmissionId, 0, 0, 0, 0);
         }
         // newrecord is false only when this submission has no stored progress yet. The mission
         // reward and achievements below are given only in that case.
@@ -650,17 +643,15 @@ public class level : MonoBehaviour
             player_achievment_progress.report_progress(100f,
                 main.instance.achievments.First<achievement_struct>(
                     (a => a.type == achievement_struct.achievement_types.pass_mission && float.Parse(a.value) == mis.id)));
-            if (this._current_sub_mis == mis.last_submission)
-                real_reward = mis.real_money_reward;
-            int biggest_id = -1;
-            foreach (var mis_ in main.instance.missions)
+            int biggest_query_position = -1;
+            foreach (var other_mis in main.instance.missions)
             {
                 // The mission with the largest query_position counts as the last one, so winning
                 // its last submission reports complete_game.
-                if (mis_.query_position > biggest_id)
-                    biggest_id = mis_.query_position;
+                if (other_mis.query_position > biggest_query_position)
+                    biggest_query_position = other_mis.query_position;
             }
-            if (biggest_id == mis.query_position)
+            if (biggest_query_position == mis.query_position)
             {
                 player_achievment_progress.report_progress(100f,
                     main.instance.achievments.First<achievement_struct>(
@@ -749,14 +740,14 @@ public class level : MonoBehaviour
 
     public void show_tilemap()
     {
-        for (var a = 0; a < this.tiles.tiles.Length; a++)
+        for (var i = 0; i < this.tiles.tiles.Length; i++)
         {
-            if (this._tilemap_tiles[a] == null)
+            if (this._tilemap_tiles[i] == null)
                 continue;
-            var gameObject = this._tilemap_tiles[a];
-            if (this.tiles.tiles[a])
+            var filler = this._tilemap_tiles[i];
+            if (this.tiles.tiles[i])
             {
-                gameObject.renderer.enabled = true;
+                filler.renderer.enabled = true;
             }
         }
     }
@@ -812,10 +803,10 @@ public class level : MonoBehaviour
 
     public Bounds get_bounds()
     {
-        var vector2 = this.back.GetBounds().size;
-        vector2.Scale(game.instance.transform.localScale);
+        var size = this.back.GetBounds().size;
+        size.Scale(game.instance.transform.localScale);
         var result = this.back.GetBounds();
-        result.size = vector2;
+        result.size = size;
         return result;
     }
 
@@ -824,7 +815,7 @@ public class level : MonoBehaviour
         // The field order here must match load_save_data exactly.
         writer.Write(this.hp);
         writer.Write(this.energy);
-        writer.Write(this._cur1_spended);
+        writer.Write(this._energy_spended);
         writer.Write(this._prev_wave_index);
         writer.Write(this._time_since_speedup_buff_start);
         writer.Write(this._is_under_buff);
@@ -834,11 +825,11 @@ public class level : MonoBehaviour
     public void load_save_data(PFBinaryReader reader)
     {
         // Writes go through the setters, so listeners fire. Loading energy lower than the current
-        // value also adds to _cur1_spended before the saved value replaces it.
+        // value also adds to _energy_spended before the saved value replaces it.
         this.is_first_wave_after_loading = true;
         this.hp = reader.ReadInt32();
         this.energy = reader.ReadInt32();
-        this._cur1_spended = reader.ReadInt32();
+        this._energy_spended = reader.ReadInt32();
         this._prev_wave_index = reader.ReadInt32();
         this._time_since_speedup_buff_start = reader.ReadSingle();
         this._is_under_buff = reader.ReadBoolean();
