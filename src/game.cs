@@ -619,7 +619,7 @@ public class game : UnityEngine.MonoBehaviour {
 			game_saved_data.load();
 		}
 		
-		Vector3 pos = (Vector3)_level.main_build_position;
+		Vector3 pos = _level.main_build_position;
 		pos.z = -200f;
 		
 		_main_building_explosion = ((GameObject)Instantiate(main_building_explosion_prefab)).GetComponent<tk2dAnimatedSprite>();
@@ -724,11 +724,11 @@ public class game : UnityEngine.MonoBehaviour {
 			string tower_name = string_ex.extract_letters(name);			
 			string path = buildings_prefabs_path +tower_name +"/" +name;
 			
-			GameObject _prefab = (GameObject)Resources.Load(path);
-            _prefab.GetComponent<building>().stats = main.instance.get_tower_info(_prefab.name);
-			buildings.Add(_prefab);
+			GameObject loaded_prefab = (GameObject)Resources.Load(path);
+            loaded_prefab.GetComponent<building>().stats = main.instance.get_tower_info(loaded_prefab.name);
+			buildings.Add(loaded_prefab);
 			
-			return _prefab;
+			return loaded_prefab;
 		}else{
 			return prefab;
 		}
@@ -787,8 +787,8 @@ public class game : UnityEngine.MonoBehaviour {
 			// Zoom applies only on frames where both touches moved. The scale is the current
 			// finger distance over the previous one, so 220 now against 200 before multiplies zoom
 			// by 1.1.
-			bool is_began = Input.touches[0].phase == TouchPhase.Moved && Input.touches[1].phase == TouchPhase.Moved;
-			if(is_began){
+			bool is_both_moved = Input.touches[0].phase == TouchPhase.Moved && Input.touches[1].phase == TouchPhase.Moved;
+			if(is_both_moved){
 				_zoom_process = true;
 				
 				Vector2 pos1 = Input.GetTouch(0).position;
@@ -827,10 +827,10 @@ public class game : UnityEngine.MonoBehaviour {
 		}
 		
 		if(ui.is_waiting_to_select_tile){
-			Vector2 _tile_pos = _level.tiles.get_tile(main_camera.mouse_position());
+			Vector2 tile_pos = _level.tiles.get_tile(main_camera.mouse_position());
 			
-			if(_level.tiles.get_tile_val(_tile_pos)){
-				ui.place_preview_at(_tile_pos);
+			if(_level.tiles.get_tile_val(tile_pos)){
+				ui.place_preview_at(tile_pos);
 			}else if(_drag_delta.x <= max_allowed_drag_before_hide_buttons.x && _drag_delta.y <= max_allowed_drag_before_hide_buttons.y){
 				ui.hide_building_buttons();
 			}
@@ -991,9 +991,9 @@ public class game : UnityEngine.MonoBehaviour {
 					_units.use_slowdown(false);
                     break;
 				case base_buff_struct.buff_types.airstrike:	
-					GameObject airstrike_prefab = get_buff_anim(base_buff_struct.buff_types.airstrike.ToString());
-					airstrike_prefab.audio.PlaySFX();
-					airstrike_prefab.GetComponent<airstrike_animation>().play(main_camera.mouse_position());
+					GameObject airstrike_anim = get_buff_anim(base_buff_struct.buff_types.airstrike.ToString());
+					airstrike_anim.audio.PlaySFX();
+					airstrike_anim.GetComponent<airstrike_animation>().play(main_camera.mouse_position());
 					
 					if(main.is_in_tutorial){
 						ui.hide_tutor_hand();
@@ -1106,14 +1106,14 @@ public class game : UnityEngine.MonoBehaviour {
 	/// level energy, and reports build progress.
 	/// </summary>
 	public void place_building(GameObject tower, Vector2 tile_pos) {
-		building prefab = tower.GetComponent<building>();
-		prefab.enabled = true;
-		prefab.tile_pos = tile_pos;
+		building tower_building = tower.GetComponent<building>();
+		tower_building.enabled = true;
+		tower_building.tile_pos = tile_pos;
 		_level.buildings[tile_pos] = tower;
 		_level.tiles.set_tile_val(tile_pos, false);
-		_level.energy -= prefab.buy_price;
+		_level.energy -= tower_building.buy_price;
 		
-		_show_tower_smoke(prefab.transform.position);		
+		_show_tower_smoke(tower_building.transform.position);		
 		main.instance.stats.AchievmentProgress.report_progress(1, achievement_struct.achievement_types.build_tower);
 	}	
 	
@@ -1124,7 +1124,7 @@ public class game : UnityEngine.MonoBehaviour {
 	private void load_level() {
 		int level_id = main.instance.stats.CurrentSubmissionId;
 		
-		main.pfsapi.EventStart(3, level_id, 0, 0, 0, 0);
+		main.pfsapi.EventStart(PFEvent.E_MISSION, level_id, 0, 0, 0, 0);
 		
 		sub_mission_struct sub_mission = main.instance.get_submission(level_id);		
 		GameObject prefab = (GameObject)Resources.Load(main.instance.levels_folder_path + sub_mission.level_name, typeof(GameObject));
