@@ -13,9 +13,9 @@ public class path : MonoBehaviour
     /// </summary>
     private void Awake()
     {
-        foreach (Transform obj in base.transform)
+        foreach (Transform child in base.transform)
         {
-            this._nodes.Add(obj.position);
+            this._nodes.Add(child.position);
         }
     }
 
@@ -26,11 +26,11 @@ public class path : MonoBehaviour
     public Vector2 get_path_point(int index)
     {
         var bounds = game.instance.get_bounds();
-        Vector2 vector2 = new Vector2(bounds.extents.x, bounds.extents.y);
+        Vector2 extents = new Vector2(bounds.extents.x, bounds.extents.y);
         if (index >= this._nodes.Count)
-            return (this._nodes[this._nodes.Count - 1] + vector2);
+            return (this._nodes[this._nodes.Count - 1] + extents);
         else
-            return (this._nodes[index] + vector2);
+            return (this._nodes[index] + extents);
     }
 
     /// <summary>
@@ -42,10 +42,10 @@ public class path : MonoBehaviour
         var dist = float.MaxValue;
         var index = 0;
         var bounds = game.instance.get_bounds();
-        Vector2 vector2 = new Vector2(bounds.extents.x, bounds.extents.y);
+        Vector2 extents = new Vector2(bounds.extents.x, bounds.extents.y);
         for (int i = 0; i < this._nodes.Count; i++)
         {
-            var another_dist = Vector2.Distance(this._nodes[i] + vector2, to);
+            var another_dist = Vector2.Distance(this._nodes[i] + extents, to);
             if (another_dist < dist)
             {
                 dist = another_dist;
@@ -71,12 +71,12 @@ public class path : MonoBehaviour
     /// </summary>
     public float get_path_length(int start_index)
     {
-        var offset = 0.0f;
+        var length = 0.0f;
         for (int i = start_index; i < this._nodes.Count - 1; i++)
         {
-            offset += Vector2.Distance(this._nodes[i], this._nodes[i + 1]);
+            length += Vector2.Distance(this._nodes[i], this._nodes[i + 1]);
         }
-        return offset;
+        return length;
     }
 
     private void OnDrawGizmos()
