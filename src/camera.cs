@@ -151,7 +151,6 @@ public class camera : MonoBehaviour
     {
         var pos = Input.mousePosition;
         pos.z = 1;
-        Vector2 mouse_pos = camera.ScreenToWorldPoint(pos);
-        return mouse_pos;
+        return camera.ScreenToWorldPoint(pos);
     }
 }

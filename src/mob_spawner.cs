@@ -59,9 +59,7 @@ public class mob_spawner : MonoBehaviour {
 			unit target_unit = clone.GetComponent<unit>();
 			target_unit.set_invulnerability(time_invulnerable);
 			
-			path path = _target.cur_path;
-			
-			target_unit.start(path, mother.current_path_point);
+			target_unit.start(_target.cur_path, mother.current_path_point);
 		}
 	}
 }

@@ -174,8 +174,7 @@ public class PFBinaryReader : BinaryReader
     public Quaternion ReadQuaternion()
     {
         Vector4 vector = ReadVector4();
-        Quaternion quaternion = new Quaternion(vector.x, vector.y, vector.z, vector.w);
-        return quaternion;
+        return new Quaternion(vector.x, vector.y, vector.z, vector.w);
     }
 
     public Color ReadColor()

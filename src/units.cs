@@ -42,7 +42,7 @@ public class units : MonoBehaviour
     for (int i = 0; i < _pool_size; i++)
     {
       GameObject anim_spawn = (GameObject)Object.Instantiate(buff_anim_prefab);
-      anim_spawn.transform.parent = game.instance.transform.transform;
+      anim_spawn.transform.parent = game.instance.transform;
       anim_spawn.renderer.enabled = false;
       _slowdown_buff_anims.Add(anim_spawn.GetComponent<tk2dSprite>());
     }
