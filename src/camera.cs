@@ -100,8 +100,8 @@ public class camera : MonoBehaviour
 
         // Screen movement is scaled down as zoom grows: at twice the minimum zoom, the view moves
         // half as far.
-        float delta = _min_zoom / _camera.zoomScale;
-        Vector3 pos = Vector3.Scale((this._drag - Input.mousePosition), new Vector3(delta, delta, delta));
+        float drag_scale = _min_zoom / _camera.zoomScale;
+        Vector3 pos = Vector3.Scale((this._drag - Input.mousePosition), new Vector3(drag_scale, drag_scale, drag_scale));
         this.drag(pos);
         _drag = Input.mousePosition;
     }

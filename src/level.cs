@@ -726,7 +726,7 @@ public class level : MonoBehaviour
             item = list[0];
             foreach (var bud in list)
             {
-                if (Vector2.Distance(bud.transform.position, mouse_coord) < Vector2.Distance((Vector2)item.transform.position, mouse_coord))
+                if (Vector2.Distance(bud.transform.position, mouse_coord) < Vector2.Distance(item.transform.position, mouse_coord))
                     item = bud;
             }
         }

@@ -101,8 +101,7 @@ public class units : MonoBehaviour
     writer.Write(transform.childCount);
     foreach (Transform unit_tfm in transform)
     {
-      unit u = unit_tfm.gameObject.GetComponent<unit>();
-      u.write_save_data(writer);
+      unit_tfm.gameObject.GetComponent<unit>().write_save_data(writer);
     }
   }
 
@@ -320,9 +319,9 @@ public class units : MonoBehaviour
     {
       GameObject buff_anim_prefab = game.instance.get_buff_anim(base_buff_struct.buff_types.enemies_slowdown.ToString());
       GameObject anim_spawn = (GameObject)Object.Instantiate(buff_anim_prefab);
-      tk2dSprite result = anim_spawn.GetComponent<tk2dSprite>();
-      _slowdown_buff_anims.Add(result);
-      _return_slowdown_animation_to_pool(result);
+      tk2dSprite sprite = anim_spawn.GetComponent<tk2dSprite>();
+      _slowdown_buff_anims.Add(sprite);
+      _return_slowdown_animation_to_pool(sprite);
     }
     _in_slowdown_anim_pool--;
     // A sprite counts as pooled while its parent is the game object; one attached to a unit is in
