@@ -364,16 +364,16 @@ public class level : MonoBehaviour
 
     protected void _set_speedup_buff()
     {
-        foreach (var obj in this.buildings.Values)
+        foreach (var tower in this.buildings.Values)
         {
-            var building = obj.GetComponent<building>();
+            var building = tower.GetComponent<building>();
             // Upgrading towers get no animation; upgrade() already returned theirs to the pool. A
             // tower that already holds one (a forced re-apply) keeps it and gets no second.
-            if (building.is_upgrading || this._speedup_buffs_anims.Any(a => a.transform.parent == obj.transform))
+            if (building.is_upgrading || this._speedup_buffs_anims.Any(a => a.transform.parent == tower.transform))
                 continue;
             var buff_anim = this._get_speedup_animation_from_pool();
 
-            buff_anim.gameObject.transform.parent = obj.transform;
+            buff_anim.gameObject.transform.parent = tower.transform;
             buff_anim.gameObject.renderer.enabled = true;
             buff_anim.gameObject.transform.localPosition = new Vector3(0f, 0f, 1f);
             buff_anim.Play("sfx");
@@ -712,30 +712,30 @@ public class level : MonoBehaviour
 
     public GameObject get_building(Vector2 mouse_coord)
     {
-        var list = new List<GameObject>();
+        var hits = new List<GameObject>();
         foreach (var key in this.buildings.Keys)
         {
             var bounds = this.buildings[key].GetComponent<tk2dAnimatedSprite>().GetComponent<Renderer>().bounds;
             if (bounds.Contains(new Vector3(mouse_coord.x, mouse_coord.y, bounds.center.z)))
-                list.Add(this.buildings[key]);
+                hits.Add(this.buildings[key]);
         }
-        GameObject item;
+        GameObject closest;
         // When sprites overlap, the building whose centre is nearest the cursor wins.
-        if (list.Count > 1)
+        if (hits.Count > 1)
         {
-            item = list[0];
-            foreach (var bud in list)
+            closest = hits[0];
+            foreach (var hit in hits)
             {
-                if (Vector2.Distance(bud.transform.position, mouse_coord) < Vector2.Distance(item.transform.position, mouse_coord))
-                    item = bud;
+                if (Vector2.Distance(hit.transform.position, mouse_coord) < Vector2.Distance(closest.transform.position, mouse_coord))
+                    closest = hit;
             }
         }
-        else if (list.Count != 0)
-            item = list[0];
+        else if (hits.Count != 0)
+            closest = hits[0];
         else
             return null;
 
-        return item;
+        return closest;
     }
 
     public void show_tilemap()
@@ -754,9 +754,9 @@ public class level : MonoBehaviour
 
     public void hide_tilemap()
     {
-        foreach (Transform obj in this._tilemap.transform)
+        foreach (Transform filler in this._tilemap.transform)
         {
-            obj.gameObject.renderer.enabled = false;
+            filler.gameObject.renderer.enabled = false;
         }
     }
 
