@@ -26,7 +26,7 @@ public class bfg : rotable_building
         orb.on_enemy_hitted += _on_enemy_hitted;
         orb.on_before_destroy += _cleanup;
 		_play_shot_sound();
-		return 0;
+		return ATTACK_COMPLETED;
 	}
 
     protected void _cleanup(bfg_orb orb)

@@ -48,7 +48,7 @@ public class lazer : standing_building
     protected void _on_sprite_animation_completed(tk2dAnimatedSprite sprite, int clip_id)
     {
         // Completion of any clip while an attack runs ends that attack; _process_attack then
-        // returns 0 on its next call.
+        // returns ATTACK_COMPLETED on its next call.
         if (_is_attack_started)
         {
             _play_animation(ANIMATION_STAY, 1);
@@ -242,8 +242,8 @@ public class lazer : standing_building
             targets_count,
             !can_hit_flying);
 
-        // 0 means targets were found, 1 means keep searching.
-        return _targets == null || _targets.Count == 0 ? 1 : 0; 
+        // SEARCH_FOUNDED means targets were found, SEARCH_NOT_FOUNDED means keep searching.
+        return _targets == null || _targets.Count == 0 ? SEARCH_NOT_FOUNDED : SEARCH_FOUNDED; 
     }
 
     protected override bool _is_target_valid()
@@ -278,7 +278,7 @@ public class lazer : standing_building
     protected override int _process_attack_prepare()
     {
         // No aiming step is needed for a turret that does not turn.
-        return 0; 
+        return PREPARING_COMPLETED; 
     }
 
     protected override int _process_attack()
@@ -293,11 +293,11 @@ public class lazer : standing_building
         {
             _is_attack_started = false;
             _is_animation_completed = false;
-            return 0;
+            return ATTACK_COMPLETED;
         }
 
-        // 1 keeps the attack state going until the clip completes.
-        return 1;
+        // ATTACK_PENDING keeps the attack state going until the clip completes.
+        return ATTACK_PENDING;
     }
 
     protected void _start_attack()

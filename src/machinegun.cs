@@ -15,9 +15,9 @@ public class machinegun : rotable_building
     {
         base._child_update();
 
-        // State 3 is the attack state used by rotable_building as well; with timeScale 0 (paused)
-        // no damage is done.
-        if (state == 3 && _check_attack_time >= attack_timeout && Time.timeScale != 0)
+        // STATE_ATTACK is the attack state used by rotable_building as well; with timeScale 0
+        // (paused) no damage is done.
+        if (state == STATE_ATTACK && _check_attack_time >= attack_timeout && Time.timeScale != 0)
         {
             if (_current_target == null)
             {
@@ -47,7 +47,7 @@ public class machinegun : rotable_building
 
     protected override void _play_hit_sound()
     {
-        if (state == 3)
+        if (state == STATE_ATTACK)
         {
             base._play_hit_sound();   
         }
@@ -70,6 +70,6 @@ public class machinegun : rotable_building
             _play_animation(ANIMATION_ATTACK, _current_sprite_index);
         }
 
-        return 1;
+        return ATTACK_PENDING;
     }
 }

@@ -56,7 +56,7 @@ public class rocketlauncher : rotable_building
         r.follow(_current_target);
         _play_shot_sound();
 
-        return 0;
+        return ATTACK_COMPLETED;
     }
 
     protected void _on_rocket_before_destroy(rocket item)

@@ -92,7 +92,7 @@ public abstract class rotable_building : building
 
         // Keeps turning toward the target during the attack while it is not yet within one step of
         // aim.
-        if (state == 3 && !_is_can_start_attack())
+        if (state == STATE_ATTACK && !_is_can_start_attack())
         {
             _process_rotation();
         }
@@ -105,7 +105,7 @@ public abstract class rotable_building : building
             max_distance,
             !can_hit_flying);
 
-        return _current_target == null ? 1 : 0;
+        return _current_target == null ? SEARCH_NOT_FOUNDED : SEARCH_FOUNDED;
     }
 
     public override void read_save_data(PFBinaryReader reader)
@@ -140,11 +140,11 @@ public abstract class rotable_building : building
         _setup_target_position();
         if (_is_can_start_attack())
         {
-            return 0;
+            return PREPARING_COMPLETED;
         }
         
         _process_rotation();
-        return 1;
+        return PREPARING_PENDING;
     }
 
     protected void _process_rotation()
