@@ -67,10 +67,10 @@ public class lazer : standing_building
         // field for field.
         _create_flare();
         _flare_sprite.LoadState(reader);
-        int[] target_indexes = reader.ReadIntArray();
+        int[] target_ids = reader.ReadIntArray();
         // Ids of enemies gone since the save can come back as missing entries; every loop over
         // _targets skips dead or null units.
-        _targets = game.instance.get_units().get_units_by_id(target_indexes);
+        _targets = game.instance.get_units().get_units_by_id(target_ids);
         _create_beams();
 
 
@@ -97,8 +97,8 @@ public class lazer : standing_building
 
         // Saved as ids, not references, so targets can be found again after loading.
         // No target search has run yet while _targets is null: no ids.
-        int[] target_indexes = _targets == null ? new int[0] : _targets.Select(a => a.id).ToArray();
-        writer.Write(target_indexes);
+        int[] target_ids = _targets == null ? new int[0] : _targets.Select(a => a.id).ToArray();
+        writer.Write(target_ids);
 
         foreach (GameObject beam in _beams)
         {

@@ -257,8 +257,8 @@ public class rocket : MonoBehaviour
         is_suppress_destroy = reader.ReadBoolean();
         speed = reader.ReadSingle();
         _line.read_save_data(reader);
-        int target_index = reader.ReadInt32();
-        _target = game.instance.get_units().get_units_by_id(target_index);
+        int target_id = reader.ReadInt32();
+        _target = game.instance.get_units().get_units_by_id(target_id);
 
         renderer.enabled = reader.ReadBoolean();
         transform.position = reader.ReadVector3();

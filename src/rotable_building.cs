@@ -115,8 +115,8 @@ public abstract class rotable_building : building
         _target_angle = reader.ReadInt32();
         _since_last_rotation = reader.ReadSingle();
         _current_angle = reader.ReadSingle();
-        int target_index = reader.ReadInt32();
-        _current_target = game.instance.get_units().get_units_by_id(target_index);
+        int target_id = reader.ReadInt32();
+        _current_target = game.instance.get_units().get_units_by_id(target_id);
     }
 
     public override void write_save_data(PFBinaryWriter writer)
