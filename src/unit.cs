@@ -187,7 +187,7 @@ public class unit : MonoBehaviour
      * */
     public bool is_under_hue
     {
-        get { return !(_hue_recieved_times == 0); }
+        get { return _hue_recieved_times != 0; }
     }
 
     public void set_invulnerability(float time) {
@@ -507,8 +507,7 @@ public class unit : MonoBehaviour
         var components = convert_to_array<i_unit_component>(GetComponents(typeof(i_unit_component)));
 
         foreach (var com in components) {
-            var com_as_mb = (com as MonoBehaviour);
-            writer.Write(com_as_mb.GetType().Name);
+            writer.Write(com.GetType().Name);
             com.write_save_data(writer);
         }
 
@@ -571,8 +570,7 @@ public class unit : MonoBehaviour
         foreach (var com in components)
         {
             var com_name = reader.ReadString();
-            var com_as_mb = components.First(a => (a as MonoBehaviour).GetType().Name == com_name) as MonoBehaviour;
-            (com_as_mb as i_unit_component).read_save_data(reader);
+            components.First(a => a.GetType().Name == com_name).read_save_data(reader);
         }
 
         transform.position = reader.ReadVector3();
@@ -583,15 +581,15 @@ public class unit : MonoBehaviour
         {
             var interval = reader.ReadSingle();
             var method_name = reader.ReadString();
-            var int2 = reader.ReadInt32();
-            var float2 = reader.ReadSingle();
-            var int3 = reader.ReadInt32();
+            var call_count = reader.ReadInt32();
+            var current_time = reader.ReadSingle();
+            var current_count = reader.ReadInt32();
 
             // Timers are rebuilt from saved method names, with their interval, repeat count,
             // elapsed time and completed count restored. Bound to this unit and method, so a later
             // save finds them again by target and name.
-            Timer.timerDelegate delegat = (Timer.timerDelegate)Delegate.CreateDelegate(typeof(Timer.timerDelegate), this, _string_to_void_method[method_name].Method);
-            main.get_timer().Add(interval, delegat, int2, float2, int3);
+            Timer.timerDelegate callback = (Timer.timerDelegate)Delegate.CreateDelegate(typeof(Timer.timerDelegate), this, _string_to_void_method[method_name].Method);
+            main.get_timer().Add(interval, callback, call_count, current_time, current_count);
         }
 
         _cloud_id = reader.ReadInt32();
@@ -774,10 +772,10 @@ public class unit : MonoBehaviour
         // The shield absorbs damage first; when nothing passes through it, the hit deals 0 and no
         // damage event fires.
         if (_shield) {
-            var strength2 = _shield.take_damage(strength);
+            var passed_strength = _shield.take_damage(strength);
 
-            if (strength2 > 0) {
-                strength = strength2;
+            if (passed_strength > 0) {
+                strength = passed_strength;
             }
             else  {
                 return 0;
@@ -1092,16 +1090,16 @@ public class unit : MonoBehaviour
         var prefab_name = _enum_to_prefab_name[prefab];
         // Loaded prefabs are cached by name in a static list, so each Resources.Load happens once
         // per prefab name.
-        var is_loaded = _loaded_prefabs.FirstOrDefault(a => a.name == prefab_name);
+        var cached = _loaded_prefabs.FirstOrDefault(a => a.name == prefab_name);
 
-        if (is_loaded == null) {
+        if (cached == null) {
             var loaded = (GameObject)Resources.Load(game.instance.units_prefabs_path + prefab_name);
             _loaded_prefabs.Add(loaded);
 
             return loaded;
         }
         
-        return is_loaded;
+        return cached;
     }
 
     /// <summary>
