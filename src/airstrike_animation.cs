@@ -103,16 +103,16 @@ public class airstrike_animation : MonoBehaviour
 
         foreach (Transform child in game.instance.get_units().transform)
         {
-            var go = child.gameObject.GetComponent<unit>();
-            if (go.is_not_targetable || _hitted_targets[target].Contains(go) == true)
+            var child_unit = child.gameObject.GetComponent<unit>();
+            if (child_unit.is_not_targetable || _hitted_targets[target].Contains(child_unit) == true)
             {
                 continue;
             }
 
             if (Vector2.Distance(child.position, position) < explosion_radius)
             {
-                go.hit(damage);
-                _hitted_targets[target].Add(go);
+                child_unit.hit(damage);
+                _hitted_targets[target].Add(child_unit);
             }
         }
 
@@ -200,9 +200,7 @@ public class airstrike_animation : MonoBehaviour
             writer.Write(_time_since_animation_start);
             for(int i = 0; i < _hitted_targets.Keys.Count; ++i)
             {
-                var aux =
-                    _hitted_targets.ElementAt(i).Value.Select(a => a.id).ToArray();
-                    writer.Write(aux);
+                writer.Write(_hitted_targets.ElementAt(i).Value.Select(a => a.id).ToArray());
             }
             for(int i = 0; i < _rockets.Length; ++i)
             {
@@ -221,13 +219,13 @@ public class airstrike_animation : MonoBehaviour
             _rockets_delays = new Dictionary<rocket, float>();
             _destination = reader.ReadVector2();
             Debug.Log("destination: " + _destination );
-            var rocket_deps = reader.ReadFloatArray();
-            for(int i = 0; i < rocket_deps.Length; ++i)
+            var rocket_delays = reader.ReadFloatArray();
+            for(int i = 0; i < rocket_delays.Length; ++i)
             {
                 // Saved delays are given to rockets in array order, skipping rockets already launched.
-                if (rocket_deps[i] >= 0)
+                if (rocket_delays[i] >= 0)
                 {
-                    _rockets_delays[_rockets[i]] = rocket_deps[i];
+                    _rockets_delays[_rockets[i]] = rocket_delays[i];
                 }
             }
          
@@ -236,10 +234,10 @@ public class airstrike_animation : MonoBehaviour
             // were added in Awake.
             for(int i = 0; i < rockets_count; ++i)
             {
-                var arr = reader.ReadIntArray();
+                var target_ids = reader.ReadIntArray();
                 var key = _hitted_targets.ElementAt(i).Key; // Because we mean what we create them at Awake
                 // Ids that all match no unit any more (destroyed since) give null: no unit hit.
-                _hitted_targets[key] = game.instance.get_units().get_units_by_id(arr) ?? new List<unit>();
+                _hitted_targets[key] = game.instance.get_units().get_units_by_id(target_ids) ?? new List<unit>();
             }
             for (int i = 0; i < _rockets.Length; ++i)
             {
