@@ -157,7 +157,7 @@ public class fire : rotable_building
 	{
 		// Aims at where the target will be after middle_time_animation, turned 180 degrees, on an
 		// ellipse of flame_radius around the tower.
-		float angle =  ((_get_angle((Vector2)_current_target.get_position_by_delta(middle_time_animation)) + 180.0f) * Mathf.Deg2Rad);
+		float angle =  ((_get_angle(_current_target.get_position_by_delta(middle_time_animation)) + 180.0f) * Mathf.Deg2Rad);
 		return new Vector3( Mathf.Cos(angle) * flame_radius.x + flame_position.x + _transform.position.x,
 							Mathf.Sin(angle) * flame_radius.y + flame_position.y + _transform.position.y,
 		                            0);

@@ -150,7 +150,7 @@ public class freeze : rotable_building
 	
 	protected Vector3 _flame_start()
 	{
-		float angle =  ((_get_angle((Vector2)_current_target.get_position_by_delta(middle_time_animation)) + 180.0f) * Mathf.Deg2Rad);
+		float angle =  ((_get_angle(_current_target.get_position_by_delta(middle_time_animation)) + 180.0f) * Mathf.Deg2Rad);
 		return new Vector3( Mathf.Cos(angle) * flame_radius.x + flame_position.x + _transform.position.x,
 							Mathf.Sin(angle) * flame_radius.y + flame_position.y + _transform.position.y,
 		                            0);
@@ -175,8 +175,7 @@ public class freeze : rotable_building
         _flame_sprite.SaveState(writer);
         if(_affected_targets != null && _affected_targets.Count > 0)
         {            
-            int[] result = ( from a in _affected_targets select a.id ).ToArray();
-            writer.Write(result);
+            writer.Write(( from a in _affected_targets select a.id ).ToArray());
         }else{
             // A zero count in place of an empty id array.
             writer.Write(0);

@@ -23,7 +23,7 @@ public class sprite_line : MonoBehaviour {
     {
         // Adding 180 turns the angle of start minus finish into the angle from start toward
         // finish.
-        float angle = (float)(Mathf.Atan2(start.y - finish.y, start.x - finish.x) * (180 / Mathf.PI)) + 180;
+        float angle = Mathf.Atan2(start.y - finish.y, start.x - finish.x) * (180 / Mathf.PI) + 180;
         rotate(start, angle);
     }
 
