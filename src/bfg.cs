@@ -65,8 +65,8 @@ public class bfg : rotable_building
         base.read_save_data(reader);
         int[] target_ids = reader.ReadIntArray();
         _targets_to_hue_remove = game.instance.get_units().get_units_by_id(target_ids);
-        int num = reader.ReadInt32();
-        for (int i = 0; i < num; i++)
+        int orb_count = reader.ReadInt32();
+        for (int i = 0; i < orb_count; i++)
         {
             GameObject orbObj = (GameObject)GameObject.Instantiate(orb);
             bfg_orb bfg_orb = orbObj.GetComponent<bfg_orb>();

@@ -303,18 +303,18 @@ public abstract class building : MonoBehaviour
 	{
 		Bounds spriteBounds = _sprite.GetBounds();
 
-		float heigth_aspect = game.instance.towers_progress_bar_size;
+		float bar_size = game.instance.towers_progress_bar_size;
 
 		_progressbar_com.ForceUpdate();
 		
 		Transform bg = this.upgrade_progressbar.transform.Find("Background");
 		Transform fg = this.upgrade_progressbar.transform.Find("Foreground");
 		
-		bg.localScale = new Vector3(heigth_aspect, bg.localScale.y, 1);
-        fg.localScale = new Vector3(heigth_aspect - 4, fg.localScale.y, 1);
+		bg.localScale = new Vector3(bar_size, bg.localScale.y, 1);
+        fg.localScale = new Vector3(bar_size - 4, fg.localScale.y, 1);
 		
 		
-		this.upgrade_progressbar.transform.localPosition = new Vector3(-heigth_aspect/2, spriteBounds.size.y, game.instance.units_holder.transform.position.z - 1);
+		this.upgrade_progressbar.transform.localPosition = new Vector3(-bar_size/2, spriteBounds.size.y, game.instance.units_holder.transform.position.z - 1);
 	}
 
 	protected void _update_progressbar()
@@ -650,10 +650,10 @@ public abstract class building : MonoBehaviour
 	/// </param>
 	public static GameObject create(GameObject parent, GameObject type)
 	{
-		GameObject temp = (GameObject) GameObject.Instantiate(type);
+		GameObject created = (GameObject) GameObject.Instantiate(type);
 
-		temp.transform.parent = parent.transform;
+		created.transform.parent = parent.transform;
 
-		return temp;
+		return created;
 	}
 }

@@ -26,8 +26,8 @@ public class buildings : MonoBehaviour
 
     public void load_save_data(PFBinaryReader reader)
     {
-        int childC = reader.ReadInt32();
-        for(int i = 0; i < childC; i++)
+        int child_count = reader.ReadInt32();
+        for(int i = 0; i < child_count; i++)
         {
             // The name comes first so the right prefab exists before its own data is read.
             string name = reader.ReadString();

@@ -308,18 +308,18 @@ public class lazer : standing_building
 
     protected GameObject _generate_beam()
     {
-        var obj = (GameObject)Instantiate(beam);
-        obj.renderer.enabled = false;
-        obj.transform.parent = transform;
-        obj.transform.localPosition = new Vector3(attack_point.x, attack_point.y);
+        var beam_go = (GameObject)Instantiate(beam);
+        beam_go.renderer.enabled = false;
+        beam_go.transform.parent = transform;
+        beam_go.transform.localPosition = new Vector3(attack_point.x, attack_point.y);
         
-        return obj;
+        return beam_go;
     }
 
     protected void _create_flare()
     {
-        GameObject obj = (GameObject)Instantiate(laser_flare);
-        _flare_sprite = obj.GetComponent<tk2dAnimatedSprite>();
+        GameObject flare_go = (GameObject)Instantiate(laser_flare);
+        _flare_sprite = flare_go.GetComponent<tk2dAnimatedSprite>();
         _flare_sprite.transform.parent = transform;
         // z of -2 puts the flare in front of the turret sprite.
         _flare_sprite.transform.localPosition = new Vector3(attack_point.x, attack_point.y, -2);
@@ -327,7 +327,7 @@ public class lazer : standing_building
         _flare_sprite.animationCompleteDelegate += _on_flare_sprite_animation_done;
     }
 
-    protected void _on_flare_sprite_animation_done(tk2dAnimatedSprite frame, int clip_id)
+    protected void _on_flare_sprite_animation_done(tk2dAnimatedSprite sprite, int clip_id)
     {
         _flare_sprite.renderer.enabled = false;
     }
