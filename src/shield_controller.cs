@@ -85,9 +85,9 @@ public class shield_controller : MonoBehaviour, i_unit_component {
 		_shield_bar_tweener.Play(true);
 	}
 	
-	protected void _on_shield_bar_hided(UITweener healthbar)
+	protected void _on_shield_bar_hided(UITweener shield_bar_tweener)
 	{
-		NGUITools.SetActive(healthbar.gameObject, false);
+		NGUITools.SetActive(shield_bar_tweener.gameObject, false);
 	}
 	
 	void Update()
