@@ -48,7 +48,7 @@ public class lazer : standing_building
     protected void _on_sprite_animation_completed(tk2dAnimatedSprite sprite, int clip_id)
     {
         // Completion of any clip while an attack runs ends that attack; _process_attack then
-        // returns 0 on its next call.
+        // returns ATTACK_COMPLETED on its next call.
         if (_is_attack_started)
         {
             _play_animation(ANIMATION_STAY, 1);
@@ -67,10 +67,10 @@ public class lazer : standing_building
         // field for field.
         _create_flare();
         _flare_sprite.LoadState(reader);
-        int[] target_indexes = reader.ReadIntArray();
+        int[] target_ids = reader.ReadIntArray();
         // Ids of enemies gone since the save can come back as missing entries; every loop over
         // _targets skips dead or null units.
-        _targets = game.instance.get_units().get_units_by_id(target_indexes);
+        _targets = game.instance.get_units().get_units_by_id(target_ids);
         _create_beams();
 
 
@@ -97,8 +97,8 @@ public class lazer : standing_building
 
         // Saved as ids, not references, so targets can be found again after loading.
         // No target search has run yet while _targets is null: no ids.
-        int[] target_indexes = _targets == null ? new int[0] : _targets.Select(a => a.id).ToArray();
-        writer.Write(target_indexes);
+        int[] target_ids = _targets == null ? new int[0] : _targets.Select(a => a.id).ToArray();
+        writer.Write(target_ids);
 
         foreach (GameObject beam in _beams)
         {
@@ -242,8 +242,8 @@ public class lazer : standing_building
             targets_count,
             !can_hit_flying);
 
-        // 0 means targets were found, 1 means keep searching.
-        return _targets == null || _targets.Count == 0 ? 1 : 0; 
+        // SEARCH_FOUNDED means targets were found, SEARCH_NOT_FOUNDED means keep searching.
+        return _targets == null || _targets.Count == 0 ? SEARCH_NOT_FOUNDED : SEARCH_FOUNDED; 
     }
 
     protected override bool _is_target_valid()
@@ -278,7 +278,7 @@ public class lazer : standing_building
     protected override int _process_attack_prepare()
     {
         // No aiming step is needed for a turret that does not turn.
-        return 0; 
+        return PREPARING_COMPLETED; 
     }
 
     protected override int _process_attack()
@@ -293,11 +293,11 @@ public class lazer : standing_building
         {
             _is_attack_started = false;
             _is_animation_completed = false;
-            return 0;
+            return ATTACK_COMPLETED;
         }
 
-        // 1 keeps the attack state going until the clip completes.
-        return 1;
+        // ATTACK_PENDING keeps the attack state going until the clip completes.
+        return ATTACK_PENDING;
     }
 
     protected void _start_attack()
@@ -308,18 +308,18 @@ public class lazer : standing_building
 
     protected GameObject _generate_beam()
     {
-        var obj = (GameObject)Instantiate(beam);
-        obj.renderer.enabled = false;
-        obj.transform.parent = transform;
-        obj.transform.localPosition = new Vector3(attack_point.x, attack_point.y);
+        var beam_go = (GameObject)Instantiate(beam);
+        beam_go.renderer.enabled = false;
+        beam_go.transform.parent = transform;
+        beam_go.transform.localPosition = new Vector3(attack_point.x, attack_point.y);
         
-        return obj;
+        return beam_go;
     }
 
     protected void _create_flare()
     {
-        GameObject obj = (GameObject)Instantiate(laser_flare);
-        _flare_sprite = obj.GetComponent<tk2dAnimatedSprite>();
+        GameObject flare_go = (GameObject)Instantiate(laser_flare);
+        _flare_sprite = flare_go.GetComponent<tk2dAnimatedSprite>();
         _flare_sprite.transform.parent = transform;
         // z of -2 puts the flare in front of the turret sprite.
         _flare_sprite.transform.localPosition = new Vector3(attack_point.x, attack_point.y, -2);
@@ -327,7 +327,7 @@ public class lazer : standing_building
         _flare_sprite.animationCompleteDelegate += _on_flare_sprite_animation_done;
     }
 
-    protected void _on_flare_sprite_animation_done(tk2dAnimatedSprite frame, int clip_id)
+    protected void _on_flare_sprite_animation_done(tk2dAnimatedSprite sprite, int clip_id)
     {
         _flare_sprite.renderer.enabled = false;
     }
