@@ -155,8 +155,6 @@ public class main : MonoBehaviour
 	/// </summary>
 	protected void _log_callback_handler(string message, string stack, LogType log_type)
 	{
-		Dictionary<string, string> dictionary = new Dictionary<string, string>();
-		dictionary.Add ("Stack", stack);
 		string tag = string.Empty;
 		int event_id = 0;
 		if (log_type == LogType.Error) {
