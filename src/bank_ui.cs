@@ -190,7 +190,7 @@ public class bank_ui : base_ui
         player_saved_data.save();
 
         //pfsapi
-        main.pfsapi.EventStart(2, 1,
+        main.pfsapi.EventStart(PFEvent.E_BANK, 1,
                                _product.bank_id,
                                0, 0, 0
                                );

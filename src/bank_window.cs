@@ -139,7 +139,7 @@ public class bank_window : MonoBehaviour
 		stats.RealMoney += bank_product.bonus_crystal_value + bank_product.base_crystal_value;
 		stats.ResearchMoney += bank_product.bouns_research_value;
 		player_saved_data.save();
-		main.pfsapi.EventStart(2, 2, bank_product.bank_id, 0, 0, 0);
+		main.pfsapi.EventStart(PFEvent.E_BANK, 2, bank_product.bank_id, 0, 0, 0);
 		this.close();
   }
 

@@ -177,7 +177,7 @@ public class upgrade_ui : base_ui {
 					_update_selection(cur_gm, true);
 				}
 				player_saved_data.save ();
-				main.pfsapi.EventStart(2, 3, 7, 0,0,0);
+				main.pfsapi.EventStart(PFEvent.E_BANK, 3, 7, 0,0,0);
 			break;
 		}
 	}
